@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ActivityItem : MonoBehaviour
+{
+	public UISprite icon;
+	public UILabel text;
+	
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// No access modifier, so this enum is internal to its assembly.
+/// </summary>
+enum JsonOption
+{
+	Simple,
+	Embedded,
+	Container,
+}

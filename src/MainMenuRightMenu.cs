@@ -1,0 +1,9 @@
+using UnityEngine;
+
+
+/// <summary>
+/// Attachable marker component; it holds no state or behaviour.
+/// </summary>
+public class MainMenuRightMenu : MonoBehaviour
+{
+}

@@ -1,0 +1,27 @@
+using UnityEngine;
+using Fibers;
+using P31;
+
+/// <summary>
+/// Holds the game reference for the other-items shop tab.
+/// </summary>
+public class OtherBuy : MonoBehaviour
+{
+    private Game game;
+
+    public GameObject itemPrefab;
+
+    public GameObject itemSplitterPrefab;
+
+    public UIScrollableHorizontalPanelBase scrollPanel;
+
+    public void Initialize(Game g)
+    {
+        this.game = g;
+    }
+
+    void TabShown()
+    {
+        
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+
+/// <summary>
+/// Success is 0, so an unset PayStatus reads as Success.
+/// </summary>
+public enum PayStatus 
+{
+	Success,
+	Fail
+}
