@@ -43,7 +43,7 @@ public class BoardBoughtView : View, IGameView
 		boardObject = (GameObject)Instantiate(board.Definition.prefab);
 		// The copy goes under the pivot that matches its class, so boards and scooters are framed
 		// differently.
-		boardObject.transform.parent = board.Definition.boardClass == BoardClass.Board ? boardPivot : scooterPivot;
+		boardObject.transform.parent = board.Definition.boardClass == BoardDefinition.BoardClass.Skateboard ? boardPivot : scooterPivot;
 		boardObject.transform.localScale = Vector3.one;
 		boardObject.transform.localPosition = Vector3.zero;
 		boardObject.transform.localRotation = Quaternion.identity;

@@ -87,7 +87,7 @@ public class BoardLevelUpView : View, IGameView
 		confetti.Play();
 
 		boardObject = (GameObject)Instantiate(board.Definition.prefab);
-		boardObject.transform.parent = board.Definition.boardClass == BoardClass.Board ? boardPivot : scooterPivot;
+		boardObject.transform.parent = board.Definition.boardClass == BoardDefinition.BoardClass.Skateboard ? boardPivot : scooterPivot;
 		boardObject.transform.localScale = Vector3.one;
 		boardObject.transform.localPosition = Vector3.zero;
 		boardObject.transform.localRotation = Quaternion.identity;

@@ -12,7 +12,7 @@ public static class Constants {
     /// <summary>
     /// This resolves to the third argument, not the localhost address.
     /// </summary>
-    public static string CLOUD_URL = Select("http://localhost:4000", string.Empty, string.Empty);
+    public static string CLOUD_URL = System.Environment.GetEnvironmentVariable("CLOUD_URL") ?? Select("http://localhost:4000", string.Empty, string.Empty);
 
     public static string FACEBOOK_APP_ID = Select(string.Empty, string.Empty, string.Empty);
     public static string FACEBOOK_APP_NAMESPACE = Select(string.Empty, string.Empty, string.Empty);

@@ -52,7 +52,7 @@ public static class FiberAnimations
 	/// <summary>
 	/// Stops quietly if the transform is destroyed mid-animation.
 	/// </summary>
-	public static IEnumerator ScaleTransform(Transform transform, Vector3 sourceScale, Vector3 destScale, AnimationCurve curve, float duration)
+	public static IEnumerator ScaleTransform(this Transform transform, Vector3 sourceScale, Vector3 destScale, AnimationCurve curve, float duration)
 	{
 		float timer = 0;
 		

@@ -273,7 +273,7 @@ public class GameMenu : MonoBehaviour
 		return null;
 	}
 	
-	public AttentionHand CreateHand(GameObject pointInThisGameObject, Vector3 source, Vector3 target, bool loopMovement)
+	public AttentionHand CreateHand(GameObject pointInThisGameObject, Vector3 source, Vector3 target, bool loopMovement = true)
 	{
 		GameObject arrow = (GameObject)GameObject.Instantiate(attentionArrow);
 

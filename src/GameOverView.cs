@@ -414,7 +414,7 @@ public class GameOverView : View, IGameView
 
 		// Friend-class boards submit to the tournament. All other boards submit to the league and
 		// keep a separate league best.
-		if (game.Director.UserSettings.Boards.Current.Definition.boardClass == BoardDatabase.BOARD_CLASS_FRIEND)
+		if (game.Director.UserSettings.Boards.Current.Definition.boardClass == BoardDefinition.BoardClass.Skateboard)
 		{
         game.Director.TournamentManager.SubmitScore(finalScoreInt);
 		} else
@@ -466,7 +466,7 @@ public class GameOverView : View, IGameView
 
 		game.Director.UserSettings.Stats.RunCompleted(finalScoreInt, game.Session.SkateDistanceDisplayValue, finalCoins);
 
-        if (game.Director.UserSettings.Boards.Current.Definition.boardClass == BoardDatabase.BOARD_CLASS_FRIEND)
+        if (game.Director.UserSettings.Boards.Current.Definition.boardClass == BoardDefinition.BoardClass.Skateboard)
         {
 			if (game.Director.FacebookClient.IsSessionValid)
 			{
@@ -498,7 +498,7 @@ public class GameOverView : View, IGameView
 		game.Director.Analytics.LogEOR(moduleID, deathPosition, game.Session.SkateDistance, finalScoreInt, game.Session.TimePlayed, finalCoins, game.Session.DeathType);
 
 		// The friend comparison overlay is shown only for friend-class boards.
-		if (game.Director.UserSettings.Boards.Current.Definition.boardClass == BoardDatabase.BOARD_CLASS_FRIEND)
+		if (game.Director.UserSettings.Boards.Current.Definition.boardClass == BoardDefinition.BoardClass.Skateboard)
         {
 			yield return BeatFriendLogic(oldScore, finalScoreInt, game.Session.SkateDistanceDisplayValue);
 		}

@@ -377,7 +377,7 @@ public class GamePlayerSkin : MonoBehaviour
 		return null;
 	}
 
-	public void LoadAnimations(string databaseType)
+	public void LoadAnimations(string databaseType = "Skateboard")
 	{
 		this.animationPlayer.Initialize(databaseType, this.animation, false);
 	}

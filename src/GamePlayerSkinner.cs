@@ -29,7 +29,7 @@ public class GamePlayerSkinner : MonoBehaviour
 		this.RemoveBoard();
 
 		this.board = (GameObject)Instantiate(boardDefinition.prefab);
-		if (boardDefinition.boardClass == BoardClass.Skateboard)
+		if (boardDefinition.boardClass == BoardDefinition.BoardClass.Skateboard)
 		{
 			this.board.transform.parent = this.skin.boardTransform;
 			this.board.transform.localPosition = Vector3.zero;

@@ -133,7 +133,7 @@ public class GamePushSettings{
 	/// </summary>
 	public string getPushedItemName(GamePushView.PushWindow ePushWindow, Dictionary<string, List<string>> dic)
 	{
-		if(ePushWindow == GamePushView.PushWindow.openShop)
+		if(ePushWindow == GamePushView.PushWindow.openAllShop)
 		{
 			return getRandomItem(allShopPushedItems, dic);
 		}

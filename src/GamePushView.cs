@@ -434,7 +434,7 @@ public class GamePushView : View, IGameView
 			// level-0 value added so the label shows the bonus after purchase. It is rounded up,
 			// so 14.2 shows as 15%.
 			float modifierValue = game.Director.UserSettings.Boards.GetModifierValueOfType(game, board_def);		
-			float extraOfThisBoardType = game.Director.boardDatabase.GetModifierTotalOfType(game, board_def, (int)Modifier.Score);
+			float extraOfThisBoardType = game.Director.boardDatabase.GetModifierTotalOfType(game, board_def, (int)BoardDatabase.BoardModifierType.Score);
 			Board eb = game.Director.UserSettings.Boards.GetEntityFromDefinition(board_def);
 			if(eb == null)
 				modifierValue += board_def.GetModifierValue(game, 0);
@@ -818,7 +818,7 @@ public class GamePushView : View, IGameView
 		else if(ePushMode == PushMode.VIP)
 		{
 			SdkWorkManager.instance.purchase("vip", delegate(string identify, PayStatus result, object data) {
-				if(result == PayStatus.PaySuccess)
+				if(result == PayStatus.Success)
 				{
 					//获取vip内容预设
 					if(game.Director.UserSettings.vip.EnableVip == false)

@@ -1108,7 +1108,7 @@ public class GameStatePlaying : GameState
 		if (Game.PlayThisLevel == null) {
 			yield return FiberHelper.Wait(0.5f);
 			// Hover boards skip the extra half second on the final camera move.
-			float additionalTime = (game.Director.UserSettings.Boards.Current.Definition.boardClass == BoardClass.Hover) ? 0f : 0.5f;
+			float additionalTime = (game.Director.UserSettings.Boards.Current.Definition.boardClass == BoardDefinition.BoardClass.Scooter) ? 0f : 0.5f;
 			game.Helicopter.gameObject.SetActive(true);
 			yield return FiberHelper.Compound(new IEnumerator[]
 			{

@@ -424,7 +424,7 @@ public class GameTutorial
         }
         for (int i = 0; i < game.Settings.TutorialLevels.Length; i++)
         {
-            GameLevel tutorialLevel = game.Settings.TutorialLevels[i];
+            Level tutorialLevel = game.Settings.TutorialLevels[i];
             if (tutorialLevel.pools[0].modules[0].module == module.module.ID)
             {
                 return true;

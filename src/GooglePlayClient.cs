@@ -26,9 +26,9 @@ public class GooglePlayClient
 		}
 #pragma warning restore 169
 
-		[JsonSerializable("id")] public string leaderboardId { get; set; }
-		[JsonSerializable("sc")] public long score { get; set; }
-		[JsonSerializable("su")] public bool submitted { get; set; }
+		[@JsonSerializable("id")] public string leaderboardId { get; set; }
+		[@JsonSerializable("sc")] public long score { get; set; }
+		[@JsonSerializable("su")] public bool submitted { get; set; }
 	}
 	private class GooglePlayLocalAchievement
 	{
@@ -38,8 +38,8 @@ public class GooglePlayClient
 		}
 #pragma warning restore 169
 
-		[JsonSerializable("id")] public string id { get; set; }
-		[JsonSerializable("su")] public bool submitted { get; set; }
+		[@JsonSerializable("id")] public string id { get; set; }
+		[@JsonSerializable("su")] public bool submitted { get; set; }
 	}
 	
 	/// <summary>

@@ -319,13 +319,13 @@ public class InAppPurchaseManager
 	}
 
 	class TransactionData {
-		[JsonSerializable("r")]
+		[JsonSerializableAttribute("r")]
 		public string Base64EncodedTransactionReceipt {
 			get;
 			set;
 		}
 
-		[JsonSerializable("ep", JsonOption.Container, typeof(string))]
+		[JsonSerializableAttribute("ep", JsonOption.Container, typeof(string))]
 		public Dictionary<string, string> EventParams {
 			get;
 			set;

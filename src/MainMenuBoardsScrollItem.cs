@@ -44,9 +44,9 @@ public class MainMenuBoardsScrollItem : MonoBehaviour {
 				if (isSelected) {
 					// Starting a new coroutine on the same fiber replaces the previous one, so
 					// select and idle never run together.
-					animationFiber.Start (BoardDefinition.boardClass == BoardClass.Normal ? AnimateSelectCr() : AnimateSelectCr_scooter());
+					animationFiber.Start (BoardDefinition.boardClass == BoardDefinition.BoardClass.Skateboard ? AnimateSelectCr() : AnimateSelectCr_scooter());
 				} else {
-					animationFiber.Start (BoardDefinition.boardClass == BoardClass.Normal ? AnimateIdleCr() : AnimateIdleCr_scooter());
+					animationFiber.Start (BoardDefinition.boardClass == BoardDefinition.BoardClass.Skateboard ? AnimateIdleCr() : AnimateIdleCr_scooter());
 				}
 			}
 		} 
@@ -64,7 +64,7 @@ public class MainMenuBoardsScrollItem : MonoBehaviour {
 	public void Initialize(BoardManager boardManager, BoardDefinition boardDefinition, Shader boardShader, ConfigurationManager configurationManager) {
 		this.BoardDefinition = boardDefinition;
 		boardObject = (GameObject)Instantiate (boardDefinition.prefab);
-		boardObject.transform.parent = boardDefinition.boardClass == BoardClass.Normal ? boardParent : scooterParent;
+		boardObject.transform.parent = boardDefinition.boardClass == BoardDefinition.BoardClass.Skateboard ? boardParent : scooterParent;
 		boardObject.transform.localPosition = Vector3.zero;
 		boardObject.transform.localRotation = Quaternion.identity;
 		boardObject.transform.localScale = Vector3.one;

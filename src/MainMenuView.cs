@@ -324,7 +324,7 @@ public class MainMenuView : View, IGameView
 
 	protected override void OnFadeDone(IViewFadeDirection direction)
 	{
-		if(direction == ViewFadeDirections.In)
+		if(direction == IViewFadeDirection.In)
 		{
 			game.Director.RegisterForRemoteNotifications();
 		}

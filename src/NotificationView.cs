@@ -48,7 +48,7 @@ public class NotificationView : View, IGameView
 	/// <summary>
 	/// Only enqueues; nothing is shown until the next Update finds the fiber idle.
 	/// </summary>
-	public void ShowNotification(string title, string message, MessageType messageType, float duration, string icon = null)
+	public void ShowNotification(string title, string message, MessageType messageType, float duration = 2f, string icon = null)
 	{
 		if (notifications == null)
 		{

@@ -119,7 +119,7 @@ public class PlayButton : MonoBehaviour
 		else
 		{
 			EquipView view = game.GameMenu.OverlayViews.PushView<EquipView>();
-            view.Show(playTournament ? EquipView.GameMode.PlayTournament : EquipView.GameMode.PlayLeague, delegate()
+            view.Show(playTournament ? EquipView.GameMode.Tournament : EquipView.GameMode.League, delegate()
             {
                 // Exit code 0 sends the player to the boards tab focused on the first board of the
                 // needed class.

@@ -38,7 +38,7 @@ public class PowerupDatabase : MonoBehaviour
 			}
 			else
 			{
-				var obj = (GameObject)Instantiate(Prefab);			
+				var obj = (GameObject)Object.Instantiate(Prefab);			
 				instance = obj.GetComponent<Powerup>();
 			}
 			

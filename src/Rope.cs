@@ -1,4 +1,4 @@
-using VerletPhysics;
+using static VerletPhysics;
 using UnityEngine;
 
 /// <summary>

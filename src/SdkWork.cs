@@ -131,7 +131,7 @@ public class SdkWork : MonoBehaviour {
 
 	public string getServerUrl()
 	{
-		return "http://game-test.example:8000/test/SkylineSkaters/";
+		return System.Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "http://game-test.example:8000/test/SkylineSkaters/";
 	}
 
 

@@ -50,6 +50,11 @@ public enum ShopItemType
     TheDeer,
 	[LanguageKey("STORE_OFFER_SKATEBOARD")]
 	Skateboard,
+	LabelSplitter,
+	Lives,
+	Mission,
+	Divider,
+	DiamondBoard,
 }
 
 /// <summary>

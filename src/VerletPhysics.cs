@@ -252,7 +252,7 @@ public class VerletPhysics
             drawables = new BetterList<IDrawable>();
         }
 
-        public void AddPoint(Point point, bool shouldDraw)
+        public void AddPoint(Point point, bool shouldDraw = true)
         {
             points.Add(point);
 
@@ -265,7 +265,7 @@ public class VerletPhysics
             drawables.Remove(point);
         }
 
-        public void AddSpring(Spring spring, bool shouldDraw)
+        public void AddSpring(Spring spring, bool shouldDraw = true)
         {
             springs.Add(spring);
 

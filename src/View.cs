@@ -181,7 +181,7 @@ public class View : UIContainer
         OnEnter();
     }
 
-    public void EndModal(object modalResult)
+    public void EndModal(object modalResult = null)
     {
         this.ModalResult = modalResult;
 

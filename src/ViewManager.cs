@@ -297,7 +297,7 @@ public class ViewManager : MonoBehaviour
 			Screen.width,
 			Screen.height - ViewHeightAdjust);
 
-		if(overlay.view.screenAdjustMode == View.ScreenAdjustMode.ContainerSize)
+		if(overlay.view.screenAdjustMode == View.ScreenAdjustMode.Resize)
 		{
 			overlay.view.SetSizeAndDoLayout(LogicalSize);
 			overlay.rootObject.camera.orthographicSize = LogicalSize.y * 0.5f;
