@@ -11,6 +11,13 @@ public class BoostManager : EntityManager<BoostDefinition, Boost>
     [JsonSerializable("entities", JsonOption.Container, typeof(Boost))]
     public override List<Boost> Entities { get { return entities; } set { entities = value; } }
 
+    protected override void OnInitialize(EntityDatabase<BoostDefinition> database)
+    {
+        foreach (BoostDefinition definition in database.entities)
+            if (GetEntityFromDefinition(definition) == null)
+                Create(definition);
+    }
+
     /// <summary>
     /// Returns the stock of the first boost sold by this shop item type, or 0 when the player owns
     /// none of that type.
