@@ -164,6 +164,13 @@ public class GameElementDatabase : MonoBehaviour
 
     public void FindPoolsForSerializedModules(ModuleDatabase moduleDatabase)
     {
+        foreach (Module module in moduleDatabase.modules)
+        {
+            foreach (SerializedGameElement element in module.elements)
+            {
+                element.pool = GetPool(typeIdToIndex[element.typeId]);
+            }
+        }
     }
 
     public void DestroyObjects()

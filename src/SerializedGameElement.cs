@@ -11,6 +11,7 @@ public class SerializedGameElement
     public Vector3 rotation;
     public Vector3 scale;
     public List<float> floats;
+    public string typeId;
 
     [System.NonSerialized]
     public GameElementPool pool;
