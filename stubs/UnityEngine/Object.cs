@@ -20,6 +20,11 @@ namespace UnityEngine
 			all.Add(this);
 		}
 
+		internal static int LastInstanceId
+		{
+			get { return nextInstanceId; }
+		}
+
 		public virtual string name
 		{
 			get { return objectName; }
