@@ -59,7 +59,7 @@ internal class IAPEditor : IIAP
 		string transactionIdentifier = "editor." + (++transactionCounter);
 		if (purchaseSuccessfulEvent != null)
 		{
-			purchaseSuccessfulEvent(product.Identifier, transactionIdentifier, null);
+			purchaseSuccessfulEvent(product.Identifier, transactionIdentifier, new AmazonReceipt { sku = product.Identifier, type = "CONSUMABLE", token = transactionIdentifier });
 		}
 		callback(null, transactionIdentifier, InAppPurchaseStatus.Succeeded);
 	}
