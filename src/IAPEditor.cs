@@ -6,7 +6,7 @@ using System.Collections.Generic;
 /// The store used where no platform store exists. No payment can be made, so every purchase
 /// answers Cancelled through the purchase callback; only a test may set AnswerPaid.
 /// </summary>
-internal class IAPEditor : IIAP
+public class IAPEditor : IIAP
 {
 	public static bool AnswerPaid;
 

@@ -271,10 +271,6 @@ public class InAppPurchaseManager
 			director.UserSettings.Characters.TryHandleIAPPurchase(director, product);
 		}
 		else if (product.Type == "collection"){
-			ShopItem shopItem = GetShopItemForProduct(productIdentifier);
-			for (int i = 0; i < shopItem.Collection.Count; i++){
-				shopItem.Collection[i].PurchaseSucceded(director.Game);
-			}
 			director.UserSettings.PackNumber++;
 			director.Game.SaveUserSettings();
 		}
