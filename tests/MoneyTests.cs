@@ -163,4 +163,109 @@ public class MoneyTests
 			GameServer.TimeOffset = TimeSpan.Zero;
 		}
 	}
+
+	GamePushView ShowTabAndWaitForPush(string tab)
+	{
+		Menu.tabs.ShowTab("Boards");
+		EngineLoop.Run(2);
+		Menu.tabs.ShowTab(tab);
+		GamePushView push = Game.GameMenu.GetView<GamePushView>();
+		Assert.True(EngineLoop.RunUntil(() => Game.GameMenu.OverlayViews.ActiveView == push, 60));
+		return push;
+	}
+
+	[Fact]
+	public void PushWindowGivesItsFreeGoodsOnceAndSellsOnlyWhenPaid()
+	{
+		AtMainMenu();
+		int startTime = LoadingView.START_TIME;
+		LoadingView.START_TIME = LoadingView.START_TIME - 600;
+		StandInServers.Game.GamePushData = new System.Collections.Hashtable { { "GamePushEnabled", true }, { "ShowBuyEnabled", false }, { "DelayTimeInMin", 1 }, { "rate", 100 }, { "allShopPushedItems", new System.Collections.Hashtable { { "1", "doublegold" } } } };
+		try
+		{
+			Game.Director.gameActivityManager.loadActivity(Game);
+			Assert.True(EngineLoop.RunUntil(() => Profile.gamePushSettings != null && Profile.gamePushSettings.GamePushEnabled, 300));
+			Profile.freePushSetting.FirstStartReward = false;
+			Profile.freePushSetting.LuckyReward = true;
+			Profile.freePushSetting.EncourageReward = true;
+			int headstarts = Profile.Boosts.GetAmountFromShopItem(ShopItemType.Headstart);
+			GamePushView push = ShowTabAndWaitForPush("League");
+			Assert.Equal("x2", push.transform.Find("freeGoodsPivot/num").GetComponent<UILabel>().text);
+			Tap(push.transform.Find("BuyButton").gameObject);
+			Assert.Equal(0, push.ExitCode);
+			Assert.Equal(headstarts + 2, Profile.Boosts.GetAmountFromShopItem(ShopItemType.Headstart));
+			Assert.True(Profile.freePushSetting.FirstStartReward);
+
+			AtMainMenu();
+			push = ShowTabAndWaitForPush("AllShop");
+			Assert.Equal("特惠$1.99", push.finalPrice.text);
+			Tap(push.transform.Find("CloseButton").gameObject);
+			Assert.Equal(1, push.ExitCode);
+
+			AtMainMenu();
+			push = ShowTabAndWaitForPush("AllShop");
+			Tap(push.transform.Find("BuyButton").gameObject);
+			Assert.Equal(0, Profile.purchaseRecords.getShopItemCount(ShopItemType.DoubleGold));
+
+			AtMainMenu();
+			push = ShowTabAndWaitForPush("AllShop");
+			IAPEditor.AnswerPaid = true;
+			try
+			{
+				Tap(push.transform.Find("BuyButton").gameObject);
+			}
+			finally
+			{
+				IAPEditor.AnswerPaid = false;
+			}
+			Assert.Equal(1, Profile.purchaseRecords.getShopItemCount(ShopItemType.DoubleGold));
+		}
+		finally
+		{
+			LoadingView.START_TIME = startTime;
+			StandInServers.Game.GamePushData = new System.Collections.Hashtable();
+			Profile.gamePushSettings = null;
+		}
+	}
+
+	[Fact]
+	public void StarterPackNagsEveryNthVisitUntilAPackIsPaidFor()
+	{
+		AtMainMenu();
+		Profile.PackNumber = 0;
+		Profile.PayingUser = false;
+		int coins = Profile.Currency.Coins, shields = Profile.Boosts.GetAmountFromShopItem(ShopItemType.Shield);
+		TactilePlayerPrefs.SetInt("StarterPackRunPrefs", Game.Director.ConfigurationManager.Config.StarterPackNagEveryNth - 1);
+		Game.CurrentState = Game.State.MainMenu;
+		EngineLoop.Run(5);
+		StarterPackView pack = Game.GameMenu.OverlayViews.ActiveView as StarterPackView;
+		Assert.NotNull(pack);
+		Assert.Equal("$2.99", pack.iapPriceLabel.text);
+
+		Tap(pack.transform.Find("BuyButton").gameObject);
+		Assert.False(pack.Finished);
+		Assert.Equal(0, Profile.PackNumber);
+		Assert.Equal(coins, Profile.Currency.Coins);
+
+		IAPEditor.AnswerPaid = true;
+		try
+		{
+			Tap(pack.transform.Find("BuyButton").gameObject);
+			Assert.True(EngineLoop.RunUntil(() => Profile.PayingUser, 600));
+		}
+		finally
+		{
+			IAPEditor.AnswerPaid = false;
+		}
+		Assert.True(pack.Finished);
+		Assert.Equal(1, Profile.PackNumber);
+		Assert.Equal(coins + 5000, Profile.Currency.Coins);
+		Assert.Equal(shields + 3, Profile.Boosts.GetAmountFromShopItem(ShopItemType.Shield));
+
+		AtMainMenu();
+		TactilePlayerPrefs.SetInt("StarterPackRunPrefs", Game.Director.ConfigurationManager.Config.StarterPackNagEveryNth - 1);
+		Game.CurrentState = Game.State.MainMenu;
+		EngineLoop.Run(5);
+		Assert.False(Game.GameMenu.OverlayViews.ActiveView is StarterPackView);
+	}
 }
