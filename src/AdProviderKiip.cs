@@ -35,6 +35,7 @@ public static class AdProviderKiip
         // Plus one lets a top rank of 4 meet a requirement of 5.
         if (rank + 1 >= game.Director.ConfigurationManager.Config.RankRequiredForKiip)
         {
+            Kiip.SaveMoment(momentId);
         }
     }
 

@@ -80,10 +80,12 @@ public class AdProviderManager
 
 		if ( !this.Settings.PayingUser && !SystemInfoHelper.IsLowPerformanceDevice() )
 		{
+			this.interstitialProviders[AdProvider.AmazonAds] = new AmazonAdsInterstitials();
 		}
 
 		if ( !SystemInfoHelper.IsLowPerformanceDevice() )
 		{
+			this.videoProviders[AdProvider.AmazonAds] = new AmazonAdsVideos();
 		}
 	}
 

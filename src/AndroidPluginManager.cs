@@ -45,13 +45,15 @@ public static class AndroidPluginManager
 		SdkWorkManager.instance.SendMessage("redeemCallbackFail", string.Empty);
 	}
 
+	public static bool ConfirmExit;
+
 	/// <summary>
-	/// The player cancels the exit dialog.
+	/// The player cancels the exit dialog; only a test may set ConfirmExit to have them confirm.
 	/// </summary>
 	public static void showExit()
 	{
 		SdkPlugin.Call("showExit");
-		SdkWorkManager.instance.SendMessage("onExitCallbackCanceled", string.Empty);
+		SdkWorkManager.instance.SendMessage(ConfirmExit ? "onExitCallbackConfirmed" : "onExitCallbackCanceled", string.Empty);
 	}
 
 	public static string getUserName()

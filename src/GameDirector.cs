@@ -620,7 +620,13 @@ public class GameDirector : MonoBehaviour
 
     private IEnumerator ShowRatingView(Action<RatingViewResult> callback)
     {
-        yield return null;
+        RatingView view = this.game.GameMenu.OverlayViews.PushView<RatingView>();
+        view.Show(this.UserSettings);
+        while (!view.Finished && view.gameObject.activeSelf)
+        {
+            yield return null;
+        }
+        callback(view.RatingViewResult);
     }
 
 	private IEnumerator ShowFeedbackView(Action<int> callback)

@@ -30,7 +30,11 @@ public class CloudServer : StandInHttpServer
 	public static readonly TimeSpan PeriodLength = TimeSpan.FromDays(7);
 
 	public int[] LeagueTierScores = { 0, 10000, 50000, 150000 };
-	public Hashtable AdPriorities = new Hashtable();
+	public Hashtable AdPriorities = new Hashtable
+	{
+		{ "interstitial", new Hashtable { { "startSession", new ArrayList { "AmazonAds" } }, { "sceneTransitions", new ArrayList { "AmazonAds" } } } },
+		{ "video", new Hashtable { { "coins", new ArrayList { "AmazonAds" } } } }
+	};
 	public readonly List<string> AdReports = new List<string>();
 	public readonly List<Hashtable> SpecialEventEntries = new List<Hashtable>();
 
