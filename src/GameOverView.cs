@@ -482,6 +482,7 @@ public class GameOverView : View, IGameView
 
 		// init ad providers
 		game.Director.InitializeAdProviders();
+		game.Director.Initialize();
 		
 		// The module ID is empty when no module info or module is known.
 		var moduleID = game.LevelSpawner.ModuleGameElementSpawner.CurrentModuleInfo != null 

@@ -1,0 +1,276 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class OtherTests
+{
+	readonly GameFixture fixture;
+	readonly Game game;
+
+	public OtherTests(GameFixture fixture)
+	{
+		this.fixture = fixture;
+		game = fixture.Game;
+	}
+
+	UserSettingsManager Profile
+	{
+		get { return game.Director.UserSettings; }
+	}
+
+	void ToMainMenu()
+	{
+		Profile.TutorialActive = false;
+		game.Director.InitializeAdProviders();
+		game.Director.Initialize();
+		game.CurrentState = Game.State.MainMenu;
+		Assert.True(EngineLoop.RunUntil(() => game.GameMenu.MainViews.ActiveView is MainMenuView, 300));
+		game.GameMenu.OverlayViews.ClearViews();
+		EngineLoop.Run(2);
+	}
+
+	void Tap(View view, string child)
+	{
+		Transform target = view.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == child);
+		Assert.True(target != null, "no " + child + " in " + view.name);
+		target.gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		EngineLoop.Run(2);
+	}
+
+	T Overlay<T>() where T : View
+	{
+		return game.GameMenu.OverlayViews.ActiveView as T;
+	}
+
+	void WaitForCoinsVideo()
+	{
+		AdProviderManager ads = game.Director.AdProviderManager;
+		Assert.True(EngineLoop.RunUntil(() => ads.IsFreeCoinsVideoAvailable(false), 600), "the server's priorities never named the ad provider");
+	}
+
+	int WatchAdFromTheShop()
+	{
+		ShopItem watchAd = game.Director.ConfigurationManager.Config.ShopItems.First(i => i.Type == ShopItemType.WatchAd);
+		Profile.DailyVideoLastSeenDay = DateHelper.GetDayID() - 1;
+		int coins = Profile.Currency.Coins;
+		int shown = AmazonAds.Shown;
+		FiberCtrl.Pool.Run(watchAd.Purchase(game), false);
+		Assert.True(EngineLoop.RunUntil(() => AmazonAds.Shown > shown, 100));
+		EngineLoop.RunSeconds(AmazonAds.AdSeconds + 1f);
+		Assert.Equal(1f, Time.timeScale);
+		return Profile.Currency.Coins - coins;
+	}
+
+	[Fact]
+	public void WatchingTheShopsAdToTheEndGivesItsCoinsOncePerDay()
+	{
+		ToMainMenu();
+		WaitForCoinsVideo();
+		Assert.Equal(100, WatchAdFromTheShop());
+		Assert.Equal(DateHelper.GetDayID(), Profile.DailyVideoLastSeenDay);
+		Assert.Equal(DateHelper.GetDayID(), UserSettingsManager.Load(out bool loaded).DailyVideoLastSeenDay);
+	}
+
+	[Fact]
+	public void AnAdClosedEarlyOrNotAvailableGivesNothing()
+	{
+		ToMainMenu();
+		WaitForCoinsVideo();
+		try
+		{
+			AmazonAds.WatchedToEnd = false;
+			Assert.Equal(0, WatchAdFromTheShop());
+			AmazonAds.WatchedToEnd = true;
+			AmazonAds.Cached = false;
+			Assert.False(game.Director.AdProviderManager.IsFreeCoinsVideoAvailable(false));
+			int coins = Profile.Currency.Coins;
+			int reward = -1;
+			FiberCtrl.Pool.Run(game.Director.AdProviderManager.ShowFreeCoinsVideo(amount => reward = amount), false);
+			EngineLoop.Run(5);
+			Assert.Equal(0, reward);
+			Assert.Equal(coins, Profile.Currency.Coins);
+		}
+		finally
+		{
+			AmazonAds.WatchedToEnd = true;
+			AmazonAds.Cached = true;
+		}
+	}
+
+	[Fact]
+	public void InterstitialsSkipPayingUsersLowRanksAndNewInstalls()
+	{
+		ToMainMenu();
+		AdProviderManager ads = game.Director.AdProviderManager;
+		bool? shown = null;
+		Func<bool?> show = () =>
+		{
+			shown = null;
+			FiberCtrl.Pool.Run(ads.ShowInterstitial(AdProviderManager.SCENE_TRANSITIONS_LOCATION, 5, 3, true, s => shown = s), false);
+			EngineLoop.RunUntil(() => shown != null, 200);
+			return shown;
+		};
+		Configuration config = game.Director.ConfigurationManager.Config;
+		int wait = config.MinSecondsBeforeFirstAd;
+		try
+		{
+			Assert.False(ads.AreAdsEnabled);
+			Assert.False(show());
+			config.MinSecondsBeforeFirstAd = -1;
+			Assert.True(ads.AreAdsEnabled);
+			Profile.PayingUser = true;
+			Assert.False(show());
+			Profile.PayingUser = false;
+			shown = null;
+			FiberCtrl.Pool.Run(ads.ShowInterstitial(AdProviderManager.SCENE_TRANSITIONS_LOCATION, 2, 3, true, s => shown = s), false);
+			EngineLoop.Run(2);
+			Assert.False(shown);
+			int before = AmazonAds.Shown;
+			Assert.True(show());
+			Assert.Equal(before + 1, AmazonAds.Shown);
+			Assert.False(show());
+		}
+		finally
+		{
+			config.MinSecondsBeforeFirstAd = wait;
+			Profile.PayingUser = false;
+		}
+	}
+
+	[Fact]
+	public void SettingsTogglesSaveAtOnceAndTheMusicFollows()
+	{
+		ToMainMenu();
+		Tap(game.GameMenu.GetView<MainMenuView>(), "SettingsButton");
+		SettingsView settings = game.GameMenu.OverlayViews.ActiveView as SettingsView;
+		Assert.NotNull(settings);
+		try
+		{
+			Tap(settings, "music");
+			Assert.False(Profile.Settings.MusicEnabled);
+			Assert.False(game.MusicPlayer.IsEnabled);
+			Assert.False(UserSettingsManager.Load(out bool loaded).Settings.MusicEnabled);
+			Tap(settings, "sound");
+			Assert.False(UserSettingsManager.Load(out loaded).Settings.SoundsEnabled);
+			Tap(settings, "notifications");
+			Assert.False(LocalNotificationManager.Enabled);
+			Tap(settings, "CreditsButton");
+			Assert.NotNull(Overlay<CreditsView>());
+			game.GameMenu.OverlayViews.PopView();
+			Tap(settings, "ShowGameAboutButton");
+			Assert.NotNull(Overlay<AboutView>());
+			game.GameMenu.OverlayViews.PopView();
+			Tap(settings, "music");
+			Tap(settings, "sound");
+			Tap(settings, "notifications");
+			Assert.True(game.MusicPlayer.IsEnabled);
+			Assert.True(UserSettingsManager.Load(out loaded).Settings.SoundsEnabled);
+			Tap(settings, "CloseButton");
+			EngineLoop.Run(2);
+			Assert.True(game.GameMenu.OverlayViews.NoViewShown);
+		}
+		finally
+		{
+			Profile.Settings.MusicEnabled = true;
+			Profile.Settings.SoundsEnabled = true;
+			LocalNotificationManager.Enabled = true;
+			game.GameMenu.OverlayViews.ClearViews();
+		}
+	}
+
+	[Fact]
+	public void AProfileSurvivesARestartOnTheSameDataFolder()
+	{
+		string folder = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
+		Profile.Currency.Coins = 4321;
+		Profile.Currency.Diamonds = 17;
+		game.SaveUserSettings();
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", folder + "-elsewhere");
+		Assert.False(UserSettingsManager.Load(out bool elsewhere) == null);
+		Assert.False(elsewhere);
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", folder);
+		UserSettingsManager reloaded = UserSettingsManager.Load(out bool loaded);
+		Assert.True(loaded);
+		Assert.Equal(4321, reloaded.Currency.Coins);
+		Assert.Equal(17, reloaded.Currency.Diamonds);
+		Assert.Equal(Profile.Stats.BestScore, reloaded.Stats.BestScore);
+		Assert.Equal(Profile.TutorialActive, reloaded.TutorialActive);
+		Assert.Equal(Profile.Characters.Entities.Select(c => c.DefinitionID), reloaded.Characters.Entities.Select(c => c.DefinitionID));
+		Assert.Equal(Profile.Characters.Current.DefinitionID, reloaded.Characters.Current.DefinitionID);
+	}
+
+	[Fact]
+	public void TheReviewPromptAsksEveryTenthRunAndFiveStarsOpensTheStore()
+	{
+		ToMainMenu();
+		foreach (string key in new[] { "ReviewManagerRunsCount", "ReviewManagerLastAskTime", "ReviewManagerShouldAskAgain" })
+			TactilePlayerPrefs.DeleteKey(key);
+		MainMenuView menu = game.GameMenu.GetView<MainMenuView>();
+		for (int run = 1; run < game.Director.ConfigurationManager.Config.AskForReviewEveryNthRun; run++)
+			Assert.False(menu.ShowAskForReview());
+		Assert.True(menu.ShowAskForReview());
+		EngineLoop.Run(2);
+		RatingView rating = Overlay<RatingView>();
+		Assert.NotNull(rating);
+		Tap(rating, "Return0Button");
+		EngineLoop.Run(3);
+		Assert.Contains(Application.OpenedURLs, u => u.StartsWith("amzn://apps/android?p="));
+		Assert.True(game.GameMenu.OverlayViews.NoViewShown);
+		for (int run = 0; run < 12; run++)
+			Assert.False(menu.ShowAskForReview());
+	}
+
+	[Fact]
+	public void TheBackKeyAsksToExitAndQuitsOnlyWhenConfirmed()
+	{
+		ToMainMenu();
+		try
+		{
+			Input.PressKey(KeyCode.Escape);
+			EngineLoop.Run(2);
+			Assert.False(EngineLoop.QuitRequested);
+			AndroidPluginManager.ConfirmExit = true;
+			Input.PressKey(KeyCode.Escape);
+			EngineLoop.Run(2);
+			Assert.True(EngineLoop.QuitRequested);
+		}
+		finally
+		{
+			AndroidPluginManager.ConfirmExit = false;
+			EngineLoop.QuitRequested = false;
+		}
+		EngineLoop.Run(2);
+		Assert.Equal(Game.State.MainMenu, game.CurrentState);
+	}
+
+	[Fact]
+	public void TheDeveloperToolsAreJoinedAsTheCodeJoinsThem()
+	{
+		ToMainMenu();
+		WaitForCoinsVideo();
+		Tap(game.GameMenu.GetView<MainMenuView>(), "SettingsButton");
+		SettingsView settings = Overlay<SettingsView>();
+		Assert.False(settings.devButton.activeSelf);
+		Assert.NotNull(game.GameMenu.GetView<DeveloperMenuView>());
+		game.GameMenu.OverlayViews.ClearViews();
+		try
+		{
+			DeveloperMenuView.ShowDeveloperHUD = true;
+			game.gameCamera.SetEnabled(true);
+			Assert.True(game.gameCamera.debugView.enabled);
+			int shown = AmazonAds.Shown;
+			GameObject tester = new GameObject("AdTester", typeof(AdTester));
+			tester.SendMessage("CoinsClicked", default(UIEvent));
+			Assert.True(EngineLoop.RunUntil(() => AmazonAds.Shown > shown, 100));
+			EngineLoop.RunSeconds(AmazonAds.AdSeconds + 1f);
+			UnityEngine.Object.Destroy(tester);
+		}
+		finally
+		{
+			DeveloperMenuView.ShowDeveloperHUD = false;
+			game.gameCamera.SetEnabled(false);
+		}
+	}
+}
