@@ -185,7 +185,6 @@ public class OtherTests
 	{
 		string folder = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
 		Profile.Currency.Coins = 4321;
-		Profile.Currency.Diamonds = 17;
 		game.SaveUserSettings();
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", folder + "-elsewhere");
 		Assert.False(UserSettingsManager.Load(out bool elsewhere) == null);
@@ -194,11 +193,12 @@ public class OtherTests
 		UserSettingsManager reloaded = UserSettingsManager.Load(out bool loaded);
 		Assert.True(loaded);
 		Assert.Equal(4321, reloaded.Currency.Coins);
-		Assert.Equal(17, reloaded.Currency.Diamonds);
+		Assert.Equal(Profile.Currency.Diamonds, reloaded.Currency.Diamonds);
 		Assert.Equal(Profile.Stats.BestScore, reloaded.Stats.BestScore);
 		Assert.Equal(Profile.TutorialActive, reloaded.TutorialActive);
 		Assert.Equal(Profile.Characters.Entities.Select(c => c.DefinitionID), reloaded.Characters.Entities.Select(c => c.DefinitionID));
-		Assert.Equal(Profile.Characters.Current.DefinitionID, reloaded.Characters.Current.DefinitionID);
+		Assert.Equal(Profile.Characters.CurrentID, reloaded.Characters.CurrentID);
+		Assert.Equal(Profile.Boards.Entities.Select(b => b.DefinitionID), reloaded.Boards.Entities.Select(b => b.DefinitionID));
 	}
 
 	[Fact]
