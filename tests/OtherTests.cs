@@ -64,7 +64,7 @@ public class OtherTests
 	}
 
 	[Fact]
-	public void WatchingTheShopsAdToTheEndGivesItsCoinsOncePerDay()
+	public void WatchingTheShopsAdToTheEndGivesItsCoinsAndMarksTheDay()
 	{
 		ToMainMenu();
 		WaitForCoinsVideo();
