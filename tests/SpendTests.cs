@@ -1,0 +1,129 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class SpendTests
+{
+	readonly GameFixture fixture;
+	readonly Game game;
+
+	public SpendTests(GameFixture fixture)
+	{
+		this.fixture = fixture;
+		game = fixture.Game;
+		EngineLoop.RunUntil(() => game.CurrentState == Game.State.MainMenu, 600);
+		if (!Menu.gameObject.activeInHierarchy)
+		{
+			Profile.TutorialActive = false;
+			game.Director.InitializeAdProviders();
+			game.GameMenu.MainViews.ShowView<MainMenuView>().Show(false);
+			EngineLoop.Run(10);
+		}
+	}
+
+	static bool Holds(Transform parent, Transform child)
+	{
+		for (; child != null; child = child.parent)
+			if (child == parent)
+				return true;
+		return false;
+	}
+
+	void ShowTab(Component page)
+	{
+		MainMenuTabs tabs = Menu.tabs;
+		int index = Array.FindIndex(tabs.tabs, t => t.tab != null && Holds(t.tab.transform, page.transform));
+		Assert.True(index >= 0, "no tab holds " + page.name);
+		tabs.SelectedTab = index;
+		EngineLoop.Run(10);
+		Assert.True(page.gameObject.activeInHierarchy);
+	}
+
+	UserSettingsManager Profile { get { return game.Director.UserSettings; } }
+
+	UserSettingsManager Saved()
+	{
+		bool ok;
+		return UserSettingsManager.Load(out ok);
+	}
+
+	MainMenuView Menu { get { return game.GameMenu.GetView<MainMenuView>(); } }
+
+	void Wallet(int coins, int diamonds)
+	{
+		Profile.Currency.Coins = coins;
+		Profile.Currency.Diamonds = diamonds;
+	}
+
+	static void Call(Component target, string handler)
+	{
+		target.gameObject.SendMessage(handler, default(UIEvent));
+		EngineLoop.Run(10);
+	}
+
+	void SelectCharacter(string id)
+	{
+		ShowTab(Menu.characters);
+		GameStateMainMenu state = game.GetGameState<GameStateMainMenu>(Game.State.MainMenu);
+		for (int i = 0; i < 12 && state.SelectedCharacter.ID != id; i++)
+		{
+			Call(Menu.characters, "NextClicked");
+			EngineLoop.RunSeconds(1f);
+		}
+		Assert.Equal(id, state.SelectedCharacter.ID);
+	}
+
+	bool OwnsCharacter(UserSettingsManager profile, string id)
+	{
+		return profile.Characters.Entities.Any(c => c.DefinitionID == id);
+	}
+
+	[Fact]
+	public void J20_BuyingMiaSpendsCoinsAndKeepsHer()
+	{
+		Wallet(1200, 5);
+		SelectCharacter("1");
+		Call(Menu.characters, "BuyClicked");
+		EngineLoop.Run(10);
+		Assert.Equal(700, Profile.Currency.Coins);
+		Assert.True(OwnsCharacter(Profile, "1"));
+		Assert.True(OwnsCharacter(Saved(), "1"));
+		Assert.Equal(700, Saved().Currency.Coins);
+	}
+
+	void SelectBoard(string id)
+	{
+		ShowTab(Menu.boards);
+		BoardDefinition board = game.Director.boardDatabase.Get(id);
+		Menu.boards.scrollList.FocusBoard(board);
+		EngineLoop.Run(2);
+		Assert.Same(board, Menu.boards.scrollList.SelectedItem.BoardDefinition);
+	}
+
+	[Fact]
+	public void J22_BuyingTheCruiserSpendsCoinsAndMakesItCurrent()
+	{
+		Wallet(600, 5);
+		SelectBoard("1");
+		Call(Menu.boards.upgradeButton, "Buy");
+		Assert.Equal(100, Profile.Currency.Coins);
+		Assert.Equal("1", Profile.Boards.Current.DefinitionID);
+		UserSettingsManager saved = Saved();
+		Assert.Equal("1", saved.Boards.Entities[saved.Boards.CurrentID].DefinitionID);
+	}
+
+	[Fact]
+	public void J23_UpgradingABoardSpendsTheLevelsPriceAndRaisesIt()
+	{
+		Wallet(1000, 5);
+		SelectBoard("0");
+		Board board = Profile.Boards.GetEntityFromDefinition(game.Director.boardDatabase.Get("0"));
+		int level = board.Level;
+		Call(Menu.boards.upgradeButton, "Upgrade");
+		Assert.Equal(level + 1, board.Level);
+		Assert.Equal(1000 - new[] { 100, 200, 400, 800, 1600 }[level], Profile.Currency.Coins);
+		Assert.Equal(level + 1, Saved().Boards.Entities.First(b => b.DefinitionID == "0").Level);
+	}
+}
