@@ -126,4 +126,68 @@ public class SpendTests
 		Assert.Equal(1000 - new[] { 100, 200, 400, 800, 1600 }[level], Profile.Currency.Coins);
 		Assert.Equal(level + 1, Saved().Boards.Entities.First(b => b.DefinitionID == "0").Level);
 	}
+
+	void Tap(GameObject button)
+	{
+		Assert.True(button.activeInHierarchy, button.name + " hidden");
+		button.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		EngineLoop.Run(10);
+	}
+
+	MainMenuShopItem ShopRow(UpBuy panel, Func<ShopItem, bool> match)
+	{
+		ShowTab(Menu.allShop);
+		Tap(Menu.allShop.tab.tabs.First(t => t.tab == panel.gameObject).button.gameObject);
+		MainMenuShopItem row = panel.GetComponentsInChildren<MainMenuShopItem>().FirstOrDefault(i => match(i.shopItem));
+		Assert.True(row != null, "no shop row");
+		return row;
+	}
+
+	GearBoxView OpenGearBox()
+	{
+		GearBoxView box = game.GameMenu.GetView<GearBoxView>();
+		Assert.True(box.gameObject.activeInHierarchy);
+		Tap(box.transform.Find("OpenButton").gameObject);
+		string content = box.contentLabel.text;
+		Tap(box.transform.Find("OpenButton").gameObject);
+		Assert.True(box.Finished);
+		Assert.NotEqual("", content);
+		return box;
+	}
+
+	[Fact]
+	public void J24_UpgradingAPowerupSpendsItsLevelsCoinPrice()
+	{
+		PowerupSettingsManager powerups = Profile.Powerups;
+		int level = powerups.GetPowerupLevel((PowerupType)0);
+		Wallet(20000, 0);
+		Tap(ShopRow(Menu.allShop.upBuy, i => i.Type == ShopItemType.PowerupLevelup && (int)i.PowerupType == 0).button.gameObject);
+		Assert.Equal(level + 1, powerups.GetPowerupLevel((PowerupType)0));
+		Assert.Equal(20000 - new[] { 250, 500, 1000, 2000, 4000, 8000 }[level], Profile.Currency.Coins);
+		Assert.Equal(level + 1, Saved().Powerups.GetPowerupLevel((PowerupType)0));
+	}
+
+	[Fact]
+	public void J25_BuyingASuperBoxSpendsDiamondsAndOpensIt()
+	{
+		Wallet(0, 7);
+		Tap(ShopRow(Menu.allShop.otherBuy, i => i.Type == ShopItemType.SuperBox).button.gameObject);
+		Assert.Equal(2, Profile.Currency.Diamonds);
+		Assert.Equal(2, Saved().Currency.Diamonds);
+		OpenGearBox();
+	}
+
+	[Fact]
+	public void TooLittleCurrencyRefusesAndGrantsNothing()
+	{
+		Wallet(400, 4);
+		Tap(ShopRow(Menu.allShop.otherBuy, i => i.Type == ShopItemType.SuperBox).button.gameObject);
+		Assert.Equal(4, Profile.Currency.Diamonds);
+		Assert.False(game.GameMenu.GetView<GearBoxView>().gameObject.activeInHierarchy);
+		ShowTab(Menu.boards);
+		SelectBoard("1");
+		Call(Menu.boards.upgradeButton, "Buy");
+		Assert.Equal(400, Profile.Currency.Coins);
+		Assert.Null(Profile.Boards.GetEntityFromDefinition(game.Director.boardDatabase.Get("1")) == null ? null : "owned");
+	}
 }
