@@ -342,6 +342,13 @@ public class ShopItem
 			if (IsFree(game))
 			{
 				success = true;
+				if (type == ShopItemType.Gearbox)
+				{
+					FreeGearBox free = game.Director.UserSettings.FreeGearBoxeS;
+					free.NumGearBoxFree--;
+					if (free.FirstGetTime == 0)
+						free.FirstGetTime = DateHelper.GetDayID();
+				}
 				PurchaseSucceded(game);
 			}
 			else

@@ -190,4 +190,38 @@ public class SpendTests
 		Assert.Equal(400, Profile.Currency.Coins);
 		Assert.Null(Profile.Boards.GetEntityFromDefinition(game.Director.boardDatabase.Get("1")) == null ? null : "owned");
 	}
+
+	[Fact]
+	public void J26_OneFreeGearBoxADayThenItCostsCoins()
+	{
+		FreeGearBox free = Profile.FreeGearBoxeS;
+		free.ResetFreeGearBoxNum(false);
+		Wallet(1500, 0);
+		MainMenuShopItem row = ShopRow(Menu.allShop.otherBuy, i => i.Type == ShopItemType.Gearbox);
+		Assert.True(row.shopItem.IsFree(game));
+		Tap(row.button.gameObject);
+		OpenGearBox();
+		Assert.Equal(0, free.NumGearBoxFree);
+		Assert.Equal(DateHelper.GetDayID(), Saved().FreeGearBoxeS.FirstGetTime);
+		row = ShopRow(Menu.allShop.otherBuy, i => i.Type == ShopItemType.Gearbox);
+		Tap(row.button.gameObject);
+		OpenGearBox();
+		Assert.True(Profile.Currency.Coins >= 500 && Profile.Currency.Coins < 1500);
+	}
+
+	[Fact]
+	public void FreeGearBoxesRefillOnANewDayThreeForVip()
+	{
+		FreeGearBox free = Profile.FreeGearBoxeS;
+		free.NumGearBoxFree = 0;
+		free.FirstGetTime = DateHelper.GetDayID() - 1;
+		ShopRow(Menu.allShop.otherBuy, i => i.Type == ShopItemType.Gearbox);
+		typeof(UpBuy).GetField("lastShownDay", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Menu.allShop.otherBuy, DateHelper.GetDayID() - 1);
+		Profile.vip.EnableVip = true;
+		ShopRow(Menu.allShop.upBuy, i => i.Type == ShopItemType.PowerupLevelup);
+		MainMenuShopItem row = ShopRow(Menu.allShop.otherBuy, i => i.Type == ShopItemType.Gearbox);
+		Profile.vip.EnableVip = false;
+		Assert.Equal(3, free.NumGearBoxFree);
+		Assert.Equal(Language.Get("FREE") + " x 3", row.shopItem.GetFormattedPrice(null, game));
+	}
 }
