@@ -224,4 +224,21 @@ public class SpendTests
 		Assert.Equal(3, free.NumGearBoxFree);
 		Assert.Equal(Language.Get("FREE") + " x 3", row.shopItem.GetFormattedPrice(null, game));
 	}
+
+	[Fact]
+	public void J19_AnAchievementShowsItsNotificationAndIsSaved()
+	{
+		Mission jumps = Profile.Achievements.ActiveMissions.FirstOrDefault(m => m.ID == "102");
+		Assert.True(jumps != null, "achievement 102 not active");
+		for (int i = jumps.Progress; i < jumps.Definition.Goal; i++)
+			game.Director.GameEventManager.FireEvent(GameEventType.Jump);
+		EngineLoop.Run(30);
+		Assert.True(Saved().Achievements.CompletedMissions.ContainsKey("102"));
+		NotificationView notification = game.GameMenu.GetView<NotificationView>();
+		Assert.True(notification.gameObject.activeInHierarchy);
+		EngineLoop.RunUntil(() => notification.messagePivots[0].title.text == NGUILocalization.Get("ACHIEVEMENT_COMPLETE"), 1200);
+		Assert.Equal(NGUILocalization.Get("ACHIEVEMENT_COMPLETE"), notification.messagePivots[0].title.text);
+		Assert.Equal(jumps.Definition.FormattedTitle, notification.messagePivots[0].message.text);
+		EngineLoop.RunSeconds(5f);
+	}
 }
