@@ -51,9 +51,9 @@ public static class StringBuilderExtensions
         }
     }
 
-    // Hack to get direct access to internal _str field!
     static string InternalString(this StringBuilder sb)
     {
+        // This runtime's StringBuilder holds no single internal string to read, so the text is copied.
         return sb.ToString();
     }
 
