@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Game")]
-public class SpendTests
+public class SpendTests : IDisposable
 {
 	readonly GameFixture fixture;
 	readonly Game game;
@@ -39,6 +39,13 @@ public class SpendTests
 		tabs.SelectedTab = index;
 		EngineLoop.Run(10);
 		Assert.True(page.gameObject.activeInHierarchy);
+	}
+
+	public void Dispose()
+	{
+		Menu.allShop.tab.SelectedTab = 0;
+		Profile.FreeGearBoxeS.ResetFreeGearBoxNum(false);
+		EngineLoop.Run(5);
 	}
 
 	UserSettingsManager Profile { get { return game.Director.UserSettings; } }
