@@ -73,24 +73,22 @@ public class SuperSkateDatabase
         Words = easy;
     }
     /// <summary>
-    /// The same seed gives the same order only while the list contents match, since each comparison
-    /// draws from the seeded generator.
+    /// The same seed gives the same order while the list contents match.
     /// </summary>
     public void ShuffleWords(int seed)
     {
         System.Random rnd = new System.Random(seed);
         for (var i = 0; i < Words.Count; i++)
         {
-            // The random comparer is inconsistent, so the result is a scramble rather than a
-            // uniform shuffle.
-            Words[i].Sort((x, y) => {
-                if (rnd.NextDouble() < 0.5) {
-                    return -1;
-                }
-                else {
-                    return 1;
-                }
-            });            
+            // A sort with a random comparer throws on this runtime, so the tier is shuffled in place.
+            List<string> words = Words[i];
+            for (int j = words.Count - 1; j > 0; j--)
+            {
+                int k = rnd.Next(j + 1);
+                string word = words[j];
+                words[j] = words[k];
+                words[k] = word;
+            }
         }
 
         // Resets the cursor; the first GetNextWord returns index 1, because the cursor is
