@@ -35,6 +35,10 @@ public class InRunTests
 			EngineLoop.Run(5);
 		}
 		Profile.TutorialActive = false;
+		foreach (Boost boost in Profile.Boosts.Entities)
+		{
+			boost.IsActivated = false;
+		}
 		Game.CurrentState = Game.State.Playing;
 		Assert.True(EngineLoop.RunUntil(() => Game.InBoostSelectionMode, 600));
 	}
@@ -68,6 +72,69 @@ public class InRunTests
 		Assert.Null(Game.Player.GetActiveBoost<FinalBlast>());
 		EngineLoop.RunSeconds(1f);
 		Assert.True(Game.MovementMultiplier > 2f);
-		output.WriteLine("mm " + Game.MovementMultiplier + " pos " + Game.Player.transform.position);
+	}
+
+	void SkipBoosts()
+	{
+		Tap(Game.GameMenu.GetView<BoostView>(), "GoButton");
+		Assert.True(EngineLoop.RunUntil(() => !Game.InBoostSelectionMode, 100));
+	}
+
+	void SetPowerupLevel(PowerupType type, int level)
+	{
+		while (Profile.Powerups.GetPowerupLevel(type) < level)
+		{
+			Profile.Powerups.UpgradePowerup(type);
+		}
+	}
+
+	bool Has(PowerupType type)
+	{
+		return Game.Player.GetActivePowerupFromType(type) != null;
+	}
+
+	void PushModule(string level)
+	{
+		Game.LevelSpawner.PushLevel(Resources.Load<Level>("Levels/" + level), 1);
+	}
+
+	[Fact]
+	public void PowerupsPickedUpInTheRunStartTheirEffects()
+	{
+		foreach (PowerupType type in Enum.GetValues(typeof(PowerupType)))
+		{
+			SetPowerupLevel(type, 1);
+		}
+		StartRun();
+		SkipBoosts();
+		PushModule("InRunPowerups");
+		Assert.True(EngineLoop.RunUntil(() => Has(PowerupType.Rocket), 1500));
+		Assert.True(Has(PowerupType.Score2x) && Has(PowerupType.Shield) && Has(PowerupType.Cloud));
+		EngineLoop.RunSeconds(1f);
+		Assert.True(Game.Player.IsFlying);
+		Assert.True(Game.Player.transform.position.y > 0.5f);
+	}
+
+	float MagnetSeconds()
+	{
+		PushModule("InRunMagnet");
+		Assert.True(EngineLoop.RunUntil(() => Has(PowerupType.Magnet), 1500));
+		float start = Time.time;
+		Assert.True(EngineLoop.RunUntil(() => !Has(PowerupType.Magnet), 1500));
+		return Time.time - start;
+	}
+
+	[Fact]
+	public void PowerupLengthFollowsItsUpgradeLevel()
+	{
+		SetPowerupLevel(PowerupType.Magnet, 1);
+		StartRun();
+		SkipBoosts();
+		float levelOne = MagnetSeconds();
+		Profile.Powerups.UpgradePowerup(PowerupType.Magnet);
+		Profile.Powerups.UpgradePowerup(PowerupType.Magnet);
+		float levelThree = MagnetSeconds();
+		Assert.InRange(levelOne, 4.5f, 4.7f);
+		Assert.InRange(levelThree, 5.9f, 6.1f);
 	}
 }
