@@ -29,12 +29,13 @@ public class InRunTests
 
 	void StartRun()
 	{
+		Profile.TutorialActive = false;
+		Game.Director.Initialize();
 		if (Game.CurrentState != Game.State.MainMenu)
 		{
 			Game.CurrentState = Game.State.MainMenu;
 			EngineLoop.Run(5);
 		}
-		Profile.TutorialActive = false;
 		foreach (Boost boost in Profile.Boosts.Entities)
 		{
 			boost.IsActivated = false;
@@ -136,5 +137,22 @@ public class InRunTests
 		float levelThree = MagnetSeconds();
 		Assert.InRange(levelOne, 4.5f, 4.7f);
 		Assert.InRange(levelThree, 5.9f, 6.1f);
+	}
+
+	[Fact]
+	public void LettersCompletingTheWordStartSuperSkate()
+	{
+		StartRun();
+		SkipBoosts();
+		GameSessionSuperSkate word = Game.Session.SuperSkate;
+		PushModule("InRunLetters");
+		Assert.True(EngineLoop.RunUntil(() => word.LetterIndex == 2, 1500));
+		Assert.False(word.AllLettersCollected);
+		Assert.False(Game.Player.SuperSkateModeActive);
+		Assert.True(EngineLoop.RunUntil(() => Game.Player.SuperSkateModeActive, 1500));
+		Assert.True(word.AllLettersCollected);
+		Assert.IsType<SuperSkateView>(Game.GameMenu.OverlayViews.ActiveView);
+		Assert.True(EngineLoop.RunUntil(() => !Game.Player.SuperSkateModeActive, 900));
+		Assert.Equal(0, word.LetterIndex);
 	}
 }
