@@ -61,7 +61,8 @@ public class InAppPurchaseManager
 	
 	private IEnumerator RequestProductDataWhenIAPInitialized()
 	{
-		yield return null;
+		yield return RequestProductDataWhenIAPInitializedInternal();
+		productDataRequested = true;
 	}
 	
 	private IEnumerator RequestProductDataWhenIAPInitializedInternal()

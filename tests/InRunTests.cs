@@ -155,4 +155,36 @@ public class InRunTests
 		Assert.True(EngineLoop.RunUntil(() => !Game.Player.SuperSkateModeActive, 900));
 		Assert.Equal(0, word.LetterIndex);
 	}
+
+	[Fact]
+	public void ShieldButtonSpendsAChargeElseOffersAPaidOneThatBillingLeavesUnpaid()
+	{
+		StartRun();
+		SkipBoosts();
+		var records = Profile.purchaseRecords;
+		records.addShopItem(ShopItemType.ShieldOnce, 1 - records.getShopItemCount(ShopItemType.ShieldOnce));
+		InGameView view = Game.GameMenu.GetView<InGameView>();
+		EngineLoop.Run(1);
+		Assert.Equal("x1", view.shieldCount.text);
+		Tap(view, "useShieldButton");
+		Assert.Equal(0, records.getShopItemCount(ShopItemType.ShieldOnce));
+		Assert.True(Has(PowerupType.Shield));
+		Assert.Equal("x0", view.shieldCount.text);
+		EngineLoop.RunSeconds(31f);
+		int alerts = PlatformAlertView.Shown.Count;
+		PlatformAlertView.AnswerOther = true;
+		try
+		{
+			Tap(view, "useShieldButton");
+			Assert.True(EngineLoop.RunUntil(() => !Game.Paused, 30));
+		}
+		finally
+		{
+			PlatformAlertView.AnswerOther = false;
+		}
+		Assert.Equal(alerts + 1, PlatformAlertView.Shown.Count);
+		Assert.Equal(0, records.getShopItemCount(ShopItemType.ShieldOnce));
+		Assert.False(Has(PowerupType.Shield));
+		Assert.False(Game.Paused);
+	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the maker's native alert dialog: records the alert and answers, a frame later, as the device does when the user dismisses it (the cancel button).
+// Stand-in for the maker's native alert dialog: records the alert and answers, a frame later, as the device does when the user dismisses it (the cancel button, or the other button while a test sets AnswerOther).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,6 +13,7 @@ public static class PlatformAlertView
 	}
 
 	public static readonly List<string> Shown = new List<string>();
+	public static bool AnswerOther;
 
 	public static IEnumerator Show(GameDirector director, string title, string message, string cancelButton)
 	{
@@ -26,7 +27,7 @@ public static class PlatformAlertView
 		yield return null;
 		if (callback != null)
 		{
-			callback((int)ButtonSelection.CancelButtonSelected);
+			callback((int)(AnswerOther ? ButtonSelection.OtherButtonSelected : ButtonSelection.CancelButtonSelected));
 		}
 	}
 }
