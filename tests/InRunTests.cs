@@ -31,6 +31,7 @@ public class InRunTests
 	{
 		Profile.TutorialActive = false;
 		Game.Director.Initialize();
+		Game.Director.InitializeAdProviders();
 		if (Game.CurrentState != Game.State.MainMenu)
 		{
 			Game.CurrentState = Game.State.MainMenu;
@@ -186,5 +187,42 @@ public class InRunTests
 		Assert.Equal(0, records.getShopItemCount(ShopItemType.ShieldOnce));
 		Assert.False(Has(PowerupType.Shield));
 		Assert.False(Game.Paused);
+	}
+
+	[Fact]
+	public void TokenPickedUpInARunCountsTowardItsPrize()
+	{
+		TokenManager tokens = Profile.Tokens;
+		int before = tokens.GetTokenLevel("thunder_token");
+		for (int seed = 1; tokens.TokenThisRun == null; seed++)
+		{
+			Assert.True(seed < 20);
+			UnityEngine.Random.seed = seed;
+			StartRun();
+		}
+		SkipBoosts();
+		Assert.True(EngineLoop.RunUntil(() => tokens.ShouldTokenSpawn(Game.Session.SkateDistanceDisplayValue), 6000));
+		PushModule("InRunLetters");
+		Assert.True(EngineLoop.RunUntil(() => tokens.TokenPickedUp != null, 1500));
+		Assert.Equal(before + 1, tokens.GetTokenLevel("thunder_token"));
+		Assert.Null(tokens.TokenThisRun);
+	}
+
+	[Fact]
+	public void TokenCountReachingItsAmountGrantsItsBoardAtTheMenu()
+	{
+		TokenManager tokens = Profile.Tokens;
+		tokens.IncrementToken("thunder_token", Math.Max(0, 4 - tokens.GetTokenLevel("thunder_token")));
+		StartRun();
+		Game.CurrentState = Game.State.MainMenu;
+		EngineLoop.Run(5);
+		Assert.DoesNotContain(Profile.Boards.Entities, b => b.DefinitionID == "9");
+		tokens.IncrementToken("thunder_token", 1);
+		StartRun();
+		Game.CurrentState = Game.State.MainMenu;
+		EngineLoop.Run(5);
+		Assert.Equal("9", Profile.Boards.Current.DefinitionID);
+		bool ok;
+		Assert.Contains(UserSettingsManager.Load(out ok).Boards.Entities, b => b.DefinitionID == "9");
 	}
 }
