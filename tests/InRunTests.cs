@@ -2,18 +2,15 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 [Collection("Game")]
 public class InRunTests
 {
 	readonly GameFixture fixture;
-	readonly ITestOutputHelper output;
 
-	public InRunTests(GameFixture fixture, ITestOutputHelper output)
+	public InRunTests(GameFixture fixture)
 	{
 		this.fixture = fixture;
-		this.output = output;
 	}
 
 	Game Game { get { return fixture.Game; } }
@@ -35,13 +32,14 @@ public class InRunTests
 		if (Game.CurrentState != Game.State.MainMenu)
 		{
 			Game.CurrentState = Game.State.MainMenu;
-			EngineLoop.Run(5);
+			Assert.True(EngineLoop.RunUntil(() => Game.GameMenu.MainViews.ActiveView is MainMenuView, 300));
 		}
+		Game.GameMenu.OverlayViews.ClearViews();
 		foreach (Boost boost in Profile.Boosts.Entities)
 		{
 			boost.IsActivated = false;
 		}
-		Game.CurrentState = Game.State.Playing;
+		Tap(Game.GameMenu.GetView<MainMenuView>(), "PlayButton");
 		Assert.True(EngineLoop.RunUntil(() => Game.InBoostSelectionMode, 600));
 	}
 
@@ -162,7 +160,7 @@ public class InRunTests
 	{
 		StartRun();
 		SkipBoosts();
-		var records = Profile.purchaseRecords;
+		PurchaseRecords records = Profile.purchaseRecords;
 		records.addShopItem(ShopItemType.ShieldOnce, 1 - records.getShopItemCount(ShopItemType.ShieldOnce));
 		InGameView view = Game.GameMenu.GetView<InGameView>();
 		EngineLoop.Run(1);
