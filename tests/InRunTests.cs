@@ -29,7 +29,7 @@ public class InRunTests
 		Profile.TutorialActive = false;
 		Game.Director.Initialize();
 		Game.Director.InitializeAdProviders();
-		if (Game.CurrentState != Game.State.MainMenu)
+		if (!(Game.GameMenu.MainViews.ActiveView is MainMenuView) || Game.CurrentState != Game.State.MainMenu)
 		{
 			Game.CurrentState = Game.State.MainMenu;
 			Assert.True(EngineLoop.RunUntil(() => Game.GameMenu.MainViews.ActiveView is MainMenuView, 300));
