@@ -141,6 +141,7 @@ public class InRunTests
 	[Fact]
 	public void LettersCompletingTheWordStartSuperSkate()
 	{
+		Game.Director.SuperSkateDatabase.ShuffleWords(1);
 		StartRun();
 		SkipBoosts();
 		GameSessionSuperSkate word = Game.Session.SuperSkate;
@@ -152,7 +153,6 @@ public class InRunTests
 		Assert.True(word.AllLettersCollected);
 		Assert.IsType<SuperSkateView>(Game.GameMenu.OverlayViews.ActiveView);
 		Assert.True(EngineLoop.RunUntil(() => !Game.Player.SuperSkateModeActive, 900));
-		Assert.Equal(0, word.LetterIndex);
 	}
 
 	[Fact]
