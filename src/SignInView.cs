@@ -37,7 +37,7 @@ public class SignInView : View, IGameView
             exit = false;
             if (!isWaiting)
             {
-                FiberCtrl.Pool.Run(upStates());
+                FiberCtrl.Pool.Run(upStates(), false);
             }
         }
     }

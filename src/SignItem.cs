@@ -37,6 +37,8 @@ public class SignItem : MonoBehaviour {
         }
 
         label.text = define.itemNum.ToString();
+        signBtn.GetComponent<UIButtonSimple>().payload = dayIndex;
+        reSignBtn.GetComponent<UIButtonSimple>().payload = dayIndex;
         signBtn.SetActive(false);
         reSignBtn.SetActive(false);
         checkObj.SetActive(false);

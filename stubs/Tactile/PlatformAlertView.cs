@@ -1,4 +1,4 @@
-// Stand-in for the maker's native alert dialog: records the alert and answers, a frame later, as the device does when the user dismisses it (the cancel button).
+// Stand-in for the maker's native alert dialog: records the alert and answers, a frame later, as the device does when the user dismisses it (the cancel button; a test's AnswerOther picks the other).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,6 +14,8 @@ public static class PlatformAlertView
 
 	public static readonly List<string> Shown = new List<string>();
 
+	public static bool AnswerOther;
+
 	public static IEnumerator Show(GameDirector director, string title, string message, string cancelButton)
 	{
 		return Show(director, title, message, cancelButton, null, null);
@@ -26,7 +28,7 @@ public static class PlatformAlertView
 		yield return null;
 		if (callback != null)
 		{
-			callback((int)ButtonSelection.CancelButtonSelected);
+			callback((int)(AnswerOther && otherButton != null ? ButtonSelection.OtherButtonSelected : ButtonSelection.CancelButtonSelected));
 		}
 	}
 }
