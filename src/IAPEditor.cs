@@ -6,7 +6,7 @@ using System.Collections.Generic;
 /// The store used where no platform store exists. No payment can be made, so every purchase
 /// answers Cancelled through the purchase callback; only a test may set AnswerPaid.
 /// </summary>
-internal class IAPEditor : IIAP
+public class IAPEditor : IIAP
 {
 	public static bool AnswerPaid;
 
@@ -59,7 +59,7 @@ internal class IAPEditor : IIAP
 		string transactionIdentifier = "editor." + (++transactionCounter);
 		if (purchaseSuccessfulEvent != null)
 		{
-			purchaseSuccessfulEvent(product.Identifier, transactionIdentifier, null);
+			purchaseSuccessfulEvent(product.Identifier, transactionIdentifier, new AmazonReceipt { sku = product.Identifier, type = "CONSUMABLE", token = transactionIdentifier });
 		}
 		callback(null, transactionIdentifier, InAppPurchaseStatus.Succeeded);
 	}
