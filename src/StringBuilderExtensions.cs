@@ -56,7 +56,8 @@ public static class StringBuilderExtensions
     {
         // Reads a private field of the Mono StringBuilder through reflection; another runtime may
         // name it differently, and GetField then returns null.
-        return (string)sb.GetType().GetField("_str", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sb);
+        FieldInfo field = sb.GetType().GetField("_str", BindingFlags.NonPublic | BindingFlags.Instance);
+        return field != null ? (string)field.GetValue(sb) : sb.ToString();
     }
 
     public static void SetFromStringBuilder(this BetterList<char> l, StringBuilder sb)
