@@ -136,7 +136,7 @@ public class DailyTests
 		SignInView view = Game.GameMenu.GetView<SignInView>();
 		today = ((int)GameServer.Now.DayOfWeek + 6) % 7;
 		int day = today;
-		EngineLoop.RunUntil(() => view.signItem[day].checkObj.activeSelf || view.signItem[day].signBtn.activeSelf, 600);
+		EngineLoop.RunUntil(() => view.gameObject.activeInHierarchy && (view.signItem[day].checkObj.activeSelf || view.signItem[day].signBtn.activeSelf), 600);
 		return view;
 	}
 
@@ -150,17 +150,20 @@ public class DailyTests
 		int today;
 		SignInView view = OpenSignIn(out today);
 		SignItem item = view.signItem[today];
-		SignData award = WeekSignData.signAwards[DateTime.Now.DayOfWeek == DayOfWeek.Monday ? 0 : today];
+		SignData award = WeekSignData.signAwards[today];
 		int coins = Currency.Coins;
-		int diamonds = Currency.Diamonds;
+		int boosts = Game.Director.UserSettings.Boosts.GetAmountFromShopItem(award.itemType);
 		Click(item.signBtn);
 		EngineLoop.Run(5);
-		output.WriteLine(award.itemType + " " + award.itemNum);
 		Assert.True(item.checkObj.activeSelf);
 		Assert.False(item.signBtn.activeSelf);
 		if (award.itemType == ShopItemType.BuyCoins)
 		{
 			Assert.Equal(coins + award.itemNum, Currency.Coins);
+		}
+		else
+		{
+			Assert.Equal(boosts + award.itemNum, Game.Director.UserSettings.Boosts.GetAmountFromShopItem(award.itemType));
 		}
 
 		SignItem missed = view.signItem[0];
