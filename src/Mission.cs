@@ -63,6 +63,7 @@ public class Mission
 	
 	public void Started(MissionManager manager)
 	{
+		manager.EventManager.OnEvent -= this.HandleManagerEventManagerOnEvent;
 		manager.EventManager.OnEvent += this.HandleManagerEventManagerOnEvent;
 	}
 	

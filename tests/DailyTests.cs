@@ -184,4 +184,33 @@ public class DailyTests
 		Assert.True(missed.checkObj.activeSelf);
 		GameServer.TimeOffset = TimeSpan.Zero;
 	}
+
+	[Fact]
+	public void DailyEventMissionsAreTrackedAndItsPrizeClaimedOnce()
+	{
+		DailyEventTab tab = ShowDailyEventTab();
+		DailyEventManager daily = Game.Director.UserSettings.DailyEvent;
+		Assert.False(daily.PrizeClaimed);
+		Assert.Equal(new[] { "1", "2", "3" }, daily.Missions.ActiveMissions.Select(m => m.ID));
+		Game.Director.GameEventManager.FireEvent(GameEventType.Jump, 4);
+		Assert.Equal("4/10", daily.Missions.ActiveMissions[0].FormattedProgress);
+		Assert.False(tab.claimButton.activeInHierarchy);
+
+		Game.Director.GameEventManager.FireEvent(GameEventType.Jump, 6);
+		Game.Director.GameEventManager.FireEvent(GameEventType.PickupCoin, 100);
+		Game.Director.GameEventManager.FireEvent(GameEventType.MeterSkated, 500);
+		Assert.True(daily.IsCompleted);
+		tab = ShowDailyEventTab();
+		Assert.True(tab.claimButton.activeInHierarchy);
+		int coins = Currency.Coins;
+		Click(tab.claimButton);
+		GearBoxView box = Game.GameMenu.GetView<GearBoxView>();
+		Click(box, "OpenButton");
+		Assert.Equal(coins + 500, Currency.Coins);
+		Click(box, "OpenButton");
+		EngineLoop.Run(10);
+		Assert.True(daily.PrizeClaimed);
+		Assert.True(tab.claimedPivot.activeInHierarchy);
+		Assert.False(tab.claimButton.activeInHierarchy);
+	}
 }
