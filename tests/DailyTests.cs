@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -212,5 +213,61 @@ public class DailyTests
 		Assert.True(daily.PrizeClaimed);
 		Assert.True(tab.claimedPivot.activeInHierarchy);
 		Assert.False(tab.claimButton.activeInHierarchy);
+	}
+
+	private static Hashtable Table(params object[] pairs)
+	{
+		Hashtable table = new Hashtable();
+		for (int i = 0; i < pairs.Length; i += 2)
+		{
+			table[pairs[i]] = pairs[i + 1];
+		}
+		return table;
+	}
+
+	[Fact]
+	public void ServerActivityAwardCreditsCoinsAndDiamondsOnceProgressReachesIt()
+	{
+		ToMainMenu();
+		string id = "score-" + Guid.NewGuid().ToString("N");
+		ArrayList details = new ArrayList { Table("awardType", 4, "number", 300), Table("awardType", 5, "number", 2), Table("awardType", 1, "number", 7) };
+		StandInServers.Game.AddActivity(Table("activityId", id, "name", id, "content", "Score 1000", "startTime", DateTime.Now.AddDays(-1), "endTime", DateTime.Now.AddDays(1),
+			"settlementType", 1, "startHour", 0, "endHour", 23, "type", GameActivity.ScoreStack,
+			"awards", new ArrayList { Table("awardId", "a1", "condition", 1000, "number", 100, "desc", "1000", "awardDetails", details) }));
+		GameActivityManager activities = Game.Director.gameActivityManager;
+		fixture.Tap("MainMenuView(Clone)/Tabs/ActivityViewTabButton");
+		fixture.Tap("MainMenuView(Clone)/Tabs/DailyEventTabButton");
+		EngineLoop.RunUntil(() => activities.activityInfos.ToList().Any(a => a.aId == id), 600);
+		int index = activities.activityInfos.ToList().FindIndex(a => a.aId == id);
+		ActivityAward award = activities.activityInfos[index].awards[0];
+		activities.addProgress(GameActivity.ScoreStack, 500);
+		EngineLoop.RunUntil(() => activities.activityInfos[index].curProgress == 500, 600);
+		Assert.Equal(2, award.status);
+		activities.addProgress(GameActivity.ScoreStack, 1500);
+		EngineLoop.RunUntil(() => award.status == 3, 600);
+
+		fixture.Tap("MainMenuView(Clone)/Tabs/ActivityViewTabButton");
+		ActivityView view = MainMenu.activity;
+		Click(view.buttonClone.buttonList[index + 1]);
+		Transform item = view.tab.transform.Find("ActivityAwardItem_" + index + "_0");
+		GameObject button = item.GetComponent<ActivityAwardItem>().awardButton;
+		int coins = Currency.Coins;
+		int diamonds = Currency.Diamonds;
+		StandInServers.Game.Unavailable = true;
+		PlatformAlertView.Shown.Clear();
+		Click(button);
+		EngineLoop.RunUntil(() => PlatformAlertView.Shown.Count > 0, 600);
+		StandInServers.Game.Unavailable = false;
+		Assert.Equal(coins, Currency.Coins);
+		Assert.Equal(3, award.status);
+
+		Click(button);
+		EngineLoop.RunUntil(() => award.status == 4, 600);
+		Assert.Equal(coins + 300, Currency.Coins);
+		Assert.Equal(diamonds + 2, Currency.Diamonds);
+		Assert.Equal("已领取", button.GetComponent<ActivityGetButtons>().getButtonTitle.text);
+		Click(button);
+		EngineLoop.Run(30);
+		Assert.Equal(coins + 300, Currency.Coins);
 	}
 }
