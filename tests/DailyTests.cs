@@ -270,4 +270,61 @@ public class DailyTests
 		EngineLoop.Run(30);
 		Assert.Equal(coins + 300, Currency.Coins);
 	}
+
+	private static string Texts(Component view)
+	{
+		return string.Join(" | ", view.GetComponentsInChildren<UILabel>().Where(l => !string.IsNullOrEmpty(l.text)).Select(l => l.text));
+	}
+
+	private View WaitForOverlay<T>() where T : View
+	{
+		EngineLoop.RunUntil(() => Game.GameMenu.OverlayViews.ActiveView is T, 600);
+		View view = Game.GameMenu.OverlayViews.ActiveView;
+		Assert.IsType<T>(view);
+		return view;
+	}
+
+	[Fact]
+	public void DailyLeagueOpensByServerTimeRanksTheScoresSentAndPaysItsAwardOnce()
+	{
+		ToMainMenu();
+		DateTime day = DateTime.Today.AddDays(200 + new System.Random().Next(100));
+		GameServer.TimeOffset = day.AddHours(7) - DateTime.Now;
+		fixture.Tap("MainMenuView(Clone)/PlayButton/LeagueButton");
+		Assert.Contains("联赛未开启", Texts(WaitForOverlay<MessageBoxView>()));
+		ToMainMenu();
+
+		GameServer.TimeOffset = day.AddHours(12) - DateTime.Now;
+		fixture.Tap("MainMenuView(Clone)/PlayButton/LeagueButton");
+		WaitForOverlay<EquipView>();
+		ToMainMenu();
+
+		fixture.Tap("MainMenuView(Clone)/Tabs/LeagueTabButton");
+		EngineLoop.RunUntil(() => League.isLeagueOpen, 600);
+		StandInServers.Game.AddLeagueScore("rival", 3000);
+		League.sendNewScore(2000);
+		EngineLoop.Run(30);
+		League.getRank();
+		EngineLoop.RunUntil(() => League.userRank == "2", 600);
+		Assert.Equal("rival", League.name[0]);
+		Assert.Equal("2000", League.score[1]);
+
+		GameServer.TimeOffset = day.AddHours(23) - DateTime.Now;
+		fixture.Tap("MainMenuView(Clone)/Tabs/DailyEventTabButton");
+		fixture.Tap("MainMenuView(Clone)/Tabs/LeagueTabButton");
+		EngineLoop.RunUntil(() => League.canReceive, 600);
+		int diamonds = Currency.Diamonds;
+		fixture.Tap("MainMenuView(Clone)/League/getButton");
+		Assert.Contains("钥匙3", Texts(WaitForOverlay<MessageBoxView>()));
+		Assert.Equal(diamonds + 3, Currency.Diamonds);
+		ToMainMenu();
+		fixture.Tap("MainMenuView(Clone)/Tabs/DailyEventTabButton");
+		fixture.Tap("MainMenuView(Clone)/Tabs/LeagueTabButton");
+		EngineLoop.Run(60);
+		Assert.False(League.canReceive);
+		fixture.Tap("MainMenuView(Clone)/League/getButton");
+		EngineLoop.Run(60);
+		Assert.Equal(diamonds + 3, Currency.Diamonds);
+		GameServer.TimeOffset = TimeSpan.Zero;
+	}
 }
