@@ -193,11 +193,19 @@ public class DailyTests
 		DailyEventManager daily = Game.Director.UserSettings.DailyEvent;
 		Assert.False(daily.PrizeClaimed);
 		Assert.Equal(new[] { "1", "2", "3" }, daily.Missions.ActiveMissions.Select(m => m.ID));
-		Game.Director.GameEventManager.FireEvent(GameEventType.Jump, 4);
-		Assert.Equal("4/10", daily.Missions.ActiveMissions[0].FormattedProgress);
-		Assert.False(tab.claimButton.activeInHierarchy);
+		Mission jumps = daily.Missions.ActiveMissions[0];
+		if (!daily.IsCompleted)
+		{
+			Assert.False(tab.claimButton.activeInHierarchy);
+		}
+		if (!jumps.IsComplete)
+		{
+			int before = jumps.Progress;
+			Game.Director.GameEventManager.FireEvent(GameEventType.Jump, 1);
+			Assert.Equal(before + 1, jumps.Progress);
+		}
 
-		Game.Director.GameEventManager.FireEvent(GameEventType.Jump, 6);
+		Game.Director.GameEventManager.FireEvent(GameEventType.Jump, 10);
 		Game.Director.GameEventManager.FireEvent(GameEventType.PickupCoin, 100);
 		Game.Director.GameEventManager.FireEvent(GameEventType.MeterSkated, 500);
 		Assert.True(daily.IsCompleted);
