@@ -5,18 +5,15 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 [Collection("Game")]
 public class DailyTests
 {
 	private readonly GameFixture fixture;
-	private readonly ITestOutputHelper output;
 
-	public DailyTests(GameFixture fixture, ITestOutputHelper output)
+	public DailyTests(GameFixture fixture)
 	{
 		this.fixture = fixture;
-		this.output = output;
 		GameServer.TimeOffset = TimeSpan.Zero;
 	}
 
@@ -59,9 +56,7 @@ public class DailyTests
 
 	private static void Click(Component parent, string path)
 	{
-		Transform t = parent.transform.Find(path);
-		Assert.True(t != null, "no " + path);
-		Click(t.gameObject);
+		Click(parent.transform.Find(path).gameObject);
 	}
 
 	private void LogIn()
@@ -127,7 +122,7 @@ public class DailyTests
 		ToMainMenu();
 		fixture.Tap("MainMenuView(Clone)/Tabs/DailyEventTabButton");
 		EngineLoop.Run(5);
-		return MainMenu.tabs.GetTab<Instantiator2>() == null ? null : MainMenu.tabs.tabs[6].tab.GetComponent<Instantiator2>().GetInstanceAs<DailyEventTab>();
+		return MainMenu.tabs.tabs[6].tab.GetComponent<Instantiator2>().GetInstanceAs<DailyEventTab>();
 	}
 
 	private SignInView OpenSignIn(out int today)
