@@ -62,6 +62,9 @@ public class MainMenuView : View, IGameView
 
 		league.Initialize(game);
 		league.EquipButtonClicked += HandleScooterEquipButtonClicked;
+		MainMenuTournament tournament = tabs.GetTab<MainMenuTournament>();
+		tournament.Initialize(game);
+		tournament.EquipButtonClicked += HandleSkateboardEquipButtonClicked;
 		playButton.Initialize(game);
 		playButton.PlayClicked += PlayClicked;
 		playButton.ScooterMustBeEquipped += HandleScooterEquipButtonClicked;
