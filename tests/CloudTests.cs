@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -50,17 +51,28 @@ public class CloudTests
 		if (!Game.Director.CloudClient.HasValidUser)
 		{
 			fixture.Tap("MainMenuView(Clone)/FacebookLoginButton");
-			EngineLoop.RunUntil(() => Game.Director.CloudClient.HasValidUser, 600);
+			EngineLoop.RunUntil(() => Game.Director.CloudClient.HasValidUser, 20000);
 		}
 		CloudServer.TimeOffset = TimeSpan.FromDays(7 * new System.Random().Next(10, 10000));
-		Sync();
+		int week = (int)((DateTime.UtcNow + CloudServer.TimeOffset - DateTime.UnixEpoch).Ticks / CloudServer.PeriodLength.Ticks);
+		Sync(() => Game.Director.TournamentManager.ActiveTournament.TournamentId == week
+			&& (!Game.Director.LeagueManager.ActiveLeague.IsValid || Game.Director.LeagueManager.ActiveLeague.PeriodId == week));
 		ToMainMenu();
 	}
 
-	private void Sync()
+	private void Sync(Func<bool> done = null)
 	{
 		Game.Director.SyncCloud(true);
-		EngineLoop.Run(60);
+		if (done != null)
+		{
+			Assert.True(EngineLoop.RunUntil(done, 20000), "cloud sync did not finish");
+		}
+		EngineLoop.Run(30);
+	}
+
+	private static void RunToEnd(IEnumerator routine)
+	{
+		Assert.True(EngineLoop.RunUntil(() => !routine.MoveNext(), 20000));
 	}
 
 	private string Rival(string name)
@@ -84,7 +96,7 @@ public class CloudTests
 
 	private TournamentEndedView WaitForEndedView()
 	{
-		EngineLoop.RunUntil(() => Game.GameMenu.OverlayViews.ActiveView is TournamentEndedView, 300);
+		EngineLoop.RunUntil(() => Game.GameMenu.OverlayViews.ActiveView is TournamentEndedView, 20000);
 		return Assert.IsType<TournamentEndedView>(Game.GameMenu.OverlayViews.ActiveView);
 	}
 
@@ -103,13 +115,14 @@ public class CloudTests
 		string rival = Rival("Rival Rider");
 		StandInServers.Cloud.AddTournamentScore(rival, 5000);
 		Game.Director.TournamentManager.SubmitScore(3000);
-		Sync();
+		Assert.True(EngineLoop.RunUntil(() => Game.Director.TournamentManager.LocalScore.SubmittedToCloud, 20000));
+		Sync(() => Game.Director.TournamentManager.ActiveTournament.Scores.Count == 2 && Game.Director.CloudClient.GetUserForCloudId(rival) != null);
 		ShowTab("TournamentFriendsTabButton");
 		Assert.Equal(new[] { "1 Rival 5,000", "2 Local 3,000" }, Rows(TournamentTab));
 
 		Game.Director.UserSettings.TournamentParticipationRewards.MarkRun();
 		CloudServer.TimeOffset += CloudServer.PeriodLength;
-		Sync();
+		Sync(() => Game.GameMenu.OverlayViews.ActiveView is TournamentEndedView);
 		TournamentEndedView ended = WaitForEndedView();
 		Assert.Equal("2", ended.placementLabel.text);
 		Assert.True(ended.tournamentPivot.activeSelf);
@@ -133,12 +146,13 @@ public class CloudTests
 		string rival = Rival("League Rival");
 		StandInServers.Cloud.AddLeagueScore(rival, 2000);
 		Game.Director.LeagueManager.SubmitScore(800);
-		Sync();
+		Assert.True(EngineLoop.RunUntil(() => Game.Director.LeagueManager.LocalScore.SubmittedToCloud, 20000));
+		Sync(() => Game.Director.LeagueManager.ActiveLeague.Scores.Count == 2);
 		Assert.Equal(new[] { 2000, 800 }, Game.Director.LeagueManager.ActiveLeague.Scores.Select(s => s.Score));
 		Assert.Equal(LeagueManager.LeagueType.Junior, Game.Director.LeagueManager.ActiveLeague.LeagueType);
 
 		CloudServer.TimeOffset += CloudServer.PeriodLength;
-		Sync();
+		Sync(() => Game.GameMenu.OverlayViews.ActiveView is TournamentEndedView);
 		TournamentEndedView ended = WaitForEndedView();
 		Assert.Equal("2", ended.placementLabel.text);
 		Assert.True(ended.leaguePivot.activeSelf);
@@ -184,18 +198,20 @@ public class CloudTests
 		TournamentManager tournament = Game.Director.TournamentManager;
 		StandInServers.Cloud.Unavailable = true;
 		tournament.SubmitScore(4200);
-		Sync();
+		RunToEnd(tournament.SubmitLocalScoreCr());
+		RunToEnd(tournament.UpdateActiveTournamentCr());
+		EngineLoop.Run(10);
 		StandInServers.Cloud.Unavailable = false;
 		Assert.False(tournament.LocalScore.SubmittedToCloud);
 		Assert.Equal(4200, tournament.GetActiveTournamentScore().Score);
 		ShowTab("TournamentFriendsTabButton");
 		Assert.Contains("1 Local 4,200", Rows(TournamentTab));
 
-		Sync();
+		Sync(() => tournament.LocalScore.SubmittedToCloud);
 		Assert.True(tournament.LocalScore.SubmittedToCloud);
 		string rival = Rival("Late Rival");
 		StandInServers.Cloud.AddTournamentScore(rival, 4100);
-		Sync();
+		Sync(() => tournament.ActiveTournament.Scores.Count == 2 && Game.Director.CloudClient.GetUserForCloudId(rival) != null);
 		ShowTab("TournamentFriendsTabButton");
 		Assert.Equal(new[] { "1 Local 4,200", "2 Late 4,100" }, Rows(TournamentTab));
 	}
