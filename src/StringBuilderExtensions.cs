@@ -54,9 +54,8 @@ public static class StringBuilderExtensions
     // Hack to get direct access to internal _str field!
     static string InternalString(this StringBuilder sb)
     {
-        // Reads a private field of the Mono StringBuilder through reflection; another runtime may
-        // name it differently, and GetField then returns null.
-        return (string)sb.GetType().GetField("_str", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sb);
+        // The Mono StringBuilder kept its text in a private _str field; this runtime has none.
+        return sb.ToString();
     }
 
     public static void SetFromStringBuilder(this BetterList<char> l, StringBuilder sb)
