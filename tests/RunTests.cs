@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class RunTests
+{
+	readonly GameFixture fixture;
+
+	public RunTests(GameFixture fixture)
+	{
+		this.fixture = fixture;
+	}
+
+	Game Game
+	{
+		get { return fixture.Game; }
+	}
+
+	UserSettingsManager Profile
+	{
+		get { return Game.Director.UserSettings; }
+	}
+
+	T Overlay<T>() where T : View
+	{
+		return Game.GameMenu.OverlayViews.ActiveView as T;
+	}
+
+	static void Tap(GameObject button, int frames = 2)
+	{
+		button.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		EngineLoop.Run(frames);
+	}
+
+	static void Tap(View view, string button, int frames = 2)
+	{
+		Tap(view.transform.Find(button).gameObject, frames);
+	}
+
+	void AtMainMenu()
+	{
+		Profile.TutorialActive = false;
+		Game.Director.InitializeAdProviders();
+		if (!(Game.GameMenu.MainViews.ActiveView is MainMenuView) || Game.CurrentState != Game.State.MainMenu)
+		{
+			Game.Director.Initialize();
+			Game.CurrentState = Game.State.MainMenu;
+			Assert.True(EngineLoop.RunUntil(() => Game.GameMenu.MainViews.ActiveView is MainMenuView, 300));
+		}
+		Game.GameMenu.OverlayViews.ClearViews();
+		EngineLoop.Run(2);
+	}
+
+	/// <summary>Play from the main menu, through the chopper reveal and the boost selection, until the player skates.</summary>
+	void StartRun()
+	{
+		AtMainMenu();
+		Tap(Game.GameMenu.GetView<MainMenuView>().playButton.gameObject);
+		Assert.Equal(Game.State.Playing, Game.CurrentState);
+		Assert.True(EngineLoop.RunUntil(() => Game.GameMenu.MainViews.ActiveView is InGameView && !Game.InBoostSelectionMode && Game.Session.SkateDistance > 8f, 900));
+	}
+
+	/// <summary>Runs the player into death as the game's hit does, and waits for the continue offer.</summary>
+	ContinueView Die()
+	{
+		Assert.True(EngineLoop.RunUntil(() => !Game.Player.SuperSkateModeActive && !Game.Player.IsDead && Game.Player.controller.isGrounded, 1500));
+		Game.Player.Hit(GameSession.GameDeathType.Stumble);
+		Assert.True(EngineLoop.RunUntil(() => Overlay<ContinueView>() != null, 200));
+		return Overlay<ContinueView>();
+	}
+
+	void RunAndJump(float seconds)
+	{
+		for (float t = 0; t < seconds; t += 0.5f)
+		{
+			if (Game.Player.controller.isGrounded)
+				Input.PressKey(KeyCode.Space);
+			EngineLoop.RunSeconds(0.5f);
+		}
+	}
+
+	[Fact]
+	public void PlaySkatesTheModulesJumpsGrindsAndCollectsCoinsOnTheInGameLabels()
+	{
+		var events = new HashSet<GameEventType>();
+		Game.Director.GameEventManager.OnEvent += (m, e, a, abs) => events.Add(e);
+		StartRun();
+		Assert.True(Game.Player.controller.isGrounded);
+		float startX = Game.Player.transform.position.x;
+
+		Input.PressKey(KeyCode.Space);
+		EngineLoop.Run(6);
+		Assert.True(Game.Player.transform.position.y > 0.3f);
+		Input.PressKey(KeyCode.Space);
+		EngineLoop.Run(2);
+		Assert.Contains(GameEventType.DoubleJump, events);
+		EngineLoop.RunUntil(() => Game.Player.controller.isGrounded, 200);
+		RunAndJump(15f);
+
+		Assert.Equal(Game.State.Playing, Game.CurrentState);
+		Assert.False(Game.Player.IsDead);
+		Assert.True(Game.Player.transform.position.x > startX + 40f);
+		Assert.True(Game.Session.Coins > 0);
+		Assert.True(Game.Session.GrindScore > 0);
+		InGameView view = Game.GameMenu.GetView<InGameView>();
+		EngineLoop.Run(20);
+		Assert.Equal(Language.FormatNumber(Game.Session.ScoreDisplayValue), view.scoreLabel.text);
+		Assert.Equal(Language.FormatNumber(Game.Session.SkateDistanceDisplayValue), view.distanceLabel.text);
+		Assert.True(Game.Session.ScoreDisplayValue >= Game.Session.Coins);
+		foreach (GameEventType e in new[] { GameEventType.GameStarted, GameEventType.Jump, GameEventType.MeterSkated, GameEventType.PickupCoin, GameEventType.GrindMeters, GameEventType.Grind, GameEventType.GetScore })
+			Assert.Contains(e, events);
+	}
+}
