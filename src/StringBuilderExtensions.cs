@@ -51,10 +51,9 @@ public static class StringBuilderExtensions
         }
     }
 
-    // Hack to get direct access to internal _str field!
     static string InternalString(this StringBuilder sb)
     {
-        // The Mono StringBuilder kept its text in a private _str field; this runtime has none.
+        // This runtime's StringBuilder holds no single internal string to read, so the text is copied.
         return sb.ToString();
     }
 
