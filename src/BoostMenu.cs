@@ -25,6 +25,8 @@ public class BoostMenu : MonoBehaviour
 	public void Initialize(GameMenu gameMenu)
 	{
 		this.gameMenu = gameMenu;
+		currencyBar.DisableAutomaticInstanceCreation = true;
+		currencyBar.GetInstanceAs<CurrencyBar>().Initialize(gameMenu.Game, gameMenu.Game.Director.UserSettings.Currency, gameMenu.OverlayViews, false);
 
 		if (buttons == null)
 		{

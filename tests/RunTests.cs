@@ -112,4 +112,60 @@ public class RunTests
 		foreach (GameEventType e in new[] { GameEventType.GameStarted, GameEventType.Jump, GameEventType.MeterSkated, GameEventType.PickupCoin, GameEventType.GrindMeters, GameEventType.Grind, GameEventType.GetScore })
 			Assert.Contains(e, events);
 	}
+
+	[Fact]
+	public void PauseButtonAndApplicationPauseStopTheRunUntilBackToGameCountsDown()
+	{
+		StartRun();
+		InGameView inGame = Game.GameMenu.GetView<InGameView>();
+		Tap(inGame, "PauseButton");
+		PauseMenuView pause = Overlay<PauseMenuView>();
+		Assert.NotNull(pause);
+		Assert.True(Game.Paused);
+		float x = Game.Player.transform.position.x;
+		EngineLoop.Run(30);
+		Assert.Equal(x, Game.Player.transform.position.x);
+
+		Tap(pause, "CloseButton");
+		Assert.NotNull(Overlay<BackToGameView>());
+		Assert.True(Game.Paused);
+		Assert.True(EngineLoop.RunUntil(() => !Game.Paused, 200));
+		EngineLoop.Run(10);
+		Assert.True(Game.Player.transform.position.x > x);
+
+		EngineLoop.SendApplicationPause(true);
+		EngineLoop.Run(2);
+		Assert.NotNull(Overlay<PauseMenuView>());
+		Assert.True(Game.Paused);
+		Tap(Overlay<PauseMenuView>(), "CloseButton");
+		Assert.True(EngineLoop.RunUntil(() => !Game.Paused, 200));
+		Assert.Equal(Game.State.Playing, Game.CurrentState);
+	}
+
+	[Fact]
+	public void ContinuingSpendsDoublingDiamondsAndRevivesUntilTheDiamondsRunOut()
+	{
+		StartRun();
+		Profile.Currency.Diamonds = 3;
+		ContinueView offer = Die();
+		Assert.Equal("1", offer.priceLabel.text);
+		Tap(offer, "ContinueButton", 10);
+		Assert.Equal(2, Profile.Currency.Diamonds);
+		Assert.Equal(Game.State.Playing, Game.CurrentState);
+		Assert.False(Game.Player.IsDead);
+		Assert.Equal(1, Game.Session.ContinuesUsed);
+
+		offer = Die();
+		Assert.Equal("2", offer.priceLabel.text);
+		Tap(offer, "ContinueButton", 10);
+		Assert.Equal(0, Profile.Currency.Diamonds);
+		Assert.False(Game.Player.IsDead);
+
+		offer = Die();
+		Assert.Equal("4", offer.priceLabel.text);
+		Tap(offer, "ContinueButton", 10);
+		Assert.Equal(0, Profile.Currency.Diamonds);
+		Assert.True(EngineLoop.RunUntil(() => Game.CurrentState == Game.State.GameOver, 300));
+		Assert.Equal(2, Game.Session.ContinuesUsed);
+	}
 }
