@@ -168,4 +168,67 @@ public class RunTests
 		Assert.True(EngineLoop.RunUntil(() => Game.CurrentState == Game.State.GameOver, 300));
 		Assert.Equal(2, Game.Session.ContinuesUsed);
 	}
+
+	[Fact]
+	public void GameOverTalliesTheBonusesCreditsCoinsSavesTheHighScoreAndStatsThenNextGoesToTheMenu()
+	{
+		StartRun();
+		int missionProgress = MissionProgress();
+		RunAndJump(8f);
+		Profile.Currency.Diamonds = 0;
+		Profile.vip.EnableVip = false;
+		int coins = Profile.Currency.Coins;
+		int runs = Profile.Stats.TotalRuns;
+		TactilePlayerPrefs.SetInt("HiScore", 0);
+		Die();
+		Assert.True(EngineLoop.RunUntil(() => Game.CurrentState == Game.State.GameOver, 600));
+		GameOverView view = Game.GameMenu.GetView<GameOverView>();
+		Assert.True(EngineLoop.RunUntil(() => view.nextButton.activeSelf, 900));
+
+		GameSession session = Game.Session;
+		Assert.True(session.Coins > 0);
+		int rank = Profile.Characters.Current.GetRank(Game.Director.rankDatabase).rank + 1;
+		BoardDefinition board = Profile.Boards.Current.Definition;
+		Assert.Equal(BoardDatabase.BoardModifierType.Score, board.boardType.ModifierType);
+		float boardBonus = Profile.Boards.GetModifierValueOfType(Game, board);
+		int expected = Mathf.CeilToInt(session.Score + session.Score * rank * GameOverView.ScoreMultiplierPerRank + session.Score * boardBonus * 0.01f);
+		Assert.Equal(expected, session.FinalScoreAfterGameOverView);
+		Assert.Equal(Language.FormatNumber(expected), view.scoreLabel.text);
+		Assert.Equal(coins + session.Coins, Profile.Currency.Coins);
+		Assert.Equal(expected, TactilePlayerPrefs.GetInt("HiScore", 0));
+		Assert.Equal(runs + 1, Profile.Stats.TotalRuns);
+		Assert.True(MissionProgress() > missionProgress);
+
+		Tap(view.nextButton);
+		Assert.True(EngineLoop.RunUntil(() => Game.CurrentState == Game.State.MainMenu && Game.GameMenu.MainViews.ActiveView is MainMenuView, 300));
+	}
+
+	[Fact]
+	public void VipAddsThirtyPercentOfTheBaseScoreAndCoinsAtGameOver()
+	{
+		StartRun();
+		RunAndJump(8f);
+		Profile.Currency.Diamonds = 0;
+		Profile.vip.EnableVip = true;
+		int coins = Profile.Currency.Coins;
+		Die();
+		GameOverView view = Game.GameMenu.GetView<GameOverView>();
+		Assert.True(EngineLoop.RunUntil(() => Game.CurrentState == Game.State.GameOver && view.nextButton.activeSelf, 1500));
+		Profile.vip.EnableVip = false;
+		GameSession session = Game.Session;
+		int rank = Profile.Characters.Current.GetRank(Game.Director.rankDatabase).rank + 1;
+		float boardBonus = Profile.Boards.GetModifierValueOfType(Game, Profile.Boards.Current.Definition);
+		Assert.Equal(Mathf.CeilToInt(session.Score * (1f + rank * GameOverView.ScoreMultiplierPerRank + boardBonus * 0.01f + 0.3f)), session.FinalScoreAfterGameOverView);
+		Assert.Equal(coins + session.Coins + Mathf.CeilToInt(session.Coins * 0.3f), Profile.Currency.Coins);
+		Tap(view.nextButton);
+		Assert.True(EngineLoop.RunUntil(() => Game.CurrentState == Game.State.MainMenu, 300));
+	}
+
+	int MissionProgress()
+	{
+		int sum = 0;
+		foreach (Mission m in Profile.Characters.Current.Missions.ActiveMissions)
+			sum += m.Progress;
+		return sum;
+	}
 }
