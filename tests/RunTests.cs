@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -220,6 +221,50 @@ public class RunTests
 		float boardBonus = Profile.Boards.GetModifierValueOfType(Game, Profile.Boards.Current.Definition);
 		Assert.Equal(Mathf.CeilToInt(session.Score * (1f + rank * GameOverView.ScoreMultiplierPerRank + boardBonus * 0.01f + 0.3f)), session.FinalScoreAfterGameOverView);
 		Assert.Equal(coins + session.Coins + Mathf.CeilToInt(session.Coins * 0.3f), Profile.Currency.Coins);
+		Tap(view.nextButton);
+		Assert.True(EngineLoop.RunUntil(() => Game.CurrentState == Game.State.MainMenu, 300));
+	}
+
+	[Fact]
+	public void BeatingAFriendShowsBeatFriendsViewAndBeatingOwnBestShowsNewHighScoreView()
+	{
+		string friend = StandInServers.Cloud.AddUser("fb-run-friend", "Run Friend", FacebookClient.LocalUser.Id);
+		string me = StandInServers.Cloud.AddUser(FacebookClient.LocalUser.Id, FacebookClient.LocalUser.Name);
+		StandInServers.Cloud.AddTournamentScore(me, 2);
+		StandInServers.Cloud.AddTournamentScore(friend, 3);
+		AtMainMenu();
+		Fibers.Fiber login = new Fibers.Fiber(FacebookUtils.EnsureLoggedInAndUserRegistered(Game, Game.Director.FacebookClient, Game.Director.CloudClient), Fibers.FiberBucket.Manual);
+		Assert.True(EngineLoop.RunUntil(() => !login.Step() || FacebookUtils.IsLoggedInAndUserRegistered(Game.Director.FacebookClient, Game.Director.CloudClient), 600));
+		login.Terminate();
+		Game.Director.SyncCloud(true);
+		Assert.True(EngineLoop.RunUntil(() => Game.Director.TournamentManager.GetActiveTournamentScore(friend) != null, 600));
+
+		BeatFriendsView beat = PlayToGameOverAndWaitFor<BeatFriendsView>(6f);
+		Assert.Equal(new[] { "Local", "2", "Run", "3" }, beat.GetComponentsInChildren<UILabel>(true).Where(l => l.name == "nameLabel" || l.name == "scoreLabel").Select(l => l.text));
+		Tap(beat, "CloseButton", 30);
+		FinishGameOver();
+
+		int best = Game.Director.TournamentManager.GetActiveTournamentScore().Score;
+		NewHighScoreView high = PlayToGameOverAndWaitFor<NewHighScoreView>(20f);
+		Assert.True(Game.Session.FinalScoreAfterGameOverView > best);
+		Tap(high, "CloseButton", 30);
+		FinishGameOver();
+	}
+
+	T PlayToGameOverAndWaitFor<T>(float seconds) where T : View
+	{
+		StartRun();
+		RunAndJump(seconds);
+		Profile.Currency.Diamonds = 0;
+		Die();
+		Assert.True(EngineLoop.RunUntil(() => Overlay<T>() != null, 1500));
+		return Overlay<T>();
+	}
+
+	void FinishGameOver()
+	{
+		GameOverView view = Game.GameMenu.GetView<GameOverView>();
+		Assert.True(EngineLoop.RunUntil(() => view.nextButton.activeSelf, 900));
 		Tap(view.nextButton);
 		Assert.True(EngineLoop.RunUntil(() => Game.CurrentState == Game.State.MainMenu, 300));
 	}
