@@ -58,6 +58,12 @@ public class RunTests
 	void StartRun()
 	{
 		AtMainMenu();
+		Profile.Characters.Current = Profile.Characters.Entities.First(c => c.DefinitionID == "0");
+		Game.GetGameState<GameStateMainMenu>(Game.State.MainMenu).FocusCharacter(Profile.Characters.Current);
+		Profile.Boards.Current = Profile.Boards.Entities.First(b => b.DefinitionID == "0");
+		foreach (Boost boost in Profile.Boosts.Entities)
+			boost.IsActivated = false;
+		EngineLoop.Run(2);
 		Tap(Game.GameMenu.GetView<MainMenuView>().playButton.gameObject);
 		Assert.Equal(Game.State.Playing, Game.CurrentState);
 		Assert.True(EngineLoop.RunUntil(() => Game.GameMenu.MainViews.ActiveView is InGameView && !Game.InBoostSelectionMode && Game.Session.SkateDistance > 8f, 900));
@@ -231,30 +237,35 @@ public class RunTests
 		string friend = StandInServers.Cloud.AddUser("fb-run-friend", "Run Friend", FacebookClient.LocalUser.Id);
 		string me = StandInServers.Cloud.AddUser(FacebookClient.LocalUser.Id, FacebookClient.LocalUser.Name);
 		StandInServers.Cloud.AddTournamentScore(me, 2);
-		StandInServers.Cloud.AddTournamentScore(friend, 3);
 		AtMainMenu();
 		Fibers.Fiber login = new Fibers.Fiber(FacebookUtils.EnsureLoggedInAndUserRegistered(Game, Game.Director.FacebookClient, Game.Director.CloudClient), Fibers.FiberBucket.Manual);
 		Assert.True(EngineLoop.RunUntil(() => !login.Step() || FacebookUtils.IsLoggedInAndUserRegistered(Game.Director.FacebookClient, Game.Director.CloudClient), 600));
 		login.Terminate();
 		Game.Director.SyncCloud(true);
+		Assert.True(EngineLoop.RunUntil(() => Game.Director.TournamentManager.GetActiveTournamentScore() != null, 600));
+		int mine = Game.Director.TournamentManager.GetActiveTournamentScore().Score;
+		StandInServers.Cloud.AddTournamentScore(friend, mine + 1);
+		Game.Director.SyncCloud(true);
 		Assert.True(EngineLoop.RunUntil(() => Game.Director.TournamentManager.GetActiveTournamentScore(friend) != null, 600));
 
-		BeatFriendsView beat = PlayToGameOverAndWaitFor<BeatFriendsView>(6f);
-		Assert.Equal(new[] { "Local", "2", "Run", "3" }, beat.GetComponentsInChildren<UILabel>(true).Where(l => l.name == "nameLabel" || l.name == "scoreLabel").Select(l => l.text));
+		BeatFriendsView beat = PlayToGameOverAndWaitFor<BeatFriendsView>(mine + 1);
+		string[] expected = { "Local", mine.ToString(), "Run", (mine + 1).ToString() };
+		Assert.Equal(expected, beat.GetComponentsInChildren<UILabel>(true).Where(l => l.name == "nameLabel" || l.name == "scoreLabel").Select(l => l.text));
 		Tap(beat, "CloseButton", 30);
 		FinishGameOver();
 
 		int best = Game.Director.TournamentManager.GetActiveTournamentScore().Score;
-		NewHighScoreView high = PlayToGameOverAndWaitFor<NewHighScoreView>(20f);
+		NewHighScoreView high = PlayToGameOverAndWaitFor<NewHighScoreView>(best);
 		Assert.True(Game.Session.FinalScoreAfterGameOverView > best);
 		Tap(high, "CloseButton", 30);
 		FinishGameOver();
 	}
 
-	T PlayToGameOverAndWaitFor<T>(float seconds) where T : View
+	T PlayToGameOverAndWaitFor<T>(int scoreToBeat) where T : View
 	{
 		StartRun();
-		RunAndJump(seconds);
+		for (int i = 0; i < 120 && Game.Session.Score <= scoreToBeat; i++)
+			RunAndJump(1f);
 		Profile.Currency.Diamonds = 0;
 		Die();
 		Assert.True(EngineLoop.RunUntil(() => Overlay<T>() != null, 1500));
