@@ -238,6 +238,7 @@ public class RunTests
 		string me = StandInServers.Cloud.AddUser(FacebookClient.LocalUser.Id, FacebookClient.LocalUser.Name);
 		StandInServers.Cloud.AddTournamentScore(me, 2);
 		AtMainMenu();
+		LoginPrizeView.PersistedLoginPriceReceived = true;
 		Fibers.Fiber login = new Fibers.Fiber(FacebookUtils.EnsureLoggedInAndUserRegistered(Game, Game.Director.FacebookClient, Game.Director.CloudClient), Fibers.FiberBucket.Manual);
 		Assert.True(EngineLoop.RunUntil(() => !login.Step() || FacebookUtils.IsLoggedInAndUserRegistered(Game.Director.FacebookClient, Game.Director.CloudClient), 600));
 		login.Terminate();
@@ -259,6 +260,16 @@ public class RunTests
 		Assert.True(Game.Session.FinalScoreAfterGameOverView > best);
 		Tap(high, "CloseButton", 30);
 		FinishGameOver();
+		LogOut();
+	}
+
+	/// <summary>The stand-in has no logout: drop the session, the cloud user and the board a login grants, so later tests see a player who never logged in.</summary>
+	void LogOut()
+	{
+		typeof(FacebookClient).GetField("permissions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Game.Director.FacebookClient, null);
+		PlayerPrefs.DeleteKey((string)typeof(FacebookClient).GetField("PREFS_PERMISSIONS", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null));
+		Game.Director.CloudClient.ClearCachedAndPersistedUserData();
+		Profile.Boards.Entities.Remove(Profile.Boards.GetEntityFromDefinition(Game.Director.boardDatabase.GetBoardFromName("Social Blast")));
 	}
 
 	T PlayToGameOverAndWaitFor<T>(int scoreToBeat) where T : View
