@@ -4,7 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// Opens a box and grants what it holds. A gear box holds one prize and a super box three: a token
-/// when the token manager has one due for a box, otherwise a boost or coins. A custom box holds
+/// when the token manager has one due for a box, otherwise a boost or coins; a super box may also
+/// hold a board. A custom box holds
 /// CustomBoxList and/or CustomTokenAmount of CustomTokenToGive. The first click opens the box, the
 /// next closes the view.
 /// </summary>
@@ -142,6 +143,21 @@ public class GearBoxView : View, IGameView
 			{
 				game.Director.UserSettings.Boards.Create(boardToGive);
 				content.AppendLine(boardToGive.NameCN);
+			}
+			else if (IsSuper)
+			{
+				// A super box holds a board by a chance that grows with every super box without one.
+				UserSettingsManager settings = game.Director.UserSettings;
+				Board board = Random.value < settings.ChanceForBoardInSuperBox ? settings.Boards.GiveRandomBoard(game.Director.boardDatabase) : null;
+				if (board != null)
+				{
+					content.AppendLine(board.Definition.NameCN);
+					settings.ChanceForBoardInSuperBox = game.Settings.baseChanceForBoardInSuperBox;
+				}
+				else
+				{
+					settings.ChanceForBoardInSuperBox += game.Settings.incrementChanceForBoardInSuperBox;
+				}
 			}
 		}
 
