@@ -5,9 +5,8 @@ using UnityEngine;
 /// <summary>
 /// Opens a box and grants what it holds. A gear box holds one prize and a super box three: a token
 /// when the token manager has one due for a box, otherwise a boost or coins; a super box may also
-/// hold a board. A custom box holds
-/// CustomBoxList and/or CustomTokenAmount of CustomTokenToGive. The first click opens the box, the
-/// next closes the view.
+/// hold a board. A custom box holds CustomBoxList and/or CustomTokenAmount of CustomTokenToGive.
+/// The first click opens the box, the next closes the view.
 /// </summary>
 public class GearBoxView : View, IGameView
 {
