@@ -67,7 +67,10 @@ public class TutorialTests
 		Assert.Equal(Language.Get("TAP_TO_HIGH_JUMP"), Banner.taskText.text);
 		JumpAt("TutorialDoubleJump", 22.7f, 2);
 		Assert.Equal(2, Banner.taskBar.Progress);
-		for (int i = 0; i < 40; i++)
+		int n = 0;
+		EngineLoop.RunUntil(() => { if (++n % 60 == 0) Log("W" + n + " prog=" + Banner.taskBar.Progress); return !Profile.TutorialActive; }, 6000);
+		Log("done");
+		for (int i = 0; i < 60; i++)
 		{
 			EngineLoop.RunSeconds(0.5f);
 			Log("T" + i);
