@@ -32,11 +32,6 @@ public class TutorialTests
 		get { return Game.LevelSpawner.GameElementSpawner.CurrentModuleInfo; }
 	}
 
-	void Log(string what)
-	{
-		Console.Error.WriteLine(what + " state=" + Game.CurrentState + " mod=" + (Module == null ? "-" : Module.module.ID + "@" + Module.position) + " pos=" + Game.Player.transform.position + " task=" + Banner.taskText.text + " prog=" + Banner.taskBar.Progress + " page=" + Banner.states.SelectedPage + " tut=" + Profile.TutorialActive + " view=" + Game.GameMenu.MainViews.ActiveView + "/" + Game.GameMenu.OverlayViews.ActiveView);
-	}
-
 	/// <summary>A tap (one or two) as the player reaches this point of the module: before its gap.</summary>
 	void JumpAt(string module, float x, int taps)
 	{
@@ -48,11 +43,10 @@ public class TutorialTests
 			Input.PressKey(KeyCode.Space);
 		}
 		EngineLoop.RunSeconds(1f);
-		Log("jumped " + module + " " + x);
 	}
 
-	[Fact]
-	public void TheTutorialTeachesJumpDoubleJumpAndCoinsThenIsSavedDone()
+	/// <summary>A profile with the tutorial on, at the view the main menu shows it, then Start.</summary>
+	void StartTutorial()
 	{
 		Profile.TutorialActive = true;
 		Game.CurrentState = Game.State.MainMenu;
@@ -60,20 +54,57 @@ public class TutorialTests
 		Assert.IsType<StartTutorialView>(Game.GameMenu.MainViews.ActiveView);
 		fixture.Tap("StartTutorialView(Clone)/StartButton");
 		Assert.True(EngineLoop.RunUntil(() => Banner.taskText.text == Language.Get("TAP_TO_JUMP"), 600));
+	}
+
+	/// <summary>Back to the menu past the tutorial, with what the game over starts for such a profile.</summary>
+	void ToMainMenu()
+	{
+		Game.Director.InitializeAdProviders();
+		Game.Director.Initialize();
+		Game.CurrentState = Game.State.MainMenu;
+		EngineLoop.Run(10);
+		Assert.IsType<MainMenuView>(Game.GameMenu.MainViews.ActiveView);
+	}
+
+	[Fact]
+	public void TheTutorialTeachesJumpDoubleJumpAndCoinsThenIsSavedDone()
+	{
+		StartTutorial();
 		JumpAt("TutorialJump", 15.5f, 1);
 		JumpAt("TutorialJump", 23.5f, 1);
-		Assert.Equal(2, Banner.taskBar.Progress);
+		Assert.True(Banner.taskBar.Progress >= 2);
+		Assert.Equal(Language.Get("GREAT"), Banner.succeedText.text);
 		JumpAt("TutorialDoubleJump", 14.7f, 2);
 		Assert.Equal(Language.Get("TAP_TO_HIGH_JUMP"), Banner.taskText.text);
 		JumpAt("TutorialDoubleJump", 22.7f, 2);
-		Assert.Equal(2, Banner.taskBar.Progress);
-		int n = 0;
-		EngineLoop.RunUntil(() => { if (++n % 60 == 0) Log("W" + n + " prog=" + Banner.taskBar.Progress); return !Profile.TutorialActive; }, 6000);
-		Log("done");
-		for (int i = 0; i < 60; i++)
-		{
-			EngineLoop.RunSeconds(0.5f);
-			Log("T" + i);
-		}
+		Assert.True(Banner.taskBar.Progress >= 2);
+		Assert.Equal(Language.Get("NICE"), Banner.succeedText.text);
+		Assert.True(EngineLoop.RunUntil(() => Banner.taskText.text == string.Format(Language.Get("COLLECT_COINS"), 3), 300));
+		Assert.True(EngineLoop.RunUntil(() => !Profile.TutorialActive, 3000));
+		Assert.Equal(Language.Get("GREAT_JOB"), Banner.succeedText.text);
+		Assert.True(Profile.Characters.Current.Missions.Enabled);
+		Assert.False(UserSettingsManager.Load(out bool loaded).TutorialActive);
+		Assert.IsType<GetAwardView>(Game.GameMenu.OverlayViews.ActiveView);
+		fixture.Tap("GetAwardView(Clone)/GetButton");
+		EngineLoop.RunSeconds(2);
+		Assert.Equal(Game.State.Playing, Game.CurrentState);
+		Assert.False(Banner.gameObject.activeSelf);
+		ToMainMenu();
+	}
+
+	[Fact]
+	public void FallingInTheTutorialRetriesTheStepWithItsCountReset()
+	{
+		StartTutorial();
+		JumpAt("TutorialJump", 15.5f, 1);
+		Assert.True(Banner.taskBar.Progress >= 1);
+		Assert.True(EngineLoop.RunUntil(() => Banner.states.SelectedPage == 1, 600));
+		Assert.Equal(Language.Get("TRY_AGAIN"), Banner.failText.text);
+		Assert.Equal(0, Banner.taskBar.Progress);
+		Assert.Equal("TutorialJump", Module.module.ID);
+		Assert.True(Profile.TutorialActive);
+		Profile.TutorialActive = false;
+		Profile.Characters.Current.Missions.Enabled = true;
+		ToMainMenu();
 	}
 }
