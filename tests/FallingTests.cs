@@ -1,0 +1,94 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class FallingTests
+{
+	readonly GameFixture fixture;
+
+	public FallingTests(GameFixture fixture)
+	{
+		this.fixture = fixture;
+	}
+
+	Game Game
+	{
+		get { return fixture.Game; }
+	}
+
+	UserSettingsManager Profile
+	{
+		get { return Game.Director.UserSettings; }
+	}
+
+	/// <summary>Main menu, fresh character and board, no boosts, then Play until the player skates.</summary>
+	void StartRun()
+	{
+		Profile.TutorialActive = false;
+		Game.Director.InitializeAdProviders();
+		if (!(Game.GameMenu.MainViews.ActiveView is MainMenuView) || Game.CurrentState != Game.State.MainMenu)
+		{
+			Game.Director.Initialize();
+			Game.CurrentState = Game.State.MainMenu;
+			Assert.True(EngineLoop.RunUntil(() => Game.GameMenu.MainViews.ActiveView is MainMenuView, 300));
+		}
+		Game.GameMenu.OverlayViews.ClearViews();
+		Profile.Characters.Current = Profile.Characters.Entities.First(c => c.DefinitionID == "0");
+		Game.GetGameState<GameStateMainMenu>(Game.State.MainMenu).FocusCharacter(Profile.Characters.Current);
+		Profile.Boards.Current = Profile.Boards.Entities.First(b => b.DefinitionID == "0");
+		foreach (Boost boost in Profile.Boosts.Entities)
+			boost.IsActivated = false;
+		EngineLoop.Run(2);
+		Game.GameMenu.GetView<MainMenuView>().playButton.gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		Assert.True(EngineLoop.RunUntil(() => Game.GameMenu.MainViews.ActiveView is InGameView && !Game.InBoostSelectionMode && Game.Session.SkateDistance > 8f, 900));
+		Assert.True(EngineLoop.RunUntil(() => !Game.Player.SuperSkateModeActive && Game.Player.controller.isGrounded, 1500));
+	}
+
+	void PushLevel(string level)
+	{
+		Game.LevelSpawner.PushLevel(Resources.Load<Level>("Levels/" + level), 1);
+	}
+
+	[Fact]
+	public void FallingThroughTheCloudBridgeEntersFallingDownThenTheContinueOfferThenGameOver()
+	{
+		StartRun();
+		Profile.Currency.Diamonds = 0;
+		PushLevel("CloudBridge");
+		Assert.True(EngineLoop.RunUntil(() => Game.CurrentState == Game.State.FallingDown, 1500));
+		Assert.NotNull(Game.GameMenu.OverlayViews.ActiveView as ContinueView);
+		Assert.Equal(GameSession.GameDeathType.Falling, Game.Session.DeathType);
+		FallingDownEnvironment environment = Game.GetGameState<GameStateFallingDown>(Game.State.FallingDown).Environment;
+		Assert.True(environment.FollowCamera.enabled);
+		EngineLoop.Run(10);
+		Vector3 p = Game.Player.transform.position;
+		Assert.True(p.x < -900f && p.y < environment.startPosition.position.y && p.y > environment.GroundPosition.position.y);
+
+		Assert.True(EngineLoop.RunUntil(() => Game.CurrentState == Game.State.GameOver, 1500));
+		Assert.Equal(environment.GroundPosition.position.y, Game.Player.transform.position.y);
+		GameOverView view = Game.GameMenu.GetView<GameOverView>();
+		Assert.True(EngineLoop.RunUntil(() => view.nextButton.activeSelf, 900));
+		view.nextButton.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		Assert.True(EngineLoop.RunUntil(() => Game.CurrentState == Game.State.MainMenu, 300));
+	}
+
+	[Fact]
+	public void WithTheCloudPowerupTheBridgeCarriesThePlayerOverTheGap()
+	{
+		StartRun();
+		PushLevel("CloudBridge");
+		CloudBridge bridge = null;
+		Assert.True(EngineLoop.RunUntil(() => (bridge = UnityEngine.Object.FindObjectsOfType<CloudBridge>().FirstOrDefault()) != null && Game.Player.transform.position.x > bridge.transform.position.x - 8f, 1500));
+		Assert.False(bridge.pivot.activeSelf);
+		Game.UsePowerup("cloud", Game.Player);
+		EngineLoop.Run(2);
+		Assert.True(bridge.pivot.activeSelf);
+		float end = bridge.transform.position.x + 12f;
+		Assert.True(EngineLoop.RunUntil(() => Game.Player.transform.position.x > end || Game.CurrentState != Game.State.Playing, 1500));
+		Assert.Equal(Game.State.Playing, Game.CurrentState);
+		Assert.False(Game.Player.IsDead);
+		Assert.True(Game.Player.transform.position.y > -0.1f);
+	}
+}
