@@ -91,4 +91,34 @@ public class FallingTests
 		Assert.False(Game.Player.IsDead);
 		Assert.True(Game.Player.transform.position.y > -0.1f);
 	}
+
+	[Fact]
+	public void ThePlayerGrindsOnTopOfTheRailAfterAJumpButIsNotGrindingOnTheGroundBeforeIt()
+	{
+		StartRun();
+		ModuleGameElementSpawner spawner = Game.LevelSpawner.GameElementSpawner;
+		float start = 0f, top = 0f, x0 = Game.Player.transform.position.x;
+		EngineLoop.RunSeconds(0.25f);
+		float speed = (Game.Player.transform.position.x - x0) / 0.25f;
+		Assert.True(EngineLoop.RunUntil(() => spawner.CurrentModule.ID == "Flat" && (start = spawner.CurrentStartAnchor.x + Rail(spawner).position.x) > Game.Player.transform.position.x + speed * 0.5f, 900));
+		top = Rail(spawner).center.y;
+		Assert.True(EngineLoop.RunUntil(() => Game.Player.transform.position.x > start - speed * 0.38f, 600));
+		Assert.False(Game.Player.IsGrinding);
+		Assert.True(Game.Player.controller.isGrounded);
+		Input.PressKey(KeyCode.Space);
+		Assert.True(EngineLoop.RunUntil(() => Game.Player.IsGrinding, 120));
+		EngineLoop.Run(3);
+		Assert.True(Game.Player.IsGrinding);
+		Assert.Equal(top, Game.Player.transform.position.y, 2);
+		Assert.Equal(GamePlayer.State.Grinding, Game.Player.CurrentState);
+		Assert.True(Game.Session.GrindScore > 0);
+		Assert.True(EngineLoop.RunUntil(() => !Game.Player.IsGrinding, 300));
+		Assert.True(EngineLoop.RunUntil(() => Game.Player.controller.isGrounded && Game.Player.transform.position.y < 0.01f, 120));
+		Assert.False(Game.Player.IsDead);
+	}
+
+	static SerializedGameElement Rail(ModuleGameElementSpawner spawner)
+	{
+		return spawner.CurrentModule.elements.First(e => e.typeId == "Rail");
+	}
 }
