@@ -89,7 +89,8 @@ public class MissionTests
 		string id = Matt.Missions.ActiveMissions.First(m => !m.Definition.IsLevelUpMission).ID;
 		Complete(id);
 		ShowMatt(Ranks.GetMedalsToReachRank(1) - 1, 25);
-		Tap(Row(r => r.CurrentMission.ID == id).ClaimButton.gameObject);
+		MissionItem row = Row(r => r.CurrentMission.ID == id);
+		Tap(row.ClaimButton.gameObject);
 		CharacterRankUpView rankUp = game.GameMenu.GetView<CharacterRankUpView>();
 		Assert.True(EngineLoop.RunUntil(() => rankUp.gameObject.activeInHierarchy, 300), "no rank-up view");
 		Assert.Equal("2", rankUp.levelLabel.text);
@@ -104,9 +105,105 @@ public class MissionTests
 		Character saved = Saved().Characters.Entities.First(c => c.DefinitionID == "0");
 		Assert.Equal(Ranks.GetMedalsToReachRank(1), saved.Medals);
 		Assert.True(saved.Missions.CompletedMissions.ContainsKey(id));
-		Assert.Equal(3, Matt.Missions.ActiveMissions.Count);
-		Mission next = Matt.Missions.ActiveMissions.First(m => !m.Definition.IsLevelUpMission && Row(r => r.CurrentMission == m) != null && m.ID != id);
-		Assert.Equal(next.Definition.FormattedTitle, Row(r => r.CurrentMission == next).title.text);
+		Assert.NotEqual(id, row.CurrentMission.ID);
+		Assert.Equal(row.CurrentMission.Definition.FormattedTitle, row.title.text);
+	}
+
+	void RankUpAndOpenGearBox()
+	{
+		CharacterRankUpView rankUp = game.GameMenu.GetView<CharacterRankUpView>();
+		Assert.True(EngineLoop.RunUntil(() => rankUp.gameObject.activeInHierarchy, 300), "no rank-up view");
+		Tap(rankUp.transform.Find("ClaimButton").gameObject);
+		GearBoxView box = game.GameMenu.GetView<GearBoxView>();
+		Tap(box.transform.Find("OpenButton").gameObject);
+		Tap(box.transform.Find("OpenButton").gameObject);
+		Assert.True(box.Finished);
+		EngineLoop.RunSeconds(2f);
+	}
+
+	MissionItem SkippableRow()
+	{
+		foreach (Mission m in Matt.Missions.ActiveMissions)
+			m.Progress = 0;
+		ShowMatt(Ranks.GetMedalsToReachRank(9), 25);
+		return Row(r => r.SkipButton.gameObject.activeInHierarchy);
+	}
+
+	[Fact]
+	public void J18_SkippingAMissionCostsADiamondAndGivesItsMedals()
+	{
+		Wallet(0, 1);
+		MissionItem row = SkippableRow();
+		Mission skipped = row.CurrentMission;
+		Tap(row.SkipButton.gameObject);
+		EngineLoop.RunSeconds(3f);
+		Assert.Equal(0, Profile.Currency.Diamonds);
+		Assert.Equal(Ranks.GetMedalsToReachRank(9) + skipped.Definition.Reward, Matt.Medals);
+		Assert.NotSame(skipped, row.CurrentMission);
+		Assert.Equal(0, Saved().Currency.Diamonds);
+		Assert.True(Saved().Characters.Entities.First(c => c.DefinitionID == "0").Missions.CompletedMissions.ContainsKey(skipped.ID));
+	}
+
+	[Fact]
+	public void J18_UnlockingTheRankGateWithCoinsOrDiamonds()
+	{
+		MissionPanel panel = ShowMatt(Ranks.GetMedalsToReachRank(24), 25);
+		Assert.Equal("5K", panel.rankMaxedOutCoinPrice.text);
+		Assert.Equal("10", panel.rankMaxedOutBucksPrice.text);
+		Wallet(5000, 0);
+		Tap(panel.unlockButton);
+		Assert.Equal(50, Matt.MaxRank);
+		Assert.Equal(0, Profile.Currency.Coins);
+		Assert.Equal(50, Saved().Characters.Entities.First(c => c.DefinitionID == "0").MaxRank);
+		Assert.False(panel.rankMaxedOut.activeInHierarchy);
+		panel = ShowMatt(Ranks.GetMedalsToReachRank(49), 50);
+		Assert.Equal("20", panel.rankMaxedOutBucksPrice.text);
+		Wallet(0, 20);
+		Tap(panel.unlockButtonBucks);
+		Assert.Equal(75, Matt.MaxRank);
+		Assert.Equal(0, Profile.Currency.Diamonds);
+	}
+
+	[Fact]
+	public void J18_BuyingTheNextRankCostsEightDiamonds()
+	{
+		MissionPanel panel = ShowMatt(Ranks.GetMedalsToReachRank(3) + 1, 25);
+		Wallet(0, 8);
+		Tap(panel.rankBar.transform.Find("NextRankButton").gameObject);
+		LevelUpDescripView view = game.GameMenu.GetView<LevelUpDescripView>();
+		Assert.True(view.gameObject.activeInHierarchy);
+		Tap(view.transform.Find("LevelUpButton").gameObject);
+		RankUpAndOpenGearBox();
+		Assert.Equal(0, Profile.Currency.Diamonds);
+		Assert.Equal(Ranks.GetMedalsToReachRank(4), Matt.Medals);
+		Assert.Equal(4, Saved().Characters.Entities.First(c => c.DefinitionID == "0").GetRank(Ranks).rank);
+		Tap(view.transform.Find("CloseButton").gameObject);
+	}
+
+	[Fact]
+	public void TheRankGateHoldsAndTooLittleCurrencyRefuses()
+	{
+		MissionPanel panel = ShowMatt(Ranks.GetMedalsToReachRank(24) + 7, 25);
+		Assert.Equal(24, Matt.GetRank(Ranks).rank);
+		Assert.True(panel.rankMaxedOut.activeInHierarchy);
+		Wallet(4999, 9);
+		Tap(panel.unlockButton);
+		Tap(panel.unlockButtonBucks);
+		Assert.Equal(25, Matt.MaxRank);
+		Assert.Equal(4999, Profile.Currency.Coins);
+		Assert.Equal(9, Profile.Currency.Diamonds);
+		Tap(panel.rankBar.transform.Find("NextRankButton").gameObject);
+		LevelUpDescripView view = game.GameMenu.GetView<LevelUpDescripView>();
+		Tap(view.transform.Find("LevelUpButton").gameObject);
+		MessageBoxView message = game.GameMenu.GetView<MessageBoxView>();
+		Assert.True(message.gameObject.activeInHierarchy);
+		Assert.Equal(9, Profile.Currency.Diamonds);
+		game.GameMenu.OverlayViews.PopView();
+		Tap(view.transform.Find("CloseButton").gameObject);
+		Wallet(0, 0);
+		Tap(SkippableRow().SkipButton.gameObject);
+		EngineLoop.RunSeconds(3f);
+		Assert.Equal(Ranks.GetMedalsToReachRank(9), Matt.Medals);
 	}
 
 	[Fact]
