@@ -52,8 +52,10 @@ public class MissionTests
 
 	MissionPanel ShowMatt(int medals, int maxRank)
 	{
+		Menu.tabs.SelectedTab = Array.FindIndex(Menu.tabs.tabs, t => t.tab == Menu.characters.gameObject);
+		EngineLoop.Run(10);
 		GameStateMainMenu state = game.GetGameState<GameStateMainMenu>(Game.State.MainMenu);
-		for (int i = 0; i < 12 && state.SelectedCharacter.ID != "0"; i++)
+		for (int i = 0; i < 12 && (state.SelectedCharacter.ID != "0" || Matt.DefinitionID != "0"); i++)
 		{
 			Menu.characters.SendMessage("NextClicked", default(UIEvent));
 			EngineLoop.RunSeconds(1f);
@@ -61,7 +63,6 @@ public class MissionTests
 		Assert.Equal("0", Matt.DefinitionID);
 		Matt.MaxRank = maxRank;
 		Matt.Medals = medals;
-		Menu.tabs.SelectedTab = Array.FindIndex(Menu.tabs.tabs, t => t.tab == Menu.characters.gameObject);
 		Menu.characters.Refresh();
 		EngineLoop.Run(10);
 		Assert.True(Panel.gameObject.activeInHierarchy);
@@ -204,13 +205,5 @@ public class MissionTests
 		Tap(SkippableRow().SkipButton.gameObject);
 		EngineLoop.RunSeconds(3f);
 		Assert.Equal(Ranks.GetMedalsToReachRank(9), Matt.Medals);
-	}
-
-	[Fact]
-	public void Probe()
-	{
-		MissionPanel panel = ShowMatt(0, 25);
-		foreach (MissionItem row in panel.GetComponentsInChildren<MissionItem>(true))
-			System.IO.File.AppendAllText("/tmp/missions-probe.txt", "ROW " + row.gameObject.activeInHierarchy + " " + (row.CurrentMission == null ? "-" : row.CurrentMission.ID + " " + row.CurrentMission.Progress + "/" + row.CurrentMission.Definition.Goal) + " claim " + row.ClaimButton.gameObject.activeInHierarchy + " skip " + row.SkipButton.gameObject.activeInHierarchy + "\n");
 	}
 }
