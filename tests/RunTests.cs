@@ -40,6 +40,20 @@ public class RunTests
 		Tap(view.transform.Find(button).gameObject, frames);
 	}
 
+	bool NextShown(GameOverView view, int frames)
+	{
+		return EngineLoop.RunUntil(() =>
+		{
+			foreach (MissionItem row in view.GetComponentsInChildren<MissionItem>())
+				if (row.ClaimButton.gameObject.activeInHierarchy)
+					row.ClaimButton.gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			foreach (View v in new View[] { Game.GameMenu.GetView<CharacterRankUpView>(), Game.GameMenu.GetView<GearBoxView>() })
+				if (v.gameObject.activeInHierarchy)
+					v.transform.Find(v is GearBoxView ? "OpenButton" : "ClaimButton").gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			return Game.CurrentState == Game.State.GameOver && view.nextButton.activeSelf;
+		}, frames);
+	}
+
 	void AtMainMenu()
 	{
 		Profile.TutorialActive = false;
@@ -190,7 +204,7 @@ public class RunTests
 		Die();
 		Assert.True(EngineLoop.RunUntil(() => Game.CurrentState == Game.State.GameOver, 600));
 		GameOverView view = Game.GameMenu.GetView<GameOverView>();
-		Assert.True(EngineLoop.RunUntil(() => view.nextButton.activeSelf, 900));
+		Assert.True(NextShown(view, 900));
 
 		GameSession session = Game.Session;
 		Assert.True(session.Coins > 0);
@@ -220,7 +234,7 @@ public class RunTests
 		int coins = Profile.Currency.Coins;
 		Die();
 		GameOverView view = Game.GameMenu.GetView<GameOverView>();
-		Assert.True(EngineLoop.RunUntil(() => Game.CurrentState == Game.State.GameOver && view.nextButton.activeSelf, 1500));
+		Assert.True(NextShown(view, 1500));
 		Profile.vip.EnableVip = false;
 		GameSession session = Game.Session;
 		int rank = Profile.Characters.Current.GetRank(Game.Director.rankDatabase).rank + 1;
@@ -286,7 +300,7 @@ public class RunTests
 	void FinishGameOver()
 	{
 		GameOverView view = Game.GameMenu.GetView<GameOverView>();
-		Assert.True(EngineLoop.RunUntil(() => view.nextButton.activeSelf, 900));
+		Assert.True(NextShown(view, 900));
 		Tap(view.nextButton);
 		Assert.True(EngineLoop.RunUntil(() => Game.CurrentState == Game.State.MainMenu, 300));
 	}
