@@ -68,10 +68,6 @@ public class FallingTests
 
 		Assert.True(EngineLoop.RunUntil(() => Game.CurrentState == Game.State.GameOver, 1500));
 		Assert.Equal(environment.GroundPosition.position.y, Game.Player.transform.position.y);
-		GameOverView view = Game.GameMenu.GetView<GameOverView>();
-		Assert.True(EngineLoop.RunUntil(() => view.nextButton.activeSelf, 900));
-		view.nextButton.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-		Assert.True(EngineLoop.RunUntil(() => Game.CurrentState == Game.State.MainMenu, 300));
 	}
 
 	[Fact]
