@@ -137,4 +137,57 @@ public class PetTests
 			Assert.True(Game.Player.transform.position.y < 0.5f);
 		});
 	}
+
+	bool Continue()
+	{
+		return Game.GameMenu.OverlayViews.ActiveView is ContinueView;
+	}
+
+	void FallAndGetRescued<T>() where T : BoostBehaviour
+	{
+		Assert.NotNull(Game.Player.GetActiveBoost<T>());
+		PushModule("InRunGap");
+		Assert.True(EngineLoop.RunUntil(() => Game.MovementMultiplier > 1.5f || Continue(), 1500));
+		Assert.False(Continue());
+		Assert.Equal(Game.State.Playing, Game.CurrentState);
+		Assert.True(EngineLoop.RunUntil(() => Game.Player.GetActiveBoost<T>() == null, 900));
+		EngineLoop.RunSeconds(1f);
+		Assert.Equal(Game.State.Playing, Game.CurrentState);
+		Assert.True(Game.Player.transform.position.y > -0.5f);
+	}
+
+	[Fact]
+	public void ReboundSavesTheBouncersRiderFromOneFall()
+	{
+		With(Profile.Boards, "2", () =>
+		{
+			StartRunWithBoosts();
+			FallAndGetRescued<Rebound>();
+			PushModule("InRunGap");
+			Assert.True(EngineLoop.RunUntil(Continue, 1500));
+		});
+	}
+
+	[Fact]
+	public void FinalBlastRescuesFromAFallAndFliesOn()
+	{
+		StartRunWithBoosts("FinalBlast");
+		Assert.Equal(0, Profile.Boosts.Entities.First(b => b.DefinitionID == "finalblast").Amount);
+		FinalBlast blast = Game.Player.GetActiveBoost<FinalBlast>();
+		FallAndGetRescued<FinalBlast>();
+		Assert.True(blast.IsActivated);
+	}
+
+	[Fact]
+	public void MiasCoinBallExplodesAConeBesideHer()
+	{
+		With(Profile.Characters, "1", () =>
+		{
+			StartRunWithBoosts();
+			CoinBall ball = Game.Player.GetActiveBoost<CoinBall>();
+			Assert.True(ball.rotationPivot.gameObject.activeSelf);
+			PushModule("InRunCone");
+			Assert.True(EngineLoop.RunUntil(() => Game.LevelSpawner.GameElementSpawner.SpawnedElements.OfType<TrafficCone>().Any(c => !c.conePivot.gameObject.activeSelf), 1500));
+		});
+	}
 }
