@@ -70,10 +70,56 @@ public class OutfitTests
 		Matt.BoughtOutfits.Remove("matt_street");
 		Wallet(500, 0);
 		MainMenuOutfitItem row = ShowOutfit("matt_street");
+		Assert.True(row.coinsPivot.activeSelf);
 		Tap(row.buyButton);
 		Assert.Equal(200, Profile.Currency.Coins);
 		Assert.Contains("matt_street", Matt.BoughtOutfits);
 		Assert.Equal("matt_street", Matt.CurrentOutfitID);
-		Assert.Contains("matt_street", SavedMatt().BoughtOutfits);
+		Character saved = SavedMatt();
+		Assert.Contains("matt_street", saved.BoughtOutfits);
+		Assert.Equal("matt_street", saved.CurrentOutfitID);
+		OutfitUnlockedView unlocked = game.GameMenu.GetView<OutfitUnlockedView>();
+		Assert.True(unlocked.gameObject.activeInHierarchy);
+		Assert.Equal("Street", unlocked.levelUpTitle.text);
+		Tap(unlocked.transform.Find("CloseButton").gameObject);
+		Assert.True(unlocked.Finished);
+		Assert.True(row.equippedPivot.activeSelf);
+		Assert.False(row.buyButton.activeSelf);
+	}
+
+	[Fact]
+	public void J21_EquippingABoughtOutfitWearsItAndIsSaved()
+	{
+		if (!Matt.BoughtOutfits.Contains("matt_gold"))
+			Matt.BoughtOutfits.Add("matt_gold");
+		Matt.CurrentOutfitID = "matt_default";
+		MainMenuOutfitItem row = ShowOutfit("matt_gold");
+		Assert.False(row.buyButton.activeSelf);
+		Tap(row.equipButton);
+		EngineLoop.RunSeconds(1f);
+		Assert.Equal("matt_gold", Matt.CurrentOutfitID);
+		Assert.Equal("matt_gold", SavedMatt().CurrentOutfitID);
+		Assert.True(row.equippedPivot.activeSelf);
+		Assert.False(row.equipButton.activeSelf);
+	}
+
+	[Fact]
+	public void TooLittleCurrencyLeavesTheOutfitUnbought()
+	{
+		Matt.BoughtOutfits.Remove("matt_street");
+		Matt.BoughtOutfits.Remove("matt_gold");
+		Matt.CurrentOutfitID = "matt_default";
+		Wallet(299, 1);
+		Tap(ShowOutfit("matt_street").buyButton);
+		MainMenuOutfitItem gold = ShowOutfit("matt_gold");
+		Assert.Equal("2", gold.diamondsLabel.text);
+		Tap(gold.buyButton);
+		Assert.Equal(299, Profile.Currency.Coins);
+		Assert.Equal(1, Profile.Currency.Diamonds);
+		Assert.DoesNotContain("matt_street", Matt.BoughtOutfits);
+		Assert.DoesNotContain("matt_gold", Matt.BoughtOutfits);
+		Assert.Equal("matt_default", Matt.CurrentOutfitID);
+		Assert.False(game.GameMenu.GetView<OutfitUnlockedView>().gameObject.activeInHierarchy);
+		Assert.True(gold.buyButton.activeSelf);
 	}
 }
