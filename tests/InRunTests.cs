@@ -187,10 +187,18 @@ public class InRunTests
 		Assert.False(Game.Paused);
 	}
 
+	void DropThunderBoard()
+	{
+		Board current = Profile.Boards.Current;
+		Profile.Boards.Entities.RemoveAll(b => b.DefinitionID == "9");
+		Profile.Boards.Current = Profile.Boards.Entities.Contains(current) ? current : Profile.Boards.Entities[0];
+	}
+
 	[Fact]
 	public void TokenPickedUpInARunCountsTowardItsPrize()
 	{
 		TokenManager tokens = Profile.Tokens;
+		DropThunderBoard();
 		int before = tokens.GetTokenLevel("thunder_token");
 		for (int seed = 1; tokens.TokenThisRun == null; seed++)
 		{
@@ -210,6 +218,7 @@ public class InRunTests
 	public void TokenCountReachingItsAmountGrantsItsBoardAtTheMenu()
 	{
 		TokenManager tokens = Profile.Tokens;
+		DropThunderBoard();
 		tokens.IncrementToken("thunder_token", Math.Max(0, 4 - tokens.GetTokenLevel("thunder_token")));
 		StartRun();
 		Game.CurrentState = Game.State.MainMenu;
