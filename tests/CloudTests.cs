@@ -5,23 +5,10 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Game")]
-public class CloudTests
+public class CloudTests : GameTest
 {
-	private readonly GameFixture fixture;
-
-	public CloudTests(GameFixture fixture)
+	public CloudTests(GameFixture fixture) : base(fixture)
 	{
-		this.fixture = fixture;
-	}
-
-	private Game Game
-	{
-		get { return fixture.Game; }
-	}
-
-	private CurrencyManager Currency
-	{
-		get { return Game.Director.UserSettings.Currency; }
 	}
 
 	private GameObject TournamentTab
@@ -29,35 +16,20 @@ public class CloudTests
 		get { return GameObject.Find("MainMenuView(Clone)/Tabs/TournamentFriends"); }
 	}
 
-	/// <summary>The main menu after the first run, no pop-up open.</summary>
-	private void ToMainMenu()
-	{
-		Game.Director.UserSettings.TutorialActive = false;
-		Game.Director.InitializeAdProviders();
-		Game.Director.Initialize();
-		Game.CurrentState = Game.State.MainMenu;
-		EngineLoop.Run(10);
-		while (Game.GameMenu.OverlayViews.ActiveView != null)
-		{
-			Game.GameMenu.OverlayViews.PopView();
-			EngineLoop.Run(5);
-		}
-	}
-
 	/// <summary>Logged in through the main menu's Facebook button, in a cloud week of its own, synced, no pop-up open.</summary>
 	private void LoggedInInAFreshWeek()
 	{
-		ToMainMenu();
+		ReenterMainMenu(5);
 		if (!Game.Director.CloudClient.HasValidUser)
 		{
-			fixture.Tap("MainMenuView(Clone)/FacebookLoginButton");
+			Tap("MainMenuView(Clone)/FacebookLoginButton");
 			EngineLoop.RunUntil(() => Game.Director.CloudClient.HasValidUser, 20000);
 		}
 		CloudServer.TimeOffset = TimeSpan.FromDays(7 * new System.Random().Next(10, 10000));
 		int week = (int)((DateTime.UtcNow + CloudServer.TimeOffset - DateTime.UnixEpoch).Ticks / CloudServer.PeriodLength.Ticks);
 		Sync(() => Game.Director.TournamentManager.ActiveTournament.TournamentId == week
 			&& (!Game.Director.LeagueManager.ActiveLeague.IsValid || Game.Director.LeagueManager.ActiveLeague.PeriodId == week));
-		ToMainMenu();
+		ReenterMainMenu(5);
 	}
 
 	private void Sync(Func<bool> done = null)
@@ -82,8 +54,8 @@ public class CloudTests
 
 	private void ShowTab(string button)
 	{
-		fixture.Tap("MainMenuView(Clone)/Tabs/BoardsTabButton");
-		fixture.Tap("MainMenuView(Clone)/Tabs/" + button);
+		Tap("MainMenuView(Clone)/Tabs/BoardsTabButton");
+		Tap("MainMenuView(Clone)/Tabs/" + button);
 		EngineLoop.Run(5);
 	}
 
@@ -102,9 +74,9 @@ public class CloudTests
 
 	private void ClaimEndedPrize()
 	{
-		fixture.Tap("TournamentEndedView(Clone)/ClaimButton");
-		fixture.Tap("GearBoxView(Clone)/OpenButton");
-		fixture.Tap("GearBoxView(Clone)/OpenButton");
+		Tap("TournamentEndedView(Clone)/ClaimButton");
+		Tap("GearBoxView(Clone)/OpenButton");
+		Tap("GearBoxView(Clone)/OpenButton");
 		EngineLoop.Run(10);
 	}
 
@@ -131,7 +103,7 @@ public class CloudTests
 		ClaimEndedPrize();
 		Assert.Equal(coins + 1000, Currency.Coins);
 
-		ToMainMenu();
+		ReenterMainMenu(5);
 		Sync();
 		ActivityManager.OnResume();
 		EngineLoop.Run(60);
@@ -178,13 +150,13 @@ public class CloudTests
 		int coins = Currency.Coins;
 		item.claimPivot.SendMessage("OnClick");
 		EngineLoop.Run(2);
-		fixture.Tap("GearBoxView(Clone)/OpenButton");
-		fixture.Tap("GearBoxView(Clone)/OpenButton");
+		Tap("GearBoxView(Clone)/OpenButton");
+		Tap("GearBoxView(Clone)/OpenButton");
 		Assert.Equal(coins + 200, Currency.Coins);
 		Assert.False(item.claimPivot.activeSelf);
 		Assert.False(rewards.IsThereAnythingThatNeedsClaiming());
 
-		ToMainMenu();
+		ReenterMainMenu(5);
 		rewards.MarkRun();
 		ShowTab("TournamentFriendsTabButton");
 		Assert.DoesNotContain(TournamentTab.GetComponentsInChildren<ParticipationRewardItem>(), i => i.claimPivot.activeSelf);
@@ -222,7 +194,7 @@ public class CloudTests
 		LoggedInInAFreshWeek();
 		ShowTab("TournamentFriendsTabButton");
 		Game.Director.FacebookClient.Sent.Clear();
-		fixture.Tap("MainMenuView(Clone)/Tabs/TournamentFriends/InviteFriendsButton");
+		Tap("MainMenuView(Clone)/Tabs/TournamentFriends/InviteFriendsButton");
 		EngineLoop.Run(5);
 		string request = Assert.Single(Game.Director.FacebookClient.Sent);
 		Assert.StartsWith("request AppNonUsers Send", request);

@@ -7,61 +7,16 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Game")]
-public class DailyTests
+public class DailyTests : GameTest
 {
-	private readonly GameFixture fixture;
-
-	public DailyTests(GameFixture fixture)
+	public DailyTests(GameFixture fixture) : base(fixture)
 	{
-		this.fixture = fixture;
 		GameServer.TimeOffset = TimeSpan.Zero;
-	}
-
-	private Game Game
-	{
-		get { return fixture.Game; }
-	}
-
-	private CurrencyManager Currency
-	{
-		get { return Game.Director.UserSettings.Currency; }
-	}
-
-	private MainMenuView MainMenu
-	{
-		get { return Game.GameMenu.GetView<MainMenuView>(); }
-	}
-
-	/// <summary>The main menu as after the first run: tutorial done, the post-tutorial managers up, no pop-up left open.</summary>
-	private void ToMainMenu()
-	{
-		Game.Director.UserSettings.TutorialActive = false;
-		Game.Director.InitializeAdProviders();
-		Game.Director.Initialize();
-		Game.CurrentState = Game.State.MainMenu;
-		EngineLoop.Run(10);
-		while (Game.GameMenu.OverlayViews.ActiveView != null)
-		{
-			Game.GameMenu.OverlayViews.PopView();
-			EngineLoop.Run(2);
-		}
-	}
-
-	private static void Click(GameObject button)
-	{
-		Assert.True(button != null && button.activeInHierarchy, "button not shown");
-		button.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-		EngineLoop.Run(2);
-	}
-
-	private static void Click(Component parent, string path)
-	{
-		Click(parent.transform.Find(path).gameObject);
 	}
 
 	private void LogIn()
 	{
-		fixture.Tap("MainMenuView(Clone)/FacebookLoginButton");
+		Tap("MainMenuView(Clone)/FacebookLoginButton");
 		EngineLoop.RunUntil(() => Game.Director.CloudClient.HasValidUser, 600);
 		EngineLoop.Run(5);
 	}
@@ -69,7 +24,7 @@ public class DailyTests
 	[Fact]
 	public void FacebookLoginRegistersTheUserAndGivesTheFirstLoginPrizeOnce()
 	{
-		ToMainMenu();
+		ReenterMainMenu(2);
 		bool firstLogin = !Game.Director.FacebookClient.IsSessionValid;
 		int diamonds = Currency.Diamonds;
 		LogIn();
@@ -82,10 +37,10 @@ public class DailyTests
 			Assert.True(prize.gameObject.activeInHierarchy);
 			Assert.Equal(diamonds + 10, Currency.Diamonds);
 		}
-		ToMainMenu();
+		ReenterMainMenu(2);
 		diamonds = Currency.Diamonds;
-		fixture.Tap("MainMenuView(Clone)/SettingsButton");
-		Click(Game.GameMenu.GetView<SettingsView>(), "FacebookLoginButton");
+		Tap("MainMenuView(Clone)/SettingsButton");
+		TapShown(Game.GameMenu.GetView<SettingsView>(), "FacebookLoginButton", 2);
 		EngineLoop.Run(30);
 		Assert.Equal(diamonds, Currency.Diamonds);
 		Assert.False(Game.GameMenu.GetView<LoginPrizeView>().gameObject.activeInHierarchy);
@@ -94,9 +49,9 @@ public class DailyTests
 	[Fact]
 	public void LoginBonusComesOnALaterDayOnly()
 	{
-		ToMainMenu();
+		ReenterMainMenu(2);
 		LogIn();
-		ToMainMenu();
+		ReenterMainMenu(2);
 		int diamonds = Currency.Diamonds;
 		ActivityManager.OnResume();
 		EngineLoop.Run(5);
@@ -110,7 +65,7 @@ public class DailyTests
 		Assert.True(bonus.gameObject.activeInHierarchy);
 		Assert.Equal("1", bonus.amount.text);
 		Assert.Equal(diamonds + 1, Currency.Diamonds);
-		Click(bonus, "CloseButton");
+		TapShown(bonus, "CloseButton", 2);
 
 		ActivityManager.OnResume();
 		EngineLoop.Run(5);
@@ -119,16 +74,16 @@ public class DailyTests
 
 	private DailyEventTab ShowDailyEventTab()
 	{
-		ToMainMenu();
-		fixture.Tap("MainMenuView(Clone)/Tabs/DailyEventTabButton");
+		ReenterMainMenu(2);
+		Tap("MainMenuView(Clone)/Tabs/DailyEventTabButton");
 		EngineLoop.Run(5);
-		return MainMenu.tabs.tabs[6].tab.GetComponent<Instantiator2>().GetInstanceAs<DailyEventTab>();
+		return Menu.tabs.tabs[6].tab.GetComponent<Instantiator2>().GetInstanceAs<DailyEventTab>();
 	}
 
 	private SignInView OpenSignIn(out int today)
 	{
 		DailyEventTab tab = ShowDailyEventTab();
-		Click(tab, "signInButton");
+		TapShown(tab, "signInButton", 2);
 		SignInView view = Game.GameMenu.GetView<SignInView>();
 		today = ((int)GameServer.Now.DayOfWeek + 6) % 7;
 		int day = today;
@@ -149,7 +104,7 @@ public class DailyTests
 		SignData award = WeekSignData.signAwards[today];
 		int coins = Currency.Coins;
 		int boosts = Game.Director.UserSettings.Boosts.GetAmountFromShopItem(award.itemType);
-		Click(item.signBtn);
+		TapShown(item.signBtn, 2);
 		EngineLoop.Run(5);
 		Assert.True(item.checkObj.activeSelf);
 		Assert.False(item.signBtn.activeSelf);
@@ -166,13 +121,13 @@ public class DailyTests
 		Assert.True(missed.reSignBtn.activeSelf);
 		Currency.Diamonds = 1;
 		PlatformAlertView.AnswerOther = true;
-		Click(missed.reSignBtn);
+		TapShown(missed.reSignBtn, 2);
 		EngineLoop.Run(10);
 		Assert.True(missed.reSignBtn.activeSelf);
 		Assert.Equal(1, Currency.Diamonds);
 		Currency.Diamonds = 5;
 		coins = Currency.Coins;
-		Click(missed.reSignBtn);
+		TapShown(missed.reSignBtn, 2);
 		EngineLoop.Run(10);
 		PlatformAlertView.AnswerOther = false;
 		Assert.Equal(3, Currency.Diamonds);
@@ -207,11 +162,11 @@ public class DailyTests
 		tab = ShowDailyEventTab();
 		Assert.True(tab.claimButton.activeInHierarchy);
 		int coins = Currency.Coins;
-		Click(tab.claimButton);
+		TapShown(tab.claimButton, 2);
 		GearBoxView box = Game.GameMenu.GetView<GearBoxView>();
-		Click(box, "OpenButton");
+		TapShown(box, "OpenButton", 2);
 		Assert.Equal(coins + 500, Currency.Coins);
-		Click(box, "OpenButton");
+		TapShown(box, "OpenButton", 2);
 		EngineLoop.Run(10);
 		Assert.True(daily.PrizeClaimed);
 		Assert.True(tab.claimedPivot.activeInHierarchy);
@@ -231,15 +186,15 @@ public class DailyTests
 	[Fact]
 	public void ServerActivityAwardCreditsCoinsAndDiamondsOnceProgressReachesIt()
 	{
-		ToMainMenu();
+		ReenterMainMenu(2);
 		string id = "score-" + Guid.NewGuid().ToString("N");
 		ArrayList details = new ArrayList { Table("awardType", 4, "number", 300), Table("awardType", 5, "number", 2), Table("awardType", 1, "number", 7) };
 		StandInServers.Game.AddActivity(Table("activityId", id, "name", id, "content", "Score 1000", "startTime", DateTime.Now.AddDays(-1), "endTime", DateTime.Now.AddDays(1),
 			"settlementType", 1, "startHour", 0, "endHour", 23, "type", GameActivity.ScoreStack,
 			"awards", new ArrayList { Table("awardId", "a1", "condition", 1000, "number", 100, "desc", "1000", "awardDetails", details) }));
 		GameActivityManager activities = Game.Director.gameActivityManager;
-		fixture.Tap("MainMenuView(Clone)/Tabs/ActivityViewTabButton");
-		fixture.Tap("MainMenuView(Clone)/Tabs/DailyEventTabButton");
+		Tap("MainMenuView(Clone)/Tabs/ActivityViewTabButton");
+		Tap("MainMenuView(Clone)/Tabs/DailyEventTabButton");
 		EngineLoop.RunUntil(() => activities.activityInfos.ToList().Any(a => a.aId == id), 600);
 		int index = activities.activityInfos.ToList().FindIndex(a => a.aId == id);
 		ActivityAward award = activities.activityInfos[index].awards[0];
@@ -249,27 +204,27 @@ public class DailyTests
 		activities.addProgress(GameActivity.ScoreStack, 1500);
 		EngineLoop.RunUntil(() => award.status == 3, 600);
 
-		fixture.Tap("MainMenuView(Clone)/Tabs/ActivityViewTabButton");
-		ActivityView view = MainMenu.activity;
-		Click(view.buttonClone.buttonList[index + 1]);
+		Tap("MainMenuView(Clone)/Tabs/ActivityViewTabButton");
+		ActivityView view = Menu.activity;
+		TapShown(view.buttonClone.buttonList[index + 1], 2);
 		Transform item = view.tab.transform.Find("ActivityAwardItem_" + index + "_0");
 		GameObject button = item.GetComponent<ActivityAwardItem>().awardButton;
 		int coins = Currency.Coins;
 		int diamonds = Currency.Diamonds;
 		StandInServers.Game.Unavailable = true;
 		PlatformAlertView.Shown.Clear();
-		Click(button);
+		TapShown(button, 2);
 		EngineLoop.RunUntil(() => PlatformAlertView.Shown.Count > 0, 600);
 		StandInServers.Game.Unavailable = false;
 		Assert.Equal(coins, Currency.Coins);
 		Assert.Equal(3, award.status);
 
-		Click(button);
+		TapShown(button, 2);
 		EngineLoop.RunUntil(() => award.status == 4, 600);
 		Assert.Equal(coins + 300, Currency.Coins);
 		Assert.Equal(diamonds + 2, Currency.Diamonds);
 		Assert.Equal("已领取", button.GetComponent<ActivityGetButtons>().getButtonTitle.text);
-		Click(button);
+		TapShown(button, 2);
 		EngineLoop.Run(30);
 		Assert.Equal(coins + 300, Currency.Coins);
 	}
@@ -290,19 +245,19 @@ public class DailyTests
 	[Fact]
 	public void DailyLeagueOpensByServerTimeRanksTheScoresSentAndPaysItsAwardOnce()
 	{
-		ToMainMenu();
+		ReenterMainMenu(2);
 		DateTime day = DateTime.Today.AddDays(200 + new System.Random().Next(100));
 		GameServer.TimeOffset = day.AddHours(7) - DateTime.Now;
-		fixture.Tap("MainMenuView(Clone)/PlayButton/LeagueButton");
+		Tap("MainMenuView(Clone)/PlayButton/LeagueButton");
 		Assert.Contains("联赛未开启", Texts(WaitForOverlay<MessageBoxView>()));
-		ToMainMenu();
+		ReenterMainMenu(2);
 
 		GameServer.TimeOffset = day.AddHours(12) - DateTime.Now;
-		fixture.Tap("MainMenuView(Clone)/PlayButton/LeagueButton");
+		Tap("MainMenuView(Clone)/PlayButton/LeagueButton");
 		WaitForOverlay<EquipView>();
-		ToMainMenu();
+		ReenterMainMenu(2);
 
-		fixture.Tap("MainMenuView(Clone)/Tabs/LeagueTabButton");
+		Tap("MainMenuView(Clone)/Tabs/LeagueTabButton");
 		EngineLoop.RunUntil(() => League.isLeagueOpen, 600);
 		StandInServers.Game.AddLeagueScore("rival", 3000);
 		League.sendNewScore(2000);
@@ -313,19 +268,19 @@ public class DailyTests
 		Assert.Equal("2000", League.score[1]);
 
 		GameServer.TimeOffset = day.AddHours(23) - DateTime.Now;
-		fixture.Tap("MainMenuView(Clone)/Tabs/DailyEventTabButton");
-		fixture.Tap("MainMenuView(Clone)/Tabs/LeagueTabButton");
+		Tap("MainMenuView(Clone)/Tabs/DailyEventTabButton");
+		Tap("MainMenuView(Clone)/Tabs/LeagueTabButton");
 		EngineLoop.RunUntil(() => League.canReceive, 600);
 		int diamonds = Currency.Diamonds;
-		fixture.Tap("MainMenuView(Clone)/League/getButton");
+		Tap("MainMenuView(Clone)/League/getButton");
 		Assert.Contains("钥匙3", Texts(WaitForOverlay<MessageBoxView>()));
 		Assert.Equal(diamonds + 3, Currency.Diamonds);
-		ToMainMenu();
-		fixture.Tap("MainMenuView(Clone)/Tabs/DailyEventTabButton");
-		fixture.Tap("MainMenuView(Clone)/Tabs/LeagueTabButton");
+		ReenterMainMenu(2);
+		Tap("MainMenuView(Clone)/Tabs/DailyEventTabButton");
+		Tap("MainMenuView(Clone)/Tabs/LeagueTabButton");
 		EngineLoop.Run(60);
 		Assert.False(League.canReceive);
-		fixture.Tap("MainMenuView(Clone)/League/getButton");
+		Tap("MainMenuView(Clone)/League/getButton");
 		EngineLoop.Run(60);
 		Assert.Equal(diamonds + 3, Currency.Diamonds);
 		GameServer.TimeOffset = TimeSpan.Zero;

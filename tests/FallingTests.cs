@@ -4,57 +4,23 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Game")]
-public class FallingTests
+public class FallingTests : GameTest
 {
-	readonly GameFixture fixture;
-
-	public FallingTests(GameFixture fixture)
+	public FallingTests(GameFixture fixture) : base(fixture)
 	{
-		this.fixture = fixture;
 	}
 
-	Game Game
+	/// <summary>A run started from the main menu, the player skating on the ground.</summary>
+	void StartRunOnTheGround()
 	{
-		get { return fixture.Game; }
-	}
-
-	UserSettingsManager Profile
-	{
-		get { return Game.Director.UserSettings; }
-	}
-
-	/// <summary>Main menu, fresh character and board, no boosts, then Play until the player skates.</summary>
-	void StartRun()
-	{
-		Profile.TutorialActive = false;
-		Game.Director.InitializeAdProviders();
-		if (!(Game.GameMenu.MainViews.ActiveView is MainMenuView) || Game.CurrentState != Game.State.MainMenu)
-		{
-			Game.Director.Initialize();
-			Game.CurrentState = Game.State.MainMenu;
-			Assert.True(EngineLoop.RunUntil(() => Game.GameMenu.MainViews.ActiveView is MainMenuView, 300));
-		}
-		Game.GameMenu.OverlayViews.ClearViews();
-		Profile.Characters.Current = Profile.Characters.Entities.First(c => c.DefinitionID == "0");
-		Game.GetGameState<GameStateMainMenu>(Game.State.MainMenu).FocusCharacter(Profile.Characters.Current);
-		Profile.Boards.Current = Profile.Boards.Entities.First(b => b.DefinitionID == "0");
-		foreach (Boost boost in Profile.Boosts.Entities)
-			boost.IsActivated = false;
-		EngineLoop.Run(2);
-		Game.GameMenu.GetView<MainMenuView>().playButton.gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-		Assert.True(EngineLoop.RunUntil(() => Game.GameMenu.MainViews.ActiveView is InGameView && !Game.InBoostSelectionMode && Game.Session.SkateDistance > 8f, 900));
+		StartRun();
 		Assert.True(EngineLoop.RunUntil(() => !Game.Player.SuperSkateModeActive && Game.Player.controller.isGrounded, 1500));
-	}
-
-	void PushLevel(string level)
-	{
-		Game.LevelSpawner.PushLevel(Resources.Load<Level>("Levels/" + level), 1);
 	}
 
 	[Fact]
 	public void FallingThroughTheCloudBridgeEntersFallingDownThenTheContinueOfferThenGameOver()
 	{
-		StartRun();
+		StartRunOnTheGround();
 		Profile.Currency.Diamonds = 0;
 		PushLevel("CloudBridge");
 		Assert.True(EngineLoop.RunUntil(() => Game.CurrentState == Game.State.FallingDown, 1500));
@@ -73,7 +39,7 @@ public class FallingTests
 	[Fact]
 	public void WithTheCloudPowerupTheBridgeCarriesThePlayerOverTheGap()
 	{
-		StartRun();
+		StartRunOnTheGround();
 		PushLevel("CloudBridge");
 		CloudBridge bridge = null;
 		Assert.True(EngineLoop.RunUntil(() => (bridge = UnityEngine.Object.FindObjectsOfType<CloudBridge>().FirstOrDefault()) != null && Game.Player.transform.position.x > bridge.transform.position.x - 8f, 1500));
@@ -91,7 +57,7 @@ public class FallingTests
 	[Fact]
 	public void ThePlayerGrindsOnTopOfTheRailAfterAJumpButIsNotGrindingOnTheGroundBeforeIt()
 	{
-		StartRun();
+		StartRunOnTheGround();
 		ModuleGameElementSpawner spawner = Game.LevelSpawner.GameElementSpawner;
 		float start = 0f, top = 0f, x0 = Game.Player.transform.position.x;
 		EngineLoop.RunSeconds(0.25f);

@@ -4,49 +4,15 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Game")]
-public class InRunTests
+public class InRunTests : GameTest
 {
-	readonly GameFixture fixture;
-
-	public InRunTests(GameFixture fixture)
+	public InRunTests(GameFixture fixture) : base(fixture)
 	{
-		this.fixture = fixture;
-	}
-
-	Game Game { get { return fixture.Game; } }
-	UserSettingsManager Profile { get { return Game.Director.UserSettings; } }
-
-	void Tap(Component view, string path)
-	{
-		Transform target = view.transform.Find(path);
-		Assert.True(target != null, "no object " + path);
-		target.gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-		EngineLoop.Run(2);
-	}
-
-	void StartRun()
-	{
-		Profile.TutorialActive = false;
-		Game.Director.Initialize();
-		Game.Director.InitializeAdProviders();
-		if (!(Game.GameMenu.MainViews.ActiveView is MainMenuView) || Game.CurrentState != Game.State.MainMenu)
-		{
-			Game.CurrentState = Game.State.MainMenu;
-			Assert.True(EngineLoop.RunUntil(() => Game.GameMenu.MainViews.ActiveView is MainMenuView, 300));
-		}
-		Game.GameMenu.OverlayViews.ClearViews();
-		foreach (Boost boost in Profile.Boosts.Entities)
-		{
-			boost.IsActivated = false;
-		}
-		Tap(Game.GameMenu.GetView<MainMenuView>(), "PlayButton");
-		Assert.True(EngineLoop.RunUntil(() => Game.InBoostSelectionMode, 600));
 	}
 
 	int Saved(string boostId)
 	{
-		bool ok;
-		return UserSettingsManager.Load(out ok).Boosts.Entities.First(b => b.DefinitionID == boostId).Amount;
+		return Saved().Boosts.Entities.First(b => b.DefinitionID == boostId).Amount;
 	}
 
 	[Fact]
@@ -57,7 +23,7 @@ public class InRunTests
 			boost.Amount = 2;
 			boost.IsActivated = false;
 		}
-		StartRun();
+		ToBoostSelection();
 		BoostView view = Game.GameMenu.GetView<BoostView>();
 		Tap(view, "BoostMenu/Headstart");
 		Tap(view, "BoostMenu/Shield");
@@ -74,12 +40,6 @@ public class InRunTests
 		Assert.True(Game.MovementMultiplier > 2f);
 	}
 
-	void SkipBoosts()
-	{
-		Tap(Game.GameMenu.GetView<BoostView>(), "GoButton");
-		Assert.True(EngineLoop.RunUntil(() => !Game.InBoostSelectionMode, 100));
-	}
-
 	void SetPowerupLevel(PowerupType type, int level)
 	{
 		while (Profile.Powerups.GetPowerupLevel(type) < level)
@@ -93,11 +53,6 @@ public class InRunTests
 		return Game.Player.GetActivePowerupFromType(type) != null;
 	}
 
-	void PushModule(string level)
-	{
-		Game.LevelSpawner.PushLevel(Resources.Load<Level>("Levels/" + level), 1);
-	}
-
 	[Fact]
 	public void PowerupsPickedUpInTheRunStartTheirEffects()
 	{
@@ -105,9 +60,9 @@ public class InRunTests
 		{
 			SetPowerupLevel(type, 1);
 		}
-		StartRun();
-		SkipBoosts();
-		PushModule("InRunPowerups");
+		ToBoostSelection();
+		Go();
+		PushLevel("InRunPowerups");
 		Assert.True(EngineLoop.RunUntil(() => Has(PowerupType.Rocket), 1500));
 		Assert.True(Has(PowerupType.Score2x) && Has(PowerupType.Shield) && Has(PowerupType.Cloud));
 		EngineLoop.RunSeconds(1f);
@@ -117,7 +72,7 @@ public class InRunTests
 
 	float MagnetSeconds()
 	{
-		PushModule("InRunMagnet");
+		PushLevel("InRunMagnet");
 		Assert.True(EngineLoop.RunUntil(() => Has(PowerupType.Magnet), 1500));
 		float start = Time.time;
 		Assert.True(EngineLoop.RunUntil(() => !Has(PowerupType.Magnet), 1500));
@@ -128,8 +83,8 @@ public class InRunTests
 	public void PowerupLengthFollowsItsUpgradeLevel()
 	{
 		SetPowerupLevel(PowerupType.Magnet, 1);
-		StartRun();
-		SkipBoosts();
+		ToBoostSelection();
+		Go();
 		float levelOne = MagnetSeconds();
 		Profile.Powerups.UpgradePowerup(PowerupType.Magnet);
 		Profile.Powerups.UpgradePowerup(PowerupType.Magnet);
@@ -142,10 +97,10 @@ public class InRunTests
 	public void LettersCompletingTheWordStartSuperSkate()
 	{
 		Game.Director.SuperSkateDatabase.ShuffleWords(1);
-		StartRun();
-		SkipBoosts();
+		ToBoostSelection();
+		Go();
 		GameSessionSuperSkate word = Game.Session.SuperSkate;
-		PushModule("InRunLetters");
+		PushLevel("InRunLetters");
 		Assert.True(EngineLoop.RunUntil(() => word.LetterIndex == 2, 1500));
 		Assert.False(word.AllLettersCollected);
 		Assert.False(Game.Player.SuperSkateModeActive);
@@ -158,8 +113,8 @@ public class InRunTests
 	[Fact]
 	public void ShieldButtonSpendsAChargeElseOffersAPaidOneThatBillingLeavesUnpaid()
 	{
-		StartRun();
-		SkipBoosts();
+		ToBoostSelection();
+		Go();
 		PurchaseRecords records = Profile.purchaseRecords;
 		records.addShopItem(ShopItemType.ShieldOnce, 1 - records.getShopItemCount(ShopItemType.ShieldOnce));
 		InGameView view = Game.GameMenu.GetView<InGameView>();
@@ -204,11 +159,11 @@ public class InRunTests
 		{
 			Assert.True(seed < 20);
 			UnityEngine.Random.seed = seed;
-			StartRun();
+			ToBoostSelection();
 		}
-		SkipBoosts();
+		Go();
 		Assert.True(EngineLoop.RunUntil(() => tokens.ShouldTokenSpawn(Game.Session.SkateDistanceDisplayValue), 6000));
-		PushModule("InRunLetters");
+		PushLevel("InRunLetters");
 		Assert.True(EngineLoop.RunUntil(() => tokens.TokenPickedUp != null, 1500));
 		Assert.Equal(before + 1, tokens.GetTokenLevel("thunder_token"));
 		Assert.Null(tokens.TokenThisRun);
@@ -220,12 +175,12 @@ public class InRunTests
 		TokenManager tokens = Profile.Tokens;
 		DropThunderBoard();
 		tokens.IncrementToken("thunder_token", Math.Max(0, 4 - tokens.GetTokenLevel("thunder_token")));
-		StartRun();
+		ToBoostSelection();
 		Game.CurrentState = Game.State.MainMenu;
 		EngineLoop.Run(5);
 		Assert.DoesNotContain(Profile.Boards.Entities, b => b.DefinitionID == "9");
 		tokens.IncrementToken("thunder_token", 1);
-		StartRun();
+		ToBoostSelection();
 		Game.CurrentState = Game.State.MainMenu;
 		EngineLoop.Run(5);
 		Assert.Equal("9", Profile.Boards.Current.DefinitionID);

@@ -3,33 +3,15 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Game")]
-public class IntroTests
+public class IntroTests : GameTest
 {
-	readonly GameFixture fixture;
-
-	public IntroTests(GameFixture fixture)
+	public IntroTests(GameFixture fixture) : base(fixture)
 	{
-		this.fixture = fixture;
 	}
 
-	Game Game
-	{
-		get { return fixture.Game; }
-	}
-
-	UserSettingsManager Profile
-	{
-		get { return Game.Director.UserSettings; }
-	}
-
-	GameStateMainMenu Menu
+	GameStateMainMenu MenuState
 	{
 		get { return Game.GetGameState<GameStateMainMenu>(Game.State.MainMenu); }
-	}
-
-	MainMenuView MenuView
-	{
-		get { return Game.GameMenu.GetView<MainMenuView>(); }
 	}
 
 	/// <summary>The main menu of a profile past the tutorial, set up as Game.Load sets it up for one.</summary>
@@ -48,12 +30,12 @@ public class IntroTests
 	void FocusCharacter(string id)
 	{
 		Profile.Characters.Current = Profile.Characters.Entities.First(c => c.DefinitionID == id);
-		Menu.FocusCharacter(Profile.Characters.Current);
+		MenuState.FocusCharacter(Profile.Characters.Current);
 	}
 
 	void Browse(string button)
 	{
-		fixture.Tap("MainMenuView(Clone)/Characters/" + button);
+		Tap("MainMenuView(Clone)/Characters/" + button);
 		EngineLoop.Run(30);
 	}
 
@@ -67,11 +49,11 @@ public class IntroTests
 		EngineLoop.RunUntil(() => Game.GameMenu.OverlayViews.ActiveView is EquipView || Game.GameMenu.OverlayViews.ActiveView is MessageBoxView, 300);
 		if (Game.GameMenu.OverlayViews.ActiveView is MessageBoxView)
 		{
-			fixture.Tap("MessageBoxView(Clone)/Button0Button");
+			Tap("MessageBoxView(Clone)/Button0Button");
 			EngineLoop.RunUntil(() => Game.GameMenu.OverlayViews.ActiveView is EquipView, 30);
 		}
 		Assert.IsType<EquipView>(Game.GameMenu.OverlayViews.ActiveView);
-		fixture.Tap("EquipView(Clone)/" + button);
+		Tap("EquipView(Clone)/" + button);
 		EngineLoop.Run(10);
 	}
 
@@ -81,7 +63,7 @@ public class IntroTests
 		Game.CurrentState = Game.State.Intro;
 		EngineLoop.Run(5);
 		Assert.Equal(Game.State.Intro, Game.CurrentState);
-		fixture.Tap("IntroView(Clone)/SkipButton");
+		Tap("IntroView(Clone)/SkipButton");
 		EngineLoop.RunUntil(() => Game.CurrentState == Game.State.MainMenu, 30);
 		Assert.Equal(Game.State.MainMenu, Game.CurrentState);
 	}
@@ -93,7 +75,7 @@ public class IntroTests
 		Game.CurrentState = Game.State.MainMenu;
 		EngineLoop.Run(5);
 		Assert.IsType<StartTutorialView>(Game.GameMenu.MainViews.ActiveView);
-		fixture.Tap("StartTutorialView(Clone)/StartButton");
+		Tap("StartTutorialView(Clone)/StartButton");
 		EngineLoop.RunSeconds(1);
 		Assert.Equal(Game.State.Playing, Game.CurrentState);
 		Assert.True(Profile.TutorialActive);
@@ -108,11 +90,11 @@ public class IntroTests
 		FocusCharacter("8");
 		Browse("PrevButton");
 		Assert.Equal("0", Profile.Characters.Current.DefinitionID);
-		Assert.Equal("MATT", MenuView.characters.nameLabel.text);
-		Assert.True(MenuView.characters.playButton.activeSelf);
+		Assert.Equal("MATT", Menu.characters.nameLabel.text);
+		Assert.True(Menu.characters.playButton.activeSelf);
 		Browse("NextButton");
 		Assert.Equal("8", Profile.Characters.Current.DefinitionID);
-		Assert.Equal("CHRISTY", MenuView.characters.nameLabel.text);
+		Assert.Equal("CHRISTY", Menu.characters.nameLabel.text);
 	}
 
 	[Fact]
@@ -121,10 +103,10 @@ public class IntroTests
 		ToMainMenu();
 		FocusCharacter("8");
 		Browse("NextButton");
-		Assert.Equal("7", Menu.SelectedCharacter.ID);
-		Assert.Equal("ROCKY", MenuView.characters.nameLabel.text);
+		Assert.Equal("7", MenuState.SelectedCharacter.ID);
+		Assert.Equal("ROCKY", Menu.characters.nameLabel.text);
 		Assert.Equal("8", Profile.Characters.Current.DefinitionID);
-		Assert.False(MenuView.characters.playButton.activeSelf);
+		Assert.False(Menu.characters.playButton.activeSelf);
 	}
 
 	[Fact]
@@ -132,13 +114,13 @@ public class IntroTests
 	{
 		ToMainMenu();
 		FocusCharacter("8");
-		Menu.EnsureGameAnimationsLoadedForActiveCharacter();
+		MenuState.EnsureGameAnimationsLoadedForActiveCharacter();
 		Browse("PrevButton");
-		fixture.Tap("MainMenuView(Clone)/PlayButton");
+		Tap("MainMenuView(Clone)/PlayButton");
 		EngineLoop.Run(5);
 		Assert.Equal(Game.State.Playing, Game.CurrentState);
-		AnimationPlayer player = Menu.ActiveCharacter.Character.SkinModel.animationPlayer;
-		Assert.Equal("0", Menu.ActiveCharacter.Character.ID);
+		AnimationPlayer player = MenuState.ActiveCharacter.Character.SkinModel.animationPlayer;
+		Assert.Equal("0", MenuState.ActiveCharacter.Character.ID);
 		Assert.NotEmpty(player.database.GameAnimationDatabase.animations);
 		ToMainMenu();
 	}
@@ -148,13 +130,13 @@ public class IntroTests
 	{
 		ToMainMenu();
 		UseBoard("0");
-		fixture.Tap("MainMenuView(Clone)/PlayButton/LeagueButton");
+		Tap("MainMenuView(Clone)/PlayButton/LeagueButton");
 		AnswerEquipView("EquipButton");
 		Assert.Equal(Game.State.MainMenu, Game.CurrentState);
-		Assert.Equal("Boards", MenuView.tabs.SelectedTabName);
+		Assert.Equal("Boards", Menu.tabs.SelectedTabName);
 		Assert.Equal("14", Profile.Boards.Current.DefinitionID);
-		Assert.Equal("KICK SCOOTER", MenuView.boards.nameLabel.text);
-		Assert.True(MenuView.playButton.leagueMode.enabled);
+		Assert.Equal("KICK SCOOTER", Menu.boards.nameLabel.text);
+		Assert.True(Menu.playButton.leagueMode.enabled);
 	}
 
 	[Fact]
@@ -162,14 +144,14 @@ public class IntroTests
 	{
 		ToMainMenu();
 		UseBoard("14");
-		fixture.Tap("MainMenuView(Clone)/PlayButton/TournamentButton");
+		Tap("MainMenuView(Clone)/PlayButton/TournamentButton");
 		AnswerEquipView("CloseButton");
 		Assert.Equal(Game.State.MainMenu, Game.CurrentState);
 		Assert.Equal("14", Profile.Boards.Current.DefinitionID);
-		fixture.Tap("MainMenuView(Clone)/PlayButton/TournamentButton");
+		Tap("MainMenuView(Clone)/PlayButton/TournamentButton");
 		AnswerEquipView("EquipButton");
 		Assert.Equal("0", Profile.Boards.Current.DefinitionID);
-		Assert.True(MenuView.playButton.tournamentMode.enabled);
+		Assert.True(Menu.playButton.tournamentMode.enabled);
 	}
 
 	[Fact]
@@ -177,19 +159,19 @@ public class IntroTests
 	{
 		ToMainMenu();
 		UseBoard("14");
-		MenuView.tabs.ShowTab("Boards");
+		Menu.tabs.ShowTab("Boards");
 		EngineLoop.Run(5);
-		fixture.Tap("MainMenuView(Clone)/Boards/ScrollList/DownButton");
+		Tap("MainMenuView(Clone)/Boards/ScrollList/DownButton");
 		EngineLoop.Run(60);
-		Assert.Equal("SOCIAL BLAST", MenuView.boards.nameLabel.text);
+		Assert.Equal("SOCIAL BLAST", Menu.boards.nameLabel.text);
 		Assert.Equal("14", Profile.Boards.Current.DefinitionID);
-		Assert.False(MenuView.boards.playButton.activeSelf);
-		fixture.Tap("MainMenuView(Clone)/Boards/ScrollList/UpButton");
+		Assert.False(Menu.boards.playButton.activeSelf);
+		Tap("MainMenuView(Clone)/Boards/ScrollList/UpButton");
 		EngineLoop.Run(60);
-		Assert.Equal("KICK SCOOTER", MenuView.boards.nameLabel.text);
-		Assert.True(MenuView.boards.playButton.activeSelf);
+		Assert.Equal("KICK SCOOTER", Menu.boards.nameLabel.text);
+		Assert.True(Menu.boards.playButton.activeSelf);
 		TouchPanel();
-		Assert.Equal("KICK SCOOTER", MenuView.boards.nameLabel.text);
+		Assert.Equal("KICK SCOOTER", Menu.boards.nameLabel.text);
 	}
 
 	/// <summary>A finger put on the carousel, moved a little and lifted: the buttons' scroll target is dropped.</summary>

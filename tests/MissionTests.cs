@@ -4,57 +4,23 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Game")]
-public class MissionTests
+public class MissionTests : GameTest
 {
-	readonly Game game;
-
-	public MissionTests(GameFixture fixture)
+	public MissionTests(GameFixture fixture) : base(fixture)
 	{
-		game = fixture.Game;
-		EngineLoop.RunUntil(() => game.CurrentState == Game.State.MainMenu, 600);
-		if (!Menu.gameObject.activeInHierarchy)
-		{
-			Profile.TutorialActive = false;
-			game.Director.InitializeAdProviders();
-			game.GameMenu.MainViews.ShowView<MainMenuView>().Show(false);
-			EngineLoop.Run(10);
-		}
+		ShowMainMenuView();
 	}
 
-	UserSettingsManager Profile { get { return game.Director.UserSettings; } }
-
-	MainMenuView Menu { get { return game.GameMenu.GetView<MainMenuView>(); } }
-
-	RankDatabase Ranks { get { return game.Director.rankDatabase; } }
+	RankDatabase Ranks { get { return Game.Director.rankDatabase; } }
 
 	Character Matt { get { return Profile.Characters.Current; } }
-
-	UserSettingsManager Saved()
-	{
-		bool ok;
-		return UserSettingsManager.Load(out ok);
-	}
-
-	void Wallet(int coins, int diamonds)
-	{
-		Profile.Currency.Coins = coins;
-		Profile.Currency.Diamonds = diamonds;
-	}
-
-	void Tap(GameObject button)
-	{
-		Assert.True(button.activeInHierarchy, button.name + " hidden");
-		button.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-		EngineLoop.Run(10);
-	}
 
 	MissionPanel Panel { get { return Menu.charactersTab.missionPanel.GetInstanceAs<MissionPanel>(); } }
 
 	MissionPanel ShowMatt(int medals, int maxRank)
 	{
-		Menu.tabs.SelectedTab = Array.FindIndex(Menu.tabs.tabs, t => t.tab == Menu.characters.gameObject);
-		EngineLoop.Run(10);
-		GameStateMainMenu state = game.GetGameState<GameStateMainMenu>(Game.State.MainMenu);
+		ShowTab(Menu.characters);
+		GameStateMainMenu state = Game.GetGameState<GameStateMainMenu>(Game.State.MainMenu);
 		for (int i = 0; i < 12 && (state.SelectedCharacter.ID != "0" || Matt.DefinitionID != "0"); i++)
 		{
 			Menu.characters.SendMessage("NextClicked", default(UIEvent));
@@ -91,16 +57,8 @@ public class MissionTests
 		Complete(id);
 		ShowMatt(Ranks.GetMedalsToReachRank(1) - 1, 25);
 		MissionItem row = Row(r => r.CurrentMission.ID == id);
-		Tap(row.ClaimButton.gameObject);
-		CharacterRankUpView rankUp = game.GameMenu.GetView<CharacterRankUpView>();
-		Assert.True(EngineLoop.RunUntil(() => rankUp.gameObject.activeInHierarchy, 300), "no rank-up view");
-		Assert.Equal("2", rankUp.levelLabel.text);
-		Tap(rankUp.transform.Find("ClaimButton").gameObject);
-		GearBoxView box = game.GameMenu.GetView<GearBoxView>();
-		Tap(box.transform.Find("OpenButton").gameObject);
-		Tap(box.transform.Find("OpenButton").gameObject);
-		Assert.True(box.Finished);
-		EngineLoop.RunSeconds(2f);
+		TapShown(row.ClaimButton.gameObject);
+		RankUpAndOpenGearBox("2");
 		Assert.Equal(1, Matt.GetRank(Ranks).rank);
 		Assert.DoesNotContain(Matt.Missions.ActiveMissions, m => m.ID == id);
 		Character saved = Saved().Characters.Entities.First(c => c.DefinitionID == "0");
@@ -110,14 +68,16 @@ public class MissionTests
 		Assert.Equal(row.CurrentMission.Definition.FormattedTitle, row.title.text);
 	}
 
-	void RankUpAndOpenGearBox()
+	void RankUpAndOpenGearBox(string level = null)
 	{
-		CharacterRankUpView rankUp = game.GameMenu.GetView<CharacterRankUpView>();
+		CharacterRankUpView rankUp = Game.GameMenu.GetView<CharacterRankUpView>();
 		Assert.True(EngineLoop.RunUntil(() => rankUp.gameObject.activeInHierarchy, 300), "no rank-up view");
-		Tap(rankUp.transform.Find("ClaimButton").gameObject);
-		GearBoxView box = game.GameMenu.GetView<GearBoxView>();
-		Tap(box.transform.Find("OpenButton").gameObject);
-		Tap(box.transform.Find("OpenButton").gameObject);
+		if (level != null)
+			Assert.Equal(level, rankUp.levelLabel.text);
+		TapShown(rankUp, "ClaimButton");
+		GearBoxView box = Game.GameMenu.GetView<GearBoxView>();
+		TapShown(box, "OpenButton");
+		TapShown(box, "OpenButton");
 		Assert.True(box.Finished);
 		EngineLoop.RunSeconds(2f);
 	}
@@ -136,7 +96,7 @@ public class MissionTests
 		Wallet(0, 1);
 		MissionItem row = SkippableRow();
 		Mission skipped = row.CurrentMission;
-		Tap(row.SkipButton.gameObject);
+		TapShown(row.SkipButton.gameObject);
 		EngineLoop.RunSeconds(3f);
 		Assert.Equal(0, Profile.Currency.Diamonds);
 		Assert.Equal(Ranks.GetMedalsToReachRank(9) + skipped.Definition.Reward, Matt.Medals);
@@ -152,7 +112,7 @@ public class MissionTests
 		Assert.Equal("5K", panel.rankMaxedOutCoinPrice.text);
 		Assert.Equal("10", panel.rankMaxedOutBucksPrice.text);
 		Wallet(5000, 0);
-		Tap(panel.unlockButton);
+		TapShown(panel.unlockButton);
 		Assert.Equal(50, Matt.MaxRank);
 		Assert.Equal(0, Profile.Currency.Coins);
 		Assert.Equal(50, Saved().Characters.Entities.First(c => c.DefinitionID == "0").MaxRank);
@@ -160,7 +120,7 @@ public class MissionTests
 		panel = ShowMatt(Ranks.GetMedalsToReachRank(49), 50);
 		Assert.Equal("20", panel.rankMaxedOutBucksPrice.text);
 		Wallet(0, 20);
-		Tap(panel.unlockButtonBucks);
+		TapShown(panel.unlockButtonBucks);
 		Assert.Equal(75, Matt.MaxRank);
 		Assert.Equal(0, Profile.Currency.Diamonds);
 	}
@@ -170,15 +130,15 @@ public class MissionTests
 	{
 		MissionPanel panel = ShowMatt(Ranks.GetMedalsToReachRank(3) + 1, 25);
 		Wallet(0, 8);
-		Tap(panel.rankBar.transform.Find("NextRankButton").gameObject);
-		LevelUpDescripView view = game.GameMenu.GetView<LevelUpDescripView>();
+		TapShown(panel.rankBar, "NextRankButton");
+		LevelUpDescripView view = Game.GameMenu.GetView<LevelUpDescripView>();
 		Assert.True(view.gameObject.activeInHierarchy);
-		Tap(view.transform.Find("LevelUpButton").gameObject);
+		TapShown(view, "LevelUpButton");
 		RankUpAndOpenGearBox();
 		Assert.Equal(0, Profile.Currency.Diamonds);
 		Assert.Equal(Ranks.GetMedalsToReachRank(4), Matt.Medals);
 		Assert.Equal(4, Saved().Characters.Entities.First(c => c.DefinitionID == "0").GetRank(Ranks).rank);
-		Tap(view.transform.Find("CloseButton").gameObject);
+		TapShown(view, "CloseButton");
 	}
 
 	[Fact]
@@ -188,21 +148,21 @@ public class MissionTests
 		Assert.Equal(24, Matt.GetRank(Ranks).rank);
 		Assert.True(panel.rankMaxedOut.activeInHierarchy);
 		Wallet(4999, 9);
-		Tap(panel.unlockButton);
-		Tap(panel.unlockButtonBucks);
+		TapShown(panel.unlockButton);
+		TapShown(panel.unlockButtonBucks);
 		Assert.Equal(25, Matt.MaxRank);
 		Assert.Equal(4999, Profile.Currency.Coins);
 		Assert.Equal(9, Profile.Currency.Diamonds);
-		Tap(panel.rankBar.transform.Find("NextRankButton").gameObject);
-		LevelUpDescripView view = game.GameMenu.GetView<LevelUpDescripView>();
-		Tap(view.transform.Find("LevelUpButton").gameObject);
-		MessageBoxView message = game.GameMenu.GetView<MessageBoxView>();
+		TapShown(panel.rankBar, "NextRankButton");
+		LevelUpDescripView view = Game.GameMenu.GetView<LevelUpDescripView>();
+		TapShown(view, "LevelUpButton");
+		MessageBoxView message = Game.GameMenu.GetView<MessageBoxView>();
 		Assert.True(message.gameObject.activeInHierarchy);
 		Assert.Equal(9, Profile.Currency.Diamonds);
-		game.GameMenu.OverlayViews.PopView();
-		Tap(view.transform.Find("CloseButton").gameObject);
+		Game.GameMenu.OverlayViews.PopView();
+		TapShown(view, "CloseButton");
 		Wallet(0, 0);
-		Tap(SkippableRow().SkipButton.gameObject);
+		TapShown(SkippableRow().SkipButton.gameObject);
 		EngineLoop.RunSeconds(3f);
 		Assert.Equal(Ranks.GetMedalsToReachRank(9), Matt.Medals);
 	}

@@ -4,48 +4,10 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Game")]
-public class MoneyTests
+public class MoneyTests : GameTest
 {
-	readonly GameFixture fixture;
-
-	public MoneyTests(GameFixture fixture)
+	public MoneyTests(GameFixture fixture) : base(fixture)
 	{
-		this.fixture = fixture;
-	}
-
-	Game Game
-	{
-		get { return fixture.Game; }
-	}
-
-	UserSettingsManager Profile
-	{
-		get { return Game.Director.UserSettings; }
-	}
-
-	MainMenuView Menu
-	{
-		get { return Game.GameMenu.GetView<MainMenuView>(); }
-	}
-
-	static void Tap(GameObject button, int frames = 30)
-	{
-		button.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-		EngineLoop.Run(frames);
-	}
-
-	void AtMainMenu()
-	{
-		Profile.TutorialActive = false;
-		Game.Director.InitializeAdProviders();
-		if (!(Game.GameMenu.MainViews.ActiveView is MainMenuView))
-		{
-			Game.Director.Initialize();
-			Game.CurrentState = Game.State.MainMenu;
-			Assert.True(EngineLoop.RunUntil(() => Game.GameMenu.MainViews.ActiveView is MainMenuView, 300));
-		}
-		Game.GameMenu.OverlayViews.ClearViews();
-		EngineLoop.Run(2);
 	}
 
 	[Fact]
@@ -60,7 +22,7 @@ public class MoneyTests
 		Assert.Equal("2元", item.priceLabel.text);
 		int coins = Profile.Currency.Coins, diamonds = Profile.Currency.Diamonds;
 
-		Tap(item.button.gameObject);
+		Tap(item.button.gameObject, 30);
 		Assert.Equal(coins, Profile.Currency.Coins);
 		Assert.Equal(diamonds, Profile.Currency.Diamonds);
 		Assert.False(Profile.PayingUser);
@@ -68,7 +30,7 @@ public class MoneyTests
 		IAPEditor.AnswerPaid = true;
 		try
 		{
-			Tap(item.button.gameObject);
+			Tap(item.button.gameObject, 30);
 			Assert.True(EngineLoop.RunUntil(() => Profile.PayingUser, 600));
 		}
 		finally
@@ -90,10 +52,10 @@ public class MoneyTests
 		BuyCurrencyItem pack = view.GetComponentsInChildren<BuyCurrencyItem>().First(i => i.shopItem.FullIAPIdentifier == "coins_1");
 		Assert.Equal("$0.99", pack.priceLabel.text);
 		int coins = Profile.Currency.Coins;
-		Tap(pack.button.gameObject);
+		Tap(pack.button.gameObject, 30);
 		Assert.Equal(coins, Profile.Currency.Coins);
 
-		Tap(view.transform.Find("RestorePurchaseButton").gameObject);
+		Tap(view, "RestorePurchaseButton", 30);
 		MessageBoxView box = Game.GameMenu.OverlayViews.ActiveView as MessageBoxView;
 		Assert.NotNull(box);
 		Assert.Equal(Language.Get("RESTORE_SUCCESSFUL"), box.messageLabel.text);
@@ -108,7 +70,7 @@ public class MoneyTests
 		Menu.tabs.ShowTab("AllShop");
 		EngineLoop.Run(2);
 		int coins = Profile.Currency.Coins;
-		Tap(Menu.allShop.transform.Find("exchangeButton").gameObject);
+		Tap(Menu.allShop, "exchangeButton", 30);
 		Assert.Equal(coins, Profile.Currency.Coins);
 
 		SdkWorkManager.instance.SendMessage("redeemCallbackSuccess", "Thirty_thousand_coin");
@@ -127,14 +89,14 @@ public class MoneyTests
 		GameObject vipButton = tab.transform.Find("VipButton").gameObject;
 		int coins = Profile.Currency.Coins, boxes = Profile.FreeGearBoxeS.NumGearBoxFree;
 
-		Tap(vipButton);
+		Tap(vipButton, 30);
 		Assert.False(Profile.vip.EnableVip);
 		Assert.Equal(coins, Profile.Currency.Coins);
 
 		AndroidPluginManager.AnswerPaid = true;
 		try
 		{
-			Tap(vipButton);
+			Tap(vipButton, 30);
 		}
 		finally
 		{
@@ -144,7 +106,7 @@ public class MoneyTests
 		Assert.Equal(coins + 2000, Profile.Currency.Coins);
 		Assert.Equal(boxes + 2, Profile.FreeGearBoxeS.NumGearBoxFree);
 
-		Tap(vipButton);
+		Tap(vipButton, 30);
 		Assert.Equal(coins + 2000, Profile.Currency.Coins);
 
 		GameServer.TimeOffset = TimeSpan.FromDays(1);
@@ -153,9 +115,9 @@ public class MoneyTests
 			tab.gameObject.SetActive(false);
 			tab.gameObject.SetActive(true);
 			Assert.True(EngineLoop.RunUntil(() => vipButton.GetComponent<UIButtonSimple>().receiver != null, 300));
-			Tap(vipButton);
+			Tap(vipButton, 30);
 			Assert.Equal(coins + 4000, Profile.Currency.Coins);
-			Tap(vipButton);
+			Tap(vipButton, 30);
 			Assert.Equal(coins + 4000, Profile.Currency.Coins);
 		}
 		finally
@@ -191,7 +153,7 @@ public class MoneyTests
 			int headstarts = Profile.Boosts.GetAmountFromShopItem(ShopItemType.Headstart);
 			GamePushView push = ShowTabAndWaitForPush("League");
 			Assert.Equal("x2", push.transform.Find("freeGoodsPivot/num").GetComponent<UILabel>().text);
-			Tap(push.transform.Find("BuyButton").gameObject);
+			Tap(push, "BuyButton", 30);
 			Assert.Equal(0, push.ExitCode);
 			Assert.Equal(headstarts + 2, Profile.Boosts.GetAmountFromShopItem(ShopItemType.Headstart));
 			Assert.True(Profile.freePushSetting.FirstStartReward);
@@ -199,12 +161,12 @@ public class MoneyTests
 			AtMainMenu();
 			push = ShowTabAndWaitForPush("AllShop");
 			Assert.Equal("特惠$1.99", push.finalPrice.text);
-			Tap(push.transform.Find("CloseButton").gameObject);
+			Tap(push, "CloseButton", 30);
 			Assert.Equal(1, push.ExitCode);
 
 			AtMainMenu();
 			push = ShowTabAndWaitForPush("AllShop");
-			Tap(push.transform.Find("BuyButton").gameObject);
+			Tap(push, "BuyButton", 30);
 			Assert.Equal(0, Profile.purchaseRecords.getShopItemCount(ShopItemType.DoubleGold));
 
 			AtMainMenu();
@@ -212,7 +174,7 @@ public class MoneyTests
 			IAPEditor.AnswerPaid = true;
 			try
 			{
-				Tap(push.transform.Find("BuyButton").gameObject);
+				Tap(push, "BuyButton", 30);
 			}
 			finally
 			{
@@ -242,7 +204,7 @@ public class MoneyTests
 		Assert.NotNull(pack);
 		Assert.Equal("$2.99", pack.iapPriceLabel.text);
 
-		Tap(pack.transform.Find("BuyButton").gameObject);
+		Tap(pack, "BuyButton", 30);
 		Assert.False(pack.Finished);
 		Assert.Equal(0, Profile.PackNumber);
 		Assert.Equal(coins, Profile.Currency.Coins);
@@ -250,7 +212,7 @@ public class MoneyTests
 		IAPEditor.AnswerPaid = true;
 		try
 		{
-			Tap(pack.transform.Find("BuyButton").gameObject);
+			Tap(pack, "BuyButton", 30);
 			Assert.True(EngineLoop.RunUntil(() => Profile.PayingUser, 600));
 		}
 		finally

@@ -4,59 +4,43 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Game")]
-public class OtherTests
+public class OtherTests : GameTest
 {
-	readonly GameFixture fixture;
-	readonly Game game;
-
-	public OtherTests(GameFixture fixture)
+	public OtherTests(GameFixture fixture) : base(fixture)
 	{
-		this.fixture = fixture;
-		game = fixture.Game;
-	}
-
-	UserSettingsManager Profile
-	{
-		get { return game.Director.UserSettings; }
 	}
 
 	void ToMainMenu()
 	{
 		Profile.TutorialActive = false;
-		game.Director.InitializeAdProviders();
-		game.Director.Initialize();
-		game.CurrentState = Game.State.MainMenu;
-		Assert.True(EngineLoop.RunUntil(() => game.GameMenu.MainViews.ActiveView is MainMenuView, 300));
-		game.GameMenu.OverlayViews.ClearViews();
+		Game.Director.InitializeAdProviders();
+		Game.Director.Initialize();
+		Game.CurrentState = Game.State.MainMenu;
+		Assert.True(EngineLoop.RunUntil(() => Game.GameMenu.MainViews.ActiveView is MainMenuView, 300));
+		Game.GameMenu.OverlayViews.ClearViews();
 		EngineLoop.Run(2);
 	}
 
-	void Tap(View view, string child)
+	void TapNamed(View view, string child)
 	{
 		Transform target = view.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == child);
 		Assert.True(target != null, "no " + child + " in " + view.name);
-		target.gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-		EngineLoop.Run(2);
-	}
-
-	T Overlay<T>() where T : View
-	{
-		return game.GameMenu.OverlayViews.ActiveView as T;
+		Tap(target.gameObject);
 	}
 
 	void WaitForCoinsVideo()
 	{
-		AdProviderManager ads = game.Director.AdProviderManager;
+		AdProviderManager ads = Game.Director.AdProviderManager;
 		Assert.True(EngineLoop.RunUntil(() => ads.IsFreeCoinsVideoAvailable(false), 600), "the server's priorities never named the ad provider");
 	}
 
 	int WatchAdFromTheShop()
 	{
-		ShopItem watchAd = game.Director.ConfigurationManager.Config.ShopItems.First(i => i.Type == ShopItemType.WatchAd);
+		ShopItem watchAd = Game.Director.ConfigurationManager.Config.ShopItems.First(i => i.Type == ShopItemType.WatchAd);
 		Profile.DailyVideoLastSeenDay = DateHelper.GetDayID() - 1;
 		int coins = Profile.Currency.Coins;
 		int shown = AmazonAds.Shown;
-		FiberCtrl.Pool.Run(watchAd.Purchase(game), false);
+		FiberCtrl.Pool.Run(watchAd.Purchase(Game), false);
 		Assert.True(EngineLoop.RunUntil(() => AmazonAds.Shown > shown, 100));
 		EngineLoop.RunSeconds(AmazonAds.AdSeconds + 1f);
 		Assert.Equal(1f, Time.timeScale);
@@ -84,10 +68,10 @@ public class OtherTests
 			Assert.Equal(0, WatchAdFromTheShop());
 			AmazonAds.WatchedToEnd = true;
 			AmazonAds.Cached = false;
-			Assert.False(game.Director.AdProviderManager.IsFreeCoinsVideoAvailable(false));
+			Assert.False(Game.Director.AdProviderManager.IsFreeCoinsVideoAvailable(false));
 			int coins = Profile.Currency.Coins;
 			int reward = -1;
-			FiberCtrl.Pool.Run(game.Director.AdProviderManager.ShowFreeCoinsVideo(amount => reward = amount), false);
+			FiberCtrl.Pool.Run(Game.Director.AdProviderManager.ShowFreeCoinsVideo(amount => reward = amount), false);
 			EngineLoop.Run(5);
 			Assert.Equal(0, reward);
 			Assert.Equal(coins, Profile.Currency.Coins);
@@ -103,7 +87,7 @@ public class OtherTests
 	public void InterstitialsSkipPayingUsersLowRanksAndNewInstalls()
 	{
 		ToMainMenu();
-		AdProviderManager ads = game.Director.AdProviderManager;
+		AdProviderManager ads = Game.Director.AdProviderManager;
 		bool? shown = null;
 		Func<bool?> show = () =>
 		{
@@ -112,7 +96,7 @@ public class OtherTests
 			EngineLoop.RunUntil(() => shown != null, 200);
 			return shown;
 		};
-		Configuration config = game.Director.ConfigurationManager.Config;
+		Configuration config = Game.Director.ConfigurationManager.Config;
 		int wait = config.MinSecondsBeforeFirstAd;
 		try
 		{
@@ -143,40 +127,40 @@ public class OtherTests
 	public void SettingsTogglesSaveAtOnceAndTheMusicFollows()
 	{
 		ToMainMenu();
-		Tap(game.GameMenu.GetView<MainMenuView>(), "SettingsButton");
-		SettingsView settings = game.GameMenu.OverlayViews.ActiveView as SettingsView;
+		TapNamed(Game.GameMenu.GetView<MainMenuView>(), "SettingsButton");
+		SettingsView settings = Game.GameMenu.OverlayViews.ActiveView as SettingsView;
 		Assert.NotNull(settings);
 		try
 		{
-			Tap(settings, "music");
+			TapNamed(settings, "music");
 			Assert.False(Profile.Settings.MusicEnabled);
-			Assert.False(game.MusicPlayer.IsEnabled);
+			Assert.False(Game.MusicPlayer.IsEnabled);
 			Assert.False(UserSettingsManager.Load(out bool loaded).Settings.MusicEnabled);
-			Tap(settings, "sound");
+			TapNamed(settings, "sound");
 			Assert.False(UserSettingsManager.Load(out loaded).Settings.SoundsEnabled);
-			Tap(settings, "notifications");
+			TapNamed(settings, "notifications");
 			Assert.False(LocalNotificationManager.Enabled);
-			Tap(settings, "CreditsButton");
+			TapNamed(settings, "CreditsButton");
 			Assert.NotNull(Overlay<CreditsView>());
-			game.GameMenu.OverlayViews.PopView();
-			Tap(settings, "ShowGameAboutButton");
+			Game.GameMenu.OverlayViews.PopView();
+			TapNamed(settings, "ShowGameAboutButton");
 			Assert.NotNull(Overlay<AboutView>());
-			game.GameMenu.OverlayViews.PopView();
-			Tap(settings, "music");
-			Tap(settings, "sound");
-			Tap(settings, "notifications");
-			Assert.True(game.MusicPlayer.IsEnabled);
+			Game.GameMenu.OverlayViews.PopView();
+			TapNamed(settings, "music");
+			TapNamed(settings, "sound");
+			TapNamed(settings, "notifications");
+			Assert.True(Game.MusicPlayer.IsEnabled);
 			Assert.True(UserSettingsManager.Load(out loaded).Settings.SoundsEnabled);
-			Tap(settings, "CloseButton");
+			TapNamed(settings, "CloseButton");
 			EngineLoop.Run(2);
-			Assert.True(game.GameMenu.OverlayViews.NoViewShown);
+			Assert.True(Game.GameMenu.OverlayViews.NoViewShown);
 		}
 		finally
 		{
 			Profile.Settings.MusicEnabled = true;
 			Profile.Settings.SoundsEnabled = true;
 			LocalNotificationManager.Enabled = true;
-			game.GameMenu.OverlayViews.ClearViews();
+			Game.GameMenu.OverlayViews.ClearViews();
 		}
 	}
 
@@ -185,7 +169,7 @@ public class OtherTests
 	{
 		string folder = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
 		Profile.Currency.Coins = 4321;
-		game.SaveUserSettings();
+		Game.SaveUserSettings();
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", folder + "-elsewhere");
 		Assert.False(UserSettingsManager.Load(out bool elsewhere) == null);
 		Assert.False(elsewhere);
@@ -207,17 +191,17 @@ public class OtherTests
 		ToMainMenu();
 		foreach (string key in new[] { "ReviewManagerRunsCount", "ReviewManagerLastAskTime", "ReviewManagerShouldAskAgain" })
 			TactilePlayerPrefs.DeleteKey(key);
-		MainMenuView menu = game.GameMenu.GetView<MainMenuView>();
-		for (int run = 1; run < game.Director.ConfigurationManager.Config.AskForReviewEveryNthRun; run++)
+		MainMenuView menu = Game.GameMenu.GetView<MainMenuView>();
+		for (int run = 1; run < Game.Director.ConfigurationManager.Config.AskForReviewEveryNthRun; run++)
 			Assert.False(menu.ShowAskForReview());
 		Assert.True(menu.ShowAskForReview());
 		EngineLoop.Run(2);
 		RatingView rating = Overlay<RatingView>();
 		Assert.NotNull(rating);
-		Tap(rating, "Return0Button");
+		TapNamed(rating, "Return0Button");
 		EngineLoop.Run(3);
 		Assert.Contains(Application.OpenedURLs, u => u.StartsWith("amzn://apps/android?p="));
-		Assert.True(game.GameMenu.OverlayViews.NoViewShown);
+		Assert.True(Game.GameMenu.OverlayViews.NoViewShown);
 		for (int run = 0; run < 12; run++)
 			Assert.False(menu.ShowAskForReview());
 	}
@@ -242,7 +226,7 @@ public class OtherTests
 			EngineLoop.QuitRequested = false;
 		}
 		EngineLoop.Run(2);
-		Assert.Equal(Game.State.MainMenu, game.CurrentState);
+		Assert.Equal(Game.State.MainMenu, Game.CurrentState);
 	}
 
 	[Fact]
@@ -250,16 +234,16 @@ public class OtherTests
 	{
 		ToMainMenu();
 		WaitForCoinsVideo();
-		Tap(game.GameMenu.GetView<MainMenuView>(), "SettingsButton");
+		TapNamed(Game.GameMenu.GetView<MainMenuView>(), "SettingsButton");
 		SettingsView settings = Overlay<SettingsView>();
 		Assert.False(settings.devButton.activeSelf);
-		Assert.NotNull(game.GameMenu.GetView<DeveloperMenuView>());
-		game.GameMenu.OverlayViews.ClearViews();
+		Assert.NotNull(Game.GameMenu.GetView<DeveloperMenuView>());
+		Game.GameMenu.OverlayViews.ClearViews();
 		try
 		{
 			DeveloperMenuView.ShowDeveloperHUD = true;
-			game.gameCamera.SetEnabled(true);
-			Assert.True(game.gameCamera.debugView.enabled);
+			Game.gameCamera.SetEnabled(true);
+			Assert.True(Game.gameCamera.debugView.enabled);
 			int shown = AmazonAds.Shown;
 			GameObject tester = new GameObject("AdTester", typeof(AdTester));
 			tester.SendMessage("CoinsClicked", default(UIEvent));
@@ -270,7 +254,7 @@ public class OtherTests
 		finally
 		{
 			DeveloperMenuView.ShowDeveloperHUD = false;
-			game.gameCamera.SetEnabled(false);
+			Game.gameCamera.SetEnabled(false);
 		}
 	}
 }

@@ -4,70 +4,21 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Game")]
-public class PetTests
+public class PetTests : GameTest
 {
-	readonly GameFixture fixture;
-
-	public PetTests(GameFixture fixture)
+	public PetTests(GameFixture fixture) : base(fixture)
 	{
-		this.fixture = fixture;
-	}
-
-	Game Game { get { return fixture.Game; } }
-	UserSettingsManager Profile { get { return Game.Director.UserSettings; } }
-
-	void Tap(Component view, string path)
-	{
-		Transform target = view.transform.Find(path);
-		Assert.True(target != null, "no object " + path);
-		target.gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-		EngineLoop.Run(2);
-	}
-
-	void ToMenu()
-	{
-		Profile.TutorialActive = false;
-		Game.Director.Initialize();
-		Game.Director.InitializeAdProviders();
-		if (!(Game.GameMenu.MainViews.ActiveView is MainMenuView) || Game.CurrentState != Game.State.MainMenu)
-		{
-			Game.CurrentState = Game.State.MainMenu;
-			Assert.True(EngineLoop.RunUntil(() => Game.GameMenu.MainViews.ActiveView is MainMenuView, 300));
-		}
-		Game.GameMenu.OverlayViews.ClearViews();
-	}
-
-	void StartRun()
-	{
-		ToMenu();
-		Tap(Game.GameMenu.GetView<MainMenuView>(), "PlayButton");
-		Assert.True(EngineLoop.RunUntil(() => Game.InBoostSelectionMode, 600));
-	}
-
-	void Go()
-	{
-		Tap(Game.GameMenu.GetView<BoostView>(), "GoButton");
-		Assert.True(EngineLoop.RunUntil(() => !Game.InBoostSelectionMode, 100));
 	}
 
 	void StartRunWithBoosts(params string[] ids)
 	{
-		foreach (Boost boost in Profile.Boosts.Entities)
-		{
-			boost.IsActivated = false;
-		}
-		StartRun();
+		ToBoostSelection();
 		foreach (string id in ids)
 		{
 			Profile.Boosts.Entities.First(b => b.DefinitionID == id.ToLower()).Amount = 1;
 			Tap(Game.GameMenu.GetView<BoostView>(), "BoostMenu/" + id);
 		}
 		Go();
-	}
-
-	void PushModule(string level)
-	{
-		Game.LevelSpawner.PushLevel(Resources.Load<Level>("Levels/" + level), 1);
 	}
 
 	bool Has(PowerupType type)
@@ -91,7 +42,7 @@ public class PetTests
 		}
 		finally
 		{
-			ToMenu();
+			AtMainMenu(0, true);
 			manager.Current = old;
 			if (added)
 			{
@@ -119,7 +70,7 @@ public class PetTests
 		{
 			StartRunWithBoosts();
 			UnityEngine.Random.seed = 1;
-			PushModule("InRunPets");
+			PushLevel("InRunPets");
 			Assert.True(EngineLoop.RunUntil(() => Has(type), 1500));
 			Assert.True(Game.Player.transform.position.y < 0.5f);
 		});
@@ -132,7 +83,7 @@ public class PetTests
 		{
 			Transform parrot = Profile.Pets.CurrentPet.transform;
 			StartRunWithBoosts();
-			PushModule("InRunPets");
+			PushLevel("InRunPets");
 			Assert.True(EngineLoop.RunUntil(() => parrot.position.y > 2.9f && parrot.position.x < Game.Player.transform.position.x - 1f, 1500));
 			Assert.True(Game.Player.transform.position.y < 0.5f);
 		});
@@ -146,7 +97,7 @@ public class PetTests
 	void FallAndGetRescued<T>() where T : BoostBehaviour
 	{
 		Assert.NotNull(Game.Player.GetActiveBoost<T>());
-		PushModule("InRunGap");
+		PushLevel("InRunGap");
 		Assert.True(EngineLoop.RunUntil(() => Game.MovementMultiplier > 1.5f || Continue(), 1500));
 		Assert.False(Continue());
 		Assert.Equal(Game.State.Playing, Game.CurrentState);
@@ -163,7 +114,7 @@ public class PetTests
 		{
 			StartRunWithBoosts();
 			FallAndGetRescued<Rebound>();
-			PushModule("InRunGap");
+			PushLevel("InRunGap");
 			Assert.True(EngineLoop.RunUntil(Continue, 1500));
 		});
 	}
@@ -186,7 +137,7 @@ public class PetTests
 			StartRunWithBoosts();
 			CoinBall ball = Game.Player.GetActiveBoost<CoinBall>();
 			Assert.True(ball.rotationPivot.gameObject.activeSelf);
-			PushModule("InRunCone");
+			PushLevel("InRunCone");
 			Assert.True(EngineLoop.RunUntil(() => Game.LevelSpawner.GameElementSpawner.SpawnedElements.OfType<TrafficCone>().Any(c => !c.conePivot.gameObject.activeSelf), 1500));
 		});
 	}

@@ -5,39 +5,10 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Game")]
-public class RunTests
+public class RunTests : GameTest
 {
-	readonly GameFixture fixture;
-
-	public RunTests(GameFixture fixture)
+	public RunTests(GameFixture fixture) : base(fixture)
 	{
-		this.fixture = fixture;
-	}
-
-	Game Game
-	{
-		get { return fixture.Game; }
-	}
-
-	UserSettingsManager Profile
-	{
-		get { return Game.Director.UserSettings; }
-	}
-
-	T Overlay<T>() where T : View
-	{
-		return Game.GameMenu.OverlayViews.ActiveView as T;
-	}
-
-	static void Tap(GameObject button, int frames = 2)
-	{
-		button.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-		EngineLoop.Run(frames);
-	}
-
-	static void Tap(View view, string button, int frames = 2)
-	{
-		Tap(view.transform.Find(button).gameObject, frames);
 	}
 
 	bool NextShown(GameOverView view, int frames)
@@ -52,35 +23,6 @@ public class RunTests
 					v.transform.Find(v is GearBoxView ? "OpenButton" : "ClaimButton").gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 			return Game.CurrentState == Game.State.GameOver && view.nextButton.activeSelf;
 		}, frames);
-	}
-
-	void AtMainMenu()
-	{
-		Profile.TutorialActive = false;
-		Game.Director.InitializeAdProviders();
-		if (!(Game.GameMenu.MainViews.ActiveView is MainMenuView) || Game.CurrentState != Game.State.MainMenu)
-		{
-			Game.Director.Initialize();
-			Game.CurrentState = Game.State.MainMenu;
-			Assert.True(EngineLoop.RunUntil(() => Game.GameMenu.MainViews.ActiveView is MainMenuView, 300));
-		}
-		Game.GameMenu.OverlayViews.ClearViews();
-		EngineLoop.Run(2);
-	}
-
-	/// <summary>Play from the main menu, through the chopper reveal and the boost selection, until the player skates.</summary>
-	void StartRun()
-	{
-		AtMainMenu();
-		Profile.Characters.Current = Profile.Characters.Entities.First(c => c.DefinitionID == "0");
-		Game.GetGameState<GameStateMainMenu>(Game.State.MainMenu).FocusCharacter(Profile.Characters.Current);
-		Profile.Boards.Current = Profile.Boards.Entities.First(b => b.DefinitionID == "0");
-		foreach (Boost boost in Profile.Boosts.Entities)
-			boost.IsActivated = false;
-		EngineLoop.Run(2);
-		Tap(Game.GameMenu.GetView<MainMenuView>().playButton.gameObject);
-		Assert.Equal(Game.State.Playing, Game.CurrentState);
-		Assert.True(EngineLoop.RunUntil(() => Game.GameMenu.MainViews.ActiveView is InGameView && !Game.InBoostSelectionMode && Game.Session.SkateDistance > 8f, 900));
 	}
 
 	/// <summary>Runs the player into death as the game's hit does, and waits for the continue offer.</summary>

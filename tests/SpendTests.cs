@@ -4,41 +4,11 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Game")]
-public class SpendTests : IDisposable
+public class SpendTests : GameTest, IDisposable
 {
-	readonly GameFixture fixture;
-	readonly Game game;
-
-	public SpendTests(GameFixture fixture)
+	public SpendTests(GameFixture fixture) : base(fixture)
 	{
-		this.fixture = fixture;
-		game = fixture.Game;
-		EngineLoop.RunUntil(() => game.CurrentState == Game.State.MainMenu, 600);
-		if (!Menu.gameObject.activeInHierarchy)
-		{
-			Profile.TutorialActive = false;
-			game.Director.InitializeAdProviders();
-			game.GameMenu.MainViews.ShowView<MainMenuView>().Show(false);
-			EngineLoop.Run(10);
-		}
-	}
-
-	static bool Holds(Transform parent, Transform child)
-	{
-		for (; child != null; child = child.parent)
-			if (child == parent)
-				return true;
-		return false;
-	}
-
-	void ShowTab(Component page)
-	{
-		MainMenuTabs tabs = Menu.tabs;
-		int index = Array.FindIndex(tabs.tabs, t => t.tab != null && Holds(t.tab.transform, page.transform));
-		Assert.True(index >= 0, "no tab holds " + page.name);
-		tabs.SelectedTab = index;
-		EngineLoop.Run(10);
-		Assert.True(page.gameObject.activeInHierarchy);
+		ShowMainMenuView();
 	}
 
 	public void Dispose()
@@ -46,40 +16,6 @@ public class SpendTests : IDisposable
 		Menu.allShop.tab.SelectedTab = 0;
 		Profile.FreeGearBoxeS.ResetFreeGearBoxNum(false);
 		EngineLoop.Run(5);
-	}
-
-	UserSettingsManager Profile { get { return game.Director.UserSettings; } }
-
-	UserSettingsManager Saved()
-	{
-		bool ok;
-		return UserSettingsManager.Load(out ok);
-	}
-
-	MainMenuView Menu { get { return game.GameMenu.GetView<MainMenuView>(); } }
-
-	void Wallet(int coins, int diamonds)
-	{
-		Profile.Currency.Coins = coins;
-		Profile.Currency.Diamonds = diamonds;
-	}
-
-	static void Call(Component target, string handler)
-	{
-		target.gameObject.SendMessage(handler, default(UIEvent));
-		EngineLoop.Run(10);
-	}
-
-	void SelectCharacter(string id)
-	{
-		ShowTab(Menu.characters);
-		GameStateMainMenu state = game.GetGameState<GameStateMainMenu>(Game.State.MainMenu);
-		for (int i = 0; i < 12 && state.SelectedCharacter.ID != id; i++)
-		{
-			Call(Menu.characters, "NextClicked");
-			EngineLoop.RunSeconds(1f);
-		}
-		Assert.Equal(id, state.SelectedCharacter.ID);
 	}
 
 	bool OwnsCharacter(UserSettingsManager profile, string id)
@@ -103,7 +39,7 @@ public class SpendTests : IDisposable
 	void SelectBoard(string id)
 	{
 		ShowTab(Menu.boards);
-		BoardDefinition board = game.Director.boardDatabase.Get(id);
+		BoardDefinition board = Game.Director.boardDatabase.Get(id);
 		Menu.boards.scrollList.FocusBoard(board);
 		EngineLoop.Run(2);
 		Assert.Same(board, Menu.boards.scrollList.SelectedItem.BoardDefinition);
@@ -126,7 +62,7 @@ public class SpendTests : IDisposable
 	{
 		Wallet(1000, 5);
 		SelectBoard("0");
-		Board board = Profile.Boards.GetEntityFromDefinition(game.Director.boardDatabase.Get("0"));
+		Board board = Profile.Boards.GetEntityFromDefinition(Game.Director.boardDatabase.Get("0"));
 		int level = board.Level;
 		Call(Menu.boards.upgradeButton, "Upgrade");
 		Assert.Equal(level + 1, board.Level);
@@ -134,17 +70,10 @@ public class SpendTests : IDisposable
 		Assert.Equal(level + 1, Saved().Boards.Entities.First(b => b.DefinitionID == "0").Level);
 	}
 
-	void Tap(GameObject button)
-	{
-		Assert.True(button.activeInHierarchy, button.name + " hidden");
-		button.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-		EngineLoop.Run(10);
-	}
-
 	MainMenuShopItem ShopRow(UpBuy panel, Func<ShopItem, bool> match)
 	{
 		ShowTab(Menu.allShop);
-		Tap(Menu.allShop.tab.tabs.First(t => t.tab == panel.gameObject).button.gameObject);
+		TapShown(Menu.allShop.tab.tabs.First(t => t.tab == panel.gameObject).button.gameObject);
 		MainMenuShopItem row = panel.GetComponentsInChildren<MainMenuShopItem>().FirstOrDefault(i => match(i.shopItem));
 		Assert.True(row != null, "no shop row");
 		return row;
@@ -152,11 +81,11 @@ public class SpendTests : IDisposable
 
 	GearBoxView OpenGearBox()
 	{
-		GearBoxView box = game.GameMenu.GetView<GearBoxView>();
+		GearBoxView box = Game.GameMenu.GetView<GearBoxView>();
 		Assert.True(box.gameObject.activeInHierarchy);
-		Tap(box.transform.Find("OpenButton").gameObject);
+		TapShown(box, "OpenButton");
 		string content = box.contentLabel.text;
-		Tap(box.transform.Find("OpenButton").gameObject);
+		TapShown(box, "OpenButton");
 		Assert.True(box.Finished);
 		Assert.NotEqual("", content);
 		return box;
@@ -168,7 +97,7 @@ public class SpendTests : IDisposable
 		PowerupSettingsManager powerups = Profile.Powerups;
 		int level = powerups.GetPowerupLevel((PowerupType)0);
 		Wallet(20000, 0);
-		Tap(ShopRow(Menu.allShop.upBuy, i => i.Type == ShopItemType.PowerupLevelup && (int)i.PowerupType == 0).button.gameObject);
+		TapShown(ShopRow(Menu.allShop.upBuy, i => i.Type == ShopItemType.PowerupLevelup && (int)i.PowerupType == 0).button.gameObject);
 		Assert.Equal(level + 1, powerups.GetPowerupLevel((PowerupType)0));
 		Assert.Equal(20000 - new[] { 250, 500, 1000, 2000, 4000, 8000 }[level], Profile.Currency.Coins);
 		Assert.Equal(level + 1, Saved().Powerups.GetPowerupLevel((PowerupType)0));
@@ -178,7 +107,7 @@ public class SpendTests : IDisposable
 	public void J25_BuyingASuperBoxSpendsDiamondsAndOpensIt()
 	{
 		Wallet(0, 7);
-		Tap(ShopRow(Menu.allShop.otherBuy, i => i.Type == ShopItemType.SuperBox).button.gameObject);
+		TapShown(ShopRow(Menu.allShop.otherBuy, i => i.Type == ShopItemType.SuperBox).button.gameObject);
 		Assert.Equal(2, Profile.Currency.Diamonds);
 		Assert.Equal(2, Saved().Currency.Diamonds);
 		OpenGearBox();
@@ -188,14 +117,14 @@ public class SpendTests : IDisposable
 	public void TooLittleCurrencyRefusesAndGrantsNothing()
 	{
 		Wallet(400, 4);
-		Tap(ShopRow(Menu.allShop.otherBuy, i => i.Type == ShopItemType.SuperBox).button.gameObject);
+		TapShown(ShopRow(Menu.allShop.otherBuy, i => i.Type == ShopItemType.SuperBox).button.gameObject);
 		Assert.Equal(4, Profile.Currency.Diamonds);
-		Assert.False(game.GameMenu.GetView<GearBoxView>().gameObject.activeInHierarchy);
+		Assert.False(Game.GameMenu.GetView<GearBoxView>().gameObject.activeInHierarchy);
 		ShowTab(Menu.boards);
 		SelectBoard("1");
 		Call(Menu.boards.upgradeButton, "Buy");
 		Assert.Equal(400, Profile.Currency.Coins);
-		Assert.Null(Profile.Boards.GetEntityFromDefinition(game.Director.boardDatabase.Get("1")) == null ? null : "owned");
+		Assert.Null(Profile.Boards.GetEntityFromDefinition(Game.Director.boardDatabase.Get("1")) == null ? null : "owned");
 	}
 
 	[Fact]
@@ -205,13 +134,13 @@ public class SpendTests : IDisposable
 		free.ResetFreeGearBoxNum(false);
 		Wallet(1500, 0);
 		MainMenuShopItem row = ShopRow(Menu.allShop.otherBuy, i => i.Type == ShopItemType.Gearbox);
-		Assert.True(row.shopItem.IsFree(game));
-		Tap(row.button.gameObject);
+		Assert.True(row.shopItem.IsFree(Game));
+		TapShown(row.button.gameObject);
 		OpenGearBox();
 		Assert.Equal(0, free.NumGearBoxFree);
 		Assert.Equal(DateHelper.GetDayID(), Saved().FreeGearBoxeS.FirstGetTime);
 		row = ShopRow(Menu.allShop.otherBuy, i => i.Type == ShopItemType.Gearbox);
-		Tap(row.button.gameObject);
+		TapShown(row.button.gameObject);
 		OpenGearBox();
 		Assert.True(Profile.Currency.Coins >= 500 && Profile.Currency.Coins < 1500);
 	}
@@ -229,7 +158,7 @@ public class SpendTests : IDisposable
 		MainMenuShopItem row = ShopRow(Menu.allShop.otherBuy, i => i.Type == ShopItemType.Gearbox);
 		Profile.vip.EnableVip = false;
 		Assert.Equal(3, free.NumGearBoxFree);
-		Assert.Equal(Language.Get("FREE") + " x 3", row.shopItem.GetFormattedPrice(null, game));
+		Assert.Equal(Language.Get("FREE") + " x 3", row.shopItem.GetFormattedPrice(null, Game));
 	}
 
 	[Fact]
@@ -238,10 +167,10 @@ public class SpendTests : IDisposable
 		Mission jumps = Profile.Achievements.ActiveMissions.FirstOrDefault(m => m.ID == "102");
 		Assert.True(jumps != null, "achievement 102 not active");
 		for (int i = jumps.Progress; i < jumps.Definition.Goal; i++)
-			game.Director.GameEventManager.FireEvent(GameEventType.Jump);
+			Game.Director.GameEventManager.FireEvent(GameEventType.Jump);
 		EngineLoop.Run(30);
 		Assert.True(Saved().Achievements.CompletedMissions.ContainsKey("102"));
-		NotificationView notification = game.GameMenu.GetView<NotificationView>();
+		NotificationView notification = Game.GameMenu.GetView<NotificationView>();
 		Assert.True(notification.gameObject.activeInHierarchy);
 		EngineLoop.RunUntil(() => notification.messagePivots[0].title.text == NGUILocalization.Get("ACHIEVEMENT_COMPLETE"), 1200);
 		Assert.Equal(NGUILocalization.Get("ACHIEVEMENT_COMPLETE"), notification.messagePivots[0].title.text);

@@ -1,13 +1,10 @@
 using Xunit;
 
 [Collection("Game")]
-public class StartTests
+public class StartTests : GameTest
 {
-	readonly GameFixture fixture;
-
-	public StartTests(GameFixture fixture)
+	public StartTests(GameFixture fixture) : base(fixture)
 	{
-		this.fixture = fixture;
 	}
 
 	[Fact]

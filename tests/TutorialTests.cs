@@ -3,23 +3,10 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Game")]
-public class TutorialTests
+public class TutorialTests : GameTest
 {
-	readonly GameFixture fixture;
-
-	public TutorialTests(GameFixture fixture)
+	public TutorialTests(GameFixture fixture) : base(fixture)
 	{
-		this.fixture = fixture;
-	}
-
-	Game Game
-	{
-		get { return fixture.Game; }
-	}
-
-	UserSettingsManager Profile
-	{
-		get { return Game.Director.UserSettings; }
 	}
 
 	InGameTutorial Banner
@@ -52,7 +39,7 @@ public class TutorialTests
 		Game.CurrentState = Game.State.MainMenu;
 		EngineLoop.Run(5);
 		Assert.IsType<StartTutorialView>(Game.GameMenu.MainViews.ActiveView);
-		fixture.Tap("StartTutorialView(Clone)/StartButton");
+		Tap("StartTutorialView(Clone)/StartButton");
 		Assert.True(EngineLoop.RunUntil(() => Banner.taskText.text == Language.Get("TAP_TO_JUMP"), 600));
 	}
 
@@ -85,7 +72,7 @@ public class TutorialTests
 		Assert.True(Profile.Characters.Current.Missions.Enabled);
 		Assert.False(UserSettingsManager.Load(out bool loaded).TutorialActive);
 		Assert.IsType<GetAwardView>(Game.GameMenu.OverlayViews.ActiveView);
-		fixture.Tap("GetAwardView(Clone)/GetButton");
+		Tap("GetAwardView(Clone)/GetButton");
 		EngineLoop.RunSeconds(2);
 		Assert.Equal(Game.State.Playing, Game.CurrentState);
 		Assert.False(Banner.gameObject.activeSelf);

@@ -1,25 +1,23 @@
-// Stand-in for Synetro's SynetroPlayerPrefs: ints and strings kept in PlayerPrefs.
-using UnityEngine;
-
+// Stand-in for Synetro's SynetroPlayerPrefs: ints and strings kept as TactilePlayerPrefs keeps them.
 public static class SynetroPlayerPrefs
 {
 	public static string GetString(string key, string defaultValue = "")
 	{
-		return PlayerPrefs.GetString(key, defaultValue);
+		return TactilePlayerPrefs.GetString(key, defaultValue);
 	}
 
 	public static void SetString(string key, string value)
 	{
-		PlayerPrefs.SetString(key, value);
+		TactilePlayerPrefs.SetString(key, value);
 	}
 
 	public static int GetInt(string key, int defaultValue = 0)
 	{
-		return PlayerPrefs.GetInt(key, defaultValue);
+		return TactilePlayerPrefs.GetInt(key, defaultValue);
 	}
 
 	public static void SetInt(string key, int value)
 	{
-		PlayerPrefs.SetInt(key, value);
+		TactilePlayerPrefs.SetInt(key, value);
 	}
 }
