@@ -508,6 +508,7 @@ public class MainMenuView : View, IGameView
 		Configuration config = game.Director.ConfigurationManager.Config;
 		if(game.Director.FacebookLoginNagManager.MarkRun(config.LoginNagEveryNthRun, config.LoginNagMinInterval, config.LoginNagMaxTimes))
 		{
+			game.GameMenu.OverlayViews.PushView<LoginNagView>().Show();
 			return true;
 		}
 		return false;

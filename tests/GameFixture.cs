@@ -129,6 +129,15 @@ public abstract class GameTest
 		TapShown(parent.transform.Find(path).gameObject, frames);
 	}
 
+	/// <summary>The stand-in has no logout: drop the session, the cloud user and the board a login grants, so later tests see a player who never logged in.</summary>
+	protected void LogOut()
+	{
+		typeof(FacebookClient).GetField("permissions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Game.Director.FacebookClient, null);
+		PlayerPrefs.DeleteKey((string)typeof(FacebookClient).GetField("PREFS_PERMISSIONS", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null));
+		Game.Director.CloudClient.ClearCachedAndPersistedUserData();
+		Profile.Boards.Entities.Remove(Profile.Boards.GetEntityFromDefinition(Game.Director.boardDatabase.GetBoardFromName("Social Blast")));
+	}
+
 	/// <summary>The main menu past the tutorial, entered only if not shown, no pop-up open, then some frames.</summary>
 	protected void AtMainMenu(int frames = 2, bool initialize = false)
 	{

@@ -219,15 +219,6 @@ public class RunTests : GameTest
 		LogOut();
 	}
 
-	/// <summary>The stand-in has no logout: drop the session, the cloud user and the board a login grants, so later tests see a player who never logged in.</summary>
-	void LogOut()
-	{
-		typeof(FacebookClient).GetField("permissions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Game.Director.FacebookClient, null);
-		PlayerPrefs.DeleteKey((string)typeof(FacebookClient).GetField("PREFS_PERMISSIONS", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null));
-		Game.Director.CloudClient.ClearCachedAndPersistedUserData();
-		Profile.Boards.Entities.Remove(Profile.Boards.GetEntityFromDefinition(Game.Director.boardDatabase.GetBoardFromName("Social Blast")));
-	}
-
 	T PlayToGameOverAndWaitFor<T>(int scoreToBeat) where T : View
 	{
 		StartRun();
