@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.WWW and WWWForm (engine API): real HTTP GET/POST through HttpClient in the background; file URLs read at once.
+// Stand-in for UnityEngine.WWW and WWWForm (engine API): real HTTP GET/POST through HttpClient in the background, answered by the first look at the result (the loopback network is faster than a frame); file URLs read at once.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,6 +38,7 @@ namespace UnityEngine
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
 		volatile bool done;
+		Task pending;
 		string failure;
 		byte[] received = new byte[0];
 
@@ -69,7 +70,7 @@ namespace UnityEngine
 				done = true;
 				return;
 			}
-			Task.Run(async () =>
+			pending = Task.Run(async () =>
 			{
 				try
 				{
@@ -100,24 +101,33 @@ namespace UnityEngine
 			});
 		}
 
+		bool Finished()
+		{
+			if (!done && pending != null)
+			{
+				pending.Wait(TimeSpan.FromSeconds(35));
+			}
+			return done;
+		}
+
 		public bool isDone
 		{
-			get { return done; }
+			get { return Finished(); }
 		}
 
 		public string error
 		{
-			get { return done ? failure : null; }
+			get { return Finished() ? failure : null; }
 		}
 
 		public byte[] bytes
 		{
-			get { return done ? received : new byte[0]; }
+			get { return Finished() ? received : new byte[0]; }
 		}
 
 		public string text
 		{
-			get { return done ? Encoding.UTF8.GetString(received) : ""; }
+			get { return Finished() ? Encoding.UTF8.GetString(received) : ""; }
 		}
 
 		public void LoadImageIntoTexture(Texture2D tex)
