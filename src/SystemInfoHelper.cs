@@ -54,12 +54,12 @@ public static class SystemInfoHelper
 
 	public static bool IsLowPerformanceDevice()
 	{
-		return Environment.ProcessorCount < 2;
+		return SystemInfo.processorCount < 2;
 	}
 
 	public static bool IsLowMemoryDevice()
 	{
-		return GC.GetGCMemoryInfo().TotalAvailableMemoryBytes < 512L * 1024 * 1024;
+		return SystemInfo.systemMemorySize < 512;
 	}
 
 	/// <summary>

@@ -7,5 +7,7 @@ namespace UnityEngine
 	{
 		public static string deviceModel { get { return "StandIn Phone"; } }
 		public static string operatingSystem { get { return "Android OS 4.4.2 / API-19"; } }
+		public static int processorCount { get { return 4; } }
+		public static int systemMemorySize { get { return 2048; } }
 	}
 }
