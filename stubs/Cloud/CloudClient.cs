@@ -43,7 +43,7 @@ public class CloudClient
 	{
 		cloud = new CloudInterface(Constants.CLOUD_URL, SystemInfoHelper.BundleIdentifier, SystemInfoHelper.BundleVersion, Constants.SHARED_GAME_SECRET, SystemInfoHelper.DeviceID, Constants.APS_ENVIRONMENT);
 		CachedMe = Load<TactileCloudUser>(PlayerPrefs.GetString(PREFS_USER, string.Empty));
-		ArrayList friends = CloudJson.Decode(PlayerPrefs.GetString(PREFS_FRIENDS, string.Empty)) as ArrayList;
+		ArrayList friends = MiniJSON.jsonDecode(PlayerPrefs.GetString(PREFS_FRIENDS, string.Empty)) as ArrayList;
 		if (friends != null)
 		{
 			CachedFriends = new List<TactileCloudUser>();
@@ -175,7 +175,7 @@ public class CloudClient
 			{
 				list.Add(JsonSerializer.ObjectToHashtable(friend));
 			}
-			PlayerPrefs.SetString(PREFS_FRIENDS, CloudJson.Encode(list));
+			PlayerPrefs.SetString(PREFS_FRIENDS, MiniJSON.jsonEncode(list));
 			PlayerPrefs.Save();
 		}
 		if (changed && UserChanged != null)
@@ -366,13 +366,13 @@ public class CloudClient
 
 	private static T Load<T>(string json) where T : class, new()
 	{
-		Hashtable table = CloudJson.Decode(json) as Hashtable;
+		Hashtable table = MiniJSON.jsonDecode(json) as Hashtable;
 		return table != null ? JsonSerializer.HashtableToObject<T>(table) : null;
 	}
 
 	private static void Save(string key, object value)
 	{
-		PlayerPrefs.SetString(key, CloudJson.Encode(JsonSerializer.ObjectToHashtable(value)));
+		PlayerPrefs.SetString(key, MiniJSON.jsonEncode(JsonSerializer.ObjectToHashtable(value)));
 		PlayerPrefs.Save();
 	}
 }

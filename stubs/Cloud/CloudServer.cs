@@ -83,7 +83,7 @@ public class CloudServer : StandInHttpServer
 
 	protected override string Handle(string path, string query, string contentType, string requestBody, ref int status)
 	{
-		Hashtable envelope = CloudJson.Decode(requestBody) as Hashtable ?? new Hashtable();
+		Hashtable envelope = MiniJSON.jsonDecode(requestBody) as Hashtable ?? new Hashtable();
 		Hashtable auth = envelope["auth"] as Hashtable ?? new Hashtable();
 		Hashtable body = envelope["body"] as Hashtable ?? new Hashtable();
 		string deviceId = auth["deviceId"] as string;
@@ -91,7 +91,7 @@ public class CloudServer : StandInHttpServer
 		if (path != "/device/v1/register" && (deviceId == null || !devices.ContainsKey(deviceId)))
 		{
 			status = 401;
-			return CloudJson.Encode(new Hashtable { { "error", "Unknown device" } });
+			return MiniJSON.jsonEncode(new Hashtable { { "error", "Unknown device" } });
 		}
 		if ((string)auth["mode"] == AuthMode.User.ToString())
 		{
@@ -100,16 +100,16 @@ public class CloudServer : StandInHttpServer
 			if (me == null)
 			{
 				status = 401;
-				return CloudJson.Encode(new Hashtable { { "error", "Unknown user" } });
+				return MiniJSON.jsonEncode(new Hashtable { { "error", "Unknown user" } });
 			}
 		}
 		Hashtable data = Answer(path, body, deviceId, me);
 		if (data == null)
 		{
 			status = 404;
-			return CloudJson.Encode(new Hashtable { { "error", "Unknown request " + path } });
+			return MiniJSON.jsonEncode(new Hashtable { { "error", "Unknown request " + path } });
 		}
-		return CloudJson.Encode(new Hashtable { { "data", data } });
+		return MiniJSON.jsonEncode(new Hashtable { { "data", data } });
 	}
 
 	private Hashtable Answer(string path, Hashtable body, string deviceId, User me)
@@ -161,7 +161,7 @@ public class CloudServer : StandInHttpServer
 		case "/game/v1/league/get-for-specific-league":
 			return League(Convert.ToInt32(body["periodId"]), Convert.ToInt32(body["leagueId"]));
 		case "/purchase/v1/report":
-			string receiptKey = (body["receiptData"] as string) ?? CloudJson.Encode(body["eventParams"]);
+			string receiptKey = (body["receiptData"] as string) ?? MiniJSON.jsonEncode(body["eventParams"]);
 			bool isNew = !purchases.ContainsKey(receiptKey);
 			if (isNew)
 			{

@@ -2,8 +2,6 @@
 using System;
 using System.Collections;
 using System.Text;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 public enum AuthMode
@@ -48,7 +46,7 @@ public class SynetroCloudInterface
 			}},
 			{ "body", body ?? new Hashtable() },
 		};
-		WWW www = new WWW(host.TrimEnd('/') + path, Encoding.UTF8.GetBytes(CloudJson.Encode(envelope)));
+		WWW www = new WWW(host.TrimEnd('/') + path, Encoding.UTF8.GetBytes(MiniJSON.jsonEncode(envelope)));
 		while (!www.isDone)
 		{
 			yield return null;
@@ -58,7 +56,7 @@ public class SynetroCloudInterface
 		Hashtable reply = null;
 		try
 		{
-			reply = CloudJson.Decode(www.text) as Hashtable;
+			reply = MiniJSON.jsonDecode(www.text) as Hashtable;
 		}
 		catch (Exception)
 		{
@@ -78,57 +76,6 @@ public class SynetroCloudInterface
 		else
 		{
 			result.data = (Hashtable)reply["data"];
-		}
-	}
-}
-
-public static class CloudJson
-{
-	public static string Encode(object value)
-	{
-		return JsonConvert.SerializeObject(value);
-	}
-
-	public static object Decode(string json)
-	{
-		if (string.IsNullOrEmpty(json))
-		{
-			return null;
-		}
-		using (JsonTextReader reader = new JsonTextReader(new System.IO.StringReader(json)) { DateParseHandling = DateParseHandling.None })
-		{
-			return Convert(JToken.ReadFrom(reader));
-		}
-	}
-
-	private static object Convert(JToken token)
-	{
-		switch (token.Type)
-		{
-		case JTokenType.Object:
-			Hashtable table = new Hashtable();
-			foreach (JProperty p in ((JObject)token).Properties())
-			{
-				table[p.Name] = Convert(p.Value);
-			}
-			return table;
-		case JTokenType.Array:
-			ArrayList list = new ArrayList();
-			foreach (JToken t in (JArray)token)
-			{
-				list.Add(Convert(t));
-			}
-			return list;
-		case JTokenType.Integer:
-		case JTokenType.Float:
-			return token.Value<double>();
-		case JTokenType.Boolean:
-			return token.Value<bool>();
-		case JTokenType.Null:
-		case JTokenType.Undefined:
-			return null;
-		default:
-			return token.Value<string>();
 		}
 	}
 }

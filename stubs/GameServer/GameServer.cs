@@ -54,13 +54,13 @@ public class GameServer : StandInHttpServer
 		switch (path.Substring(path.LastIndexOf('/') + 1))
 		{
 		case "getServerTime.do":
-			return CloudJson.Encode(new Hashtable { { "time", Millis(Now) } });
+			return MiniJSON.jsonEncode(new Hashtable { { "time", Millis(Now) } });
 		case "getGamePushData.do":
-			return CloudJson.Encode(GamePushData);
+			return MiniJSON.jsonEncode(GamePushData);
 		case "getActivities.do":
-			return CloudJson.Encode(new Hashtable { { "result", CloudJson.Encode(activities.Select(a => Activity(a, uId)).ToList()) }, { "time", Millis(Now) } });
+			return MiniJSON.jsonEncode(new Hashtable { { "result", MiniJSON.jsonEncode(activities.Select(a => Activity(a, uId)).ToList()) }, { "time", Millis(Now) } });
 		case "receiveAward.do":
-			return CloudJson.Encode(new Hashtable { { "status", ReceiveAward(form["aId"], form["awardId"], uId) }, { "time", Millis(Now) } });
+			return MiniJSON.jsonEncode(new Hashtable { { "status", ReceiveAward(form["aId"], form["awardId"], uId) }, { "time", Millis(Now) } });
 		case "isRankOpen.do":
 			return IsLeagueOpen ? "1" : "0";
 		case "submitScore.do":
@@ -69,9 +69,9 @@ public class GameServer : StandInHttpServer
 			{
 				SubmitLeagueScore(uId, int.Parse(form["score"]));
 			}
-			return CloudJson.Encode(new Hashtable { { "status", open ? "1" : "0" } });
+			return MiniJSON.jsonEncode(new Hashtable { { "status", open ? "1" : "0" } });
 		case "getRank.do":
-			return CloudJson.Encode(new Hashtable { { "result", Rank(uId) } });
+			return MiniJSON.jsonEncode(new Hashtable { { "result", Rank(uId) } });
 		case "receiveRankAward.do":
 			return ReceiveRankAward(uId);
 		}
@@ -256,6 +256,6 @@ public class GameServer : StandInHttpServer
 			reply["awardType"] = award[0];
 			reply["awardNumber"] = award[1];
 		}
-		return CloudJson.Encode(reply);
+		return MiniJSON.jsonEncode(reply);
 	}
 }
