@@ -58,7 +58,7 @@ public static class Language
 
 	public static string FormatNumber(int number)
 	{
-		return number.ToString("N0", CultureInfo);
+		return number.FormatNumber(false);
 	}
 
 	public static UnityEngine.Object GetAsset(string name)
