@@ -10,7 +10,11 @@ public static class Program
 	{
 		StandInServers.StartAll();
 		Boot();
-		EngineLoop.RunSeconds(10f);
+		EngineLoop.RunUntil(() =>
+		{
+			IntroView intro = UnityEngine.Object.FindObjectOfType<IntroView>();
+			return UnityEngine.Object.FindObjectOfType<LoadingView>() == null && intro != null && intro.gameObject.activeInHierarchy;
+		}, 3000);
 		Console.WriteLine(Screenshot());
 		string line;
 		while (!EngineLoop.QuitRequested && (line = Console.ReadLine()) != null)
@@ -20,7 +24,7 @@ public static class Program
 			switch (words[0])
 			{
 			case "tap":
-				GameObject target = GameObject.Find(arg);
+				GameObject target = Find(arg);
 				if (target == null)
 					Console.WriteLine("no object " + arg);
 				else
@@ -62,6 +66,25 @@ public static class Program
 		Resources.FillPlaceholders(view);
 		go.SetActive(true);
 		return view;
+	}
+
+	/// <summary>GameObject.Find, where a name may end in [i]: the i-th (from 0) of the same-named objects under its parent.</summary>
+	static GameObject Find(string path)
+	{
+		string[] parts = path.Split('/');
+		int indexed = Array.FindIndex(parts, p => p.EndsWith("]"));
+		if (indexed < 1)
+			return GameObject.Find(path);
+		GameObject found = GameObject.Find(string.Join("/", parts, 0, indexed));
+		for (int i = indexed; i < parts.Length && found != null; i++)
+		{
+			int open = parts[i].LastIndexOf('[');
+			string name = parts[i].EndsWith("]") && open > 0 ? parts[i].Substring(0, open) : parts[i];
+			int index = name == parts[i] ? 0 : int.Parse(parts[i].Substring(open + 1, parts[i].Length - open - 2));
+			Transform child = found.transform.Cast<Transform>().Where(t => t.name == name).ElementAtOrDefault(index);
+			found = child != null ? child.gameObject : null;
+		}
+		return found != null && found.activeInHierarchy ? found : null;
 	}
 
 	/// <summary>The screen as text: the active views and the texts of their active labels.</summary>
