@@ -222,6 +222,7 @@ public class MainMenuBoardsScrollList : MonoBehaviour {
 
 	public void FocusBoard(BoardDefinition definition) {
 		boardLastFocused = definition;
+		scrollTarget = null;
 		Refresh ();
 		if (scrollPanel.ScrollRoot == null)
 			return;
@@ -239,7 +240,7 @@ public class MainMenuBoardsScrollList : MonoBehaviour {
 	void Update() {
 		if (scrollTarget != null) {
 			Vector2 speed = scrollPanel.Speed;
-			// Pushes scroll speed toward the button target; a drag clears the target.
+			// Pushes scroll speed toward the button target; a drag or a focus clears the target.
 			speed.y = Mathf.Lerp (speed.y, (scrollTarget.Value - scrollPanel.ScrollRoot.transform.localPosition.y) * 0.4f, 40 * Time.deltaTime);
 			scrollPanel.Speed = speed;
 		}

@@ -118,6 +118,16 @@ public class SoundDatabase : MonoBehaviour
     /// </summary>
     private static List<AudioSource> loopingSounds;
 
+    private static Game game;
+
+    /// <summary>
+    /// The player's sound setting, read at each play; on until a game is initialized.
+    /// </summary>
+    public static bool SoundsEnabled
+    {
+        get { return game == null || game.Director.UserSettings.Settings.SoundsEnabled; }
+    }
+
     /// <summary>
     /// Each call replaces the list and subscribes again, so a second call drops registered sounds
     /// and doubles the pause handling.
@@ -125,6 +135,7 @@ public class SoundDatabase : MonoBehaviour
     public void Initialize(Game game)
     {
         loopingSounds = new List<AudioSource>();
+        SoundDatabase.game = game;
         game.PausedChanged += HandlePausedChanged;
     }
 

@@ -25,7 +25,7 @@ public class SoundDefinition : MonoBehaviour
 	/// </summary>
 	public AudioSource Play(float pitch, bool varyPitch)
 	{
-		if (clips == null || clips.Length == 0 || AudioListener.volume <= 0f)
+		if (clips == null || clips.Length == 0 || AudioListener.volume <= 0f || !SoundDatabase.SoundsEnabled)
 		{
 			return null;
 		}

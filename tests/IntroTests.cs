@@ -155,7 +155,7 @@ public class IntroTests : GameTest
 	}
 
 	[Fact]
-	public void TheCarouselShowsABoardNotOwnedButKeepsTheCurrentOne()
+	public void TheCarouselShowsABoardNotOwnedButKeepsTheCurrentOneAndFocusesAnEquippedOne()
 	{
 		ToMainMenu();
 		UseBoard("14");
@@ -170,8 +170,13 @@ public class IntroTests : GameTest
 		EngineLoop.Run(60);
 		Assert.Equal("KICK SCOOTER", Menu.boards.nameLabel.text);
 		Assert.True(Menu.boards.playButton.activeSelf);
+		Tap("MainMenuView(Clone)/PlayButton/TournamentButton");
+		AnswerEquipView("EquipButton");
+		EngineLoop.Run(60);
+		Assert.Equal("0", Profile.Boards.Current.DefinitionID);
+		Assert.Equal("STARTER", Menu.boards.nameLabel.text);
 		TouchPanel();
-		Assert.Equal("KICK SCOOTER", Menu.boards.nameLabel.text);
+		Assert.Equal("STARTER", Menu.boards.nameLabel.text);
 	}
 
 	/// <summary>A finger put on the carousel, moved a little and lifted: the buttons' scroll target is dropped.</summary>

@@ -28,6 +28,11 @@ public class OtherTests : GameTest
 		Tap(target.gameObject);
 	}
 
+	bool ClickPlaying()
+	{
+		return UnityEngine.Object.FindObjectsOfType<AudioSource>().Any(s => s.isPlaying && s.clip == Game.Director.Sounds.buttonClick.clips[0]);
+	}
+
 	void WaitForCoinsVideo()
 	{
 		AdProviderManager ads = Game.Director.AdProviderManager;
@@ -124,7 +129,7 @@ public class OtherTests : GameTest
 	}
 
 	[Fact]
-	public void SettingsTogglesSaveAtOnceAndTheMusicFollows()
+	public void SettingsTogglesSaveAtOnceAndTheMusicAndSoundsFollow()
 	{
 		ToMainMenu();
 		TapNamed(Game.GameMenu.GetView<MainMenuView>(), "SettingsButton");
@@ -138,8 +143,10 @@ public class OtherTests : GameTest
 			Assert.False(UserSettingsManager.Load(out bool loaded).Settings.MusicEnabled);
 			TapNamed(settings, "sound");
 			Assert.False(UserSettingsManager.Load(out loaded).Settings.SoundsEnabled);
+			EngineLoop.RunSeconds(0.5f);
 			TapNamed(settings, "notifications");
 			Assert.False(LocalNotificationManager.Enabled);
+			Assert.False(ClickPlaying());
 			TapNamed(settings, "CreditsButton");
 			Assert.NotNull(Overlay<CreditsView>());
 			Game.GameMenu.OverlayViews.PopView();
@@ -151,6 +158,7 @@ public class OtherTests : GameTest
 			TapNamed(settings, "notifications");
 			Assert.True(Game.MusicPlayer.IsEnabled);
 			Assert.True(UserSettingsManager.Load(out loaded).Settings.SoundsEnabled);
+			Assert.True(ClickPlaying());
 			TapNamed(settings, "CloseButton");
 			EngineLoop.Run(2);
 			Assert.True(Game.GameMenu.OverlayViews.NoViewShown);
