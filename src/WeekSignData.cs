@@ -207,7 +207,8 @@ public class WeekSignData
     public void signIn(int dayIndex, Game game)
     {
 
-        // Index 7 only sets the bonus flag; no reward is given and no settings are saved here.
+        // Index 7 is the full-week bonus: it sets the bonus flag instead of signing a day, and is
+        // rewarded and saved as the days are.
         if (dayIndex < 7)
         {
             // The week is computed from device time, not server time, so the stored day can differ
@@ -219,32 +220,32 @@ public class WeekSignData
             // being reset.
             lastSignTime = UnixTime.ConvertDateTimeInt(now);
             signTimes.Add(UnixTime.ConvertDateTimeInt(signDt));
-            SignData define = signAwards[dayIndex];
-
-            if (define.itemType == ShopItemType.BuyCoins)
-            {
-                game.Director.UserSettings.Currency.Coins += define.itemNum;
-            }
-            else if (define.itemType == ShopItemType.BuyDiamonds)
-            {
-                game.Director.UserSettings.Currency.Diamonds += define.itemNum;
-            }
-            else
-            {
-                game.Director.UserSettings.Boosts.AddAmountFromShopItemType(define.itemType, define.itemNum);
-                ShopItem shopItem =game.Director.ConfigurationManager.Config.FindShopItem(define.itemType);
-                game.GameMenu.Notification.ShowView<NotificationView>().ShowNotification(string.Format("+{0}", Language.FormatNumber(define.itemNum)),
-                                                              string.Empty,
-                                                              NotificationView.MessageType.Coins,
-                                                              2.0f, shopItem.Icon);
-            }
-
-            game.SaveUserSettings();
         }
         else
         {
             isFullSignGet = true;
         }
+        SignData define = signAwards[dayIndex];
+
+        if (define.itemType == ShopItemType.BuyCoins)
+        {
+            game.Director.UserSettings.Currency.Coins += define.itemNum;
+        }
+        else if (define.itemType == ShopItemType.BuyDiamonds)
+        {
+            game.Director.UserSettings.Currency.Diamonds += define.itemNum;
+        }
+        else
+        {
+            game.Director.UserSettings.Boosts.AddAmountFromShopItemType(define.itemType, define.itemNum);
+            ShopItem shopItem =game.Director.ConfigurationManager.Config.FindShopItem(define.itemType);
+            game.GameMenu.Notification.ShowView<NotificationView>().ShowNotification(string.Format("+{0}", Language.FormatNumber(define.itemNum)),
+                                                          string.Empty,
+                                                          NotificationView.MessageType.Coins,
+                                                          2.0f, shopItem.Icon);
+        }
+
+        game.SaveUserSettings();
 
 
     }

@@ -137,6 +137,28 @@ public class DailyTests : GameTest
 	}
 
 	[Fact]
+	public void AWeekSignedInFullGivesItsBonusAndSavesIt()
+	{
+		WeekSignData week = Game.Director.UserSettings.signData;
+		GameServer.TimeOffset = TimeSpan.FromDays((7 - (int)DateTime.Now.DayOfWeek) % 7);
+		DateTime sunday = GameServer.Now;
+		DateTime epoch = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
+		week.SignTimes = Enumerable.Range(1, 7).Select(i => (int)(sunday.AddDays(i) - epoch).TotalSeconds).ToList();
+		week.LastSignTime = (int)(sunday - epoch).TotalSeconds;
+		week.IsFullSignGet = false;
+		int today;
+		SignInView view = OpenSignIn(out today);
+		int diamonds = Currency.Diamonds;
+		TapShown(view.signItem[7].signBtn, 2);
+		EngineLoop.Run(5);
+		Assert.Equal(diamonds + WeekSignData.signAwards[7].itemNum, Currency.Diamonds);
+		Assert.Equal(diamonds + WeekSignData.signAwards[7].itemNum, Saved().Currency.Diamonds);
+		Assert.True(view.signItem[7].checkObj.activeSelf);
+		GameServer.TimeOffset = TimeSpan.Zero;
+		TapShown(view, "CloseButton");
+	}
+
+	[Fact]
 	public void DailyEventMissionsAreTrackedAndItsPrizeClaimedOnce()
 	{
 		DailyEventTab tab = ShowDailyEventTab();

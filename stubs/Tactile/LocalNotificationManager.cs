@@ -1,4 +1,4 @@
-// Stand-in for the maker's local notifications: scheduled notifications are recorded by id (a later one with the same id replaces it).
+// Stand-in for the maker's local notifications: scheduled notifications are recorded by id (a later one with the same id replaces it); the on/off switch is kept in PlayerPrefs across restarts.
 using System.Collections.Generic;
 
 public static class LocalNotificationManager
@@ -13,17 +13,17 @@ public static class LocalNotificationManager
 
 	public static readonly Dictionary<string, Notification> Scheduled = new Dictionary<string, Notification>();
 
-	private static bool enabled = true;
+	private const string EnabledKey = "LocalNotificationsEnabled";
 
 	/// <summary>
 	/// Turning notifications off cancels the ones scheduled and drops new ones.
 	/// </summary>
 	public static bool Enabled
 	{
-		get { return enabled; }
+		get { return UnityEngine.PlayerPrefs.GetInt(EnabledKey, 1) == 1; }
 		set
 		{
-			enabled = value;
+			UnityEngine.PlayerPrefs.SetInt(EnabledKey, value ? 1 : 0);
 			if (!value)
 			{
 				Scheduled.Clear();
@@ -33,7 +33,7 @@ public static class LocalNotificationManager
 
 	public static void Schedule(string id, Notification notification)
 	{
-		if (enabled)
+		if (Enabled)
 		{
 			Scheduled[id] = notification;
 		}
