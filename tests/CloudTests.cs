@@ -152,7 +152,7 @@ public class CloudTests : GameTest
 		EngineLoop.Run(2);
 		Tap("GearBoxView(Clone)/OpenButton");
 		Tap("GearBoxView(Clone)/OpenButton");
-		Assert.Equal(coins + 200, Currency.Coins);
+		Assert.Equal(coins + 1000, Currency.Coins);
 		Assert.False(item.claimPivot.activeSelf);
 		Assert.False(rewards.IsThereAnythingThatNeedsClaiming());
 
@@ -160,7 +160,7 @@ public class CloudTests : GameTest
 		rewards.MarkRun();
 		ShowTab("TournamentFriendsTabButton");
 		Assert.DoesNotContain(TournamentTab.GetComponentsInChildren<ParticipationRewardItem>(), i => i.claimPivot.activeSelf);
-		Assert.Equal(coins + 200, Currency.Coins);
+		Assert.Equal(coins + 1000, Currency.Coins);
 	}
 
 	[Fact]

@@ -35,6 +35,7 @@ public class DailyTests : GameTest
 		{
 			LoginPrizeView prize = Game.GameMenu.GetView<LoginPrizeView>();
 			Assert.True(prize.gameObject.activeInHierarchy);
+			Assert.Equal("10 | Diamonds", Texts(prize));
 			Assert.Equal(diamonds + 10, Currency.Diamonds);
 		}
 		ReenterMainMenu(2);

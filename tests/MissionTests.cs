@@ -117,6 +117,7 @@ public class MissionTests : GameTest
 		Assert.Equal(0, Profile.Currency.Coins);
 		Assert.Equal(50, Saved().Characters.Entities.First(c => c.DefinitionID == "0").MaxRank);
 		Assert.False(panel.rankMaxedOut.activeInHierarchy);
+		Assert.False(panel.rankMaxedOutDescription.gameObject.activeInHierarchy);
 		panel = ShowMatt(Ranks.GetMedalsToReachRank(49), 50);
 		Assert.Equal("20", panel.rankMaxedOutBucksPrice.text);
 		Wallet(0, 20);

@@ -15,8 +15,7 @@ public class MoneyTests : GameTest
 	{
 		AtMainMenu();
 		Profile.PayingUser = false;
-		Menu.GetComponentsInChildren<CurrencyBar>(true).First().SendMessage("BuyButtonClicked", default(UIEvent));
-		EngineLoop.Run(5);
+		TapShown(Menu.GetComponentsInChildren<CurrencyBar>().First(), "BuyButton", 5);
 		Assert.Equal("AllShop", Menu.tabs.SelectedTabName);
 		ResBuyItem item = Menu.allShop.resBuy.GetComponentsInChildren<ResBuyItem>().First(i => i.resSellData.identifier == "Six_thousand_coin");
 		Assert.Equal("2元", item.priceLabel.text);

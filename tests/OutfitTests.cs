@@ -32,7 +32,7 @@ public class OutfitTests : GameTest
 	public void J21_BuyingTheStreetOutfitSpendsCoinsAndWearsIt()
 	{
 		Matt.BoughtOutfits.Remove("matt_street");
-		Wallet(500, 0);
+		Wallet(1200, 0);
 		MainMenuOutfitItem row = ShowOutfit("matt_street");
 		Assert.True(row.coinsPivot.activeSelf);
 		TapShown(row.buyButton);
@@ -73,12 +73,12 @@ public class OutfitTests : GameTest
 		Matt.BoughtOutfits.Remove("matt_street");
 		Matt.BoughtOutfits.Remove("matt_gold");
 		Matt.CurrentOutfitID = "matt_default";
-		Wallet(299, 1);
+		Wallet(999, 1);
 		TapShown(ShowOutfit("matt_street").buyButton);
 		MainMenuOutfitItem gold = ShowOutfit("matt_gold");
 		Assert.Equal("2", gold.diamondsLabel.text);
 		TapShown(gold.buyButton);
-		Assert.Equal(299, Profile.Currency.Coins);
+		Assert.Equal(999, Profile.Currency.Coins);
 		Assert.Equal(1, Profile.Currency.Diamonds);
 		Assert.DoesNotContain("matt_street", Matt.BoughtOutfits);
 		Assert.DoesNotContain("matt_gold", Matt.BoughtOutfits);

@@ -26,10 +26,12 @@ public class SpendTests : GameTest, IDisposable
 	[Fact]
 	public void J20_BuyingMiaSpendsCoinsAndKeepsHer()
 	{
-		Wallet(1200, 5);
+		Wallet(1700, 5);
 		SelectCharacter("1");
+		Assert.Equal("1K", Menu.characters.coinsPrice.text);
 		Call(Menu.characters, "BuyClicked");
 		EngineLoop.Run(10);
+		Assert.False(Menu.characters.coinsPrice.gameObject.activeInHierarchy);
 		Assert.Equal(700, Profile.Currency.Coins);
 		Assert.True(OwnsCharacter(Profile, "1"));
 		Assert.True(OwnsCharacter(Saved(), "1"));
@@ -48,7 +50,7 @@ public class SpendTests : GameTest, IDisposable
 	[Fact]
 	public void J22_BuyingTheCruiserSpendsCoinsAndMakesItCurrent()
 	{
-		Wallet(600, 5);
+		Wallet(1100, 5);
 		SelectBoard("1");
 		Call(Menu.boards.upgradeButton, "Buy");
 		Assert.Equal(100, Profile.Currency.Coins);
@@ -60,13 +62,13 @@ public class SpendTests : GameTest, IDisposable
 	[Fact]
 	public void J23_UpgradingABoardSpendsTheLevelsPriceAndRaisesIt()
 	{
-		Wallet(1000, 5);
+		Wallet(20000, 5);
 		SelectBoard("0");
 		Board board = Profile.Boards.GetEntityFromDefinition(Game.Director.boardDatabase.Get("0"));
 		int level = board.Level;
 		Call(Menu.boards.upgradeButton, "Upgrade");
 		Assert.Equal(level + 1, board.Level);
-		Assert.Equal(1000 - new[] { 100, 200, 400, 800, 1600 }[level], Profile.Currency.Coins);
+		Assert.Equal(20000 - new[] { 1000, 2000, 4000, 8000, 16000 }[level], Profile.Currency.Coins);
 		Assert.Equal(level + 1, Saved().Boards.Entities.First(b => b.DefinitionID == "0").Level);
 	}
 
@@ -99,7 +101,7 @@ public class SpendTests : GameTest, IDisposable
 		Wallet(20000, 0);
 		TapShown(ShopRow(Menu.allShop.upBuy, i => i.Type == ShopItemType.PowerupLevelup && (int)i.PowerupType == 0).button.gameObject);
 		Assert.Equal(level + 1, powerups.GetPowerupLevel((PowerupType)0));
-		Assert.Equal(20000 - new[] { 250, 500, 1000, 2000, 4000, 8000 }[level], Profile.Currency.Coins);
+		Assert.Equal(20000 - new[] { 1000, 2000, 3000, 4000, 6000, 8000 }[level], Profile.Currency.Coins);
 		Assert.Equal(level + 1, Saved().Powerups.GetPowerupLevel((PowerupType)0));
 	}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -72,6 +73,7 @@ public class TutorialTests : GameTest
 		Assert.True(Profile.Characters.Current.Missions.Enabled);
 		Assert.False(UserSettingsManager.Load(out bool loaded).TutorialActive);
 		Assert.IsType<GetAwardView>(Game.GameMenu.OverlayViews.ActiveView);
+		Assert.Equal(new[] { "1", "Shield" }, Overlay<GetAwardView>().GetComponentsInChildren<UILabel>().Select(l => l.text));
 		Tap("GetAwardView(Clone)/GetButton");
 		EngineLoop.RunSeconds(2);
 		Assert.Equal(Game.State.Playing, Game.CurrentState);

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 public class GameServer : StandInHttpServer
@@ -23,17 +24,26 @@ public class GameServer : StandInHttpServer
 		new string[] { "5-15", "5-9", "5-5", "4-15000", "4-8000", "4-5000" },
 		new string[] { "5-25", "5-16", "5-10", "5-5", "4-10000", "4-8000" },
 	};
-	public Hashtable GamePushData = new Hashtable();
+	public Hashtable GamePushData;
 
-	private List<Hashtable> activities = new List<Hashtable>();
+	private List<Hashtable> activities;
 	private Dictionary<string, List<string>> awardReceivers = new Dictionary<string, List<string>>();
 	private Dictionary<DateTime, Dictionary<string, int>> leagueScores = new Dictionary<DateTime, Dictionary<string, int>>();
 	private HashSet<string> leagueAwardsReceived = new HashSet<string>();
+
+	public GameServer()
+	{
+		Hashtable data = (Hashtable)MiniJSON.jsonDecode(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "GameServer.json")));
+		activities = ((ArrayList)data["activities"]).Cast<Hashtable>().ToList();
+		GamePushData = (Hashtable)data["gamePush"];
+	}
 
 	public void AddActivity(Hashtable activity)
 	{
 		lock (this)
 		{
+			activity["startTime"] = Millis((DateTime)activity["startTime"]);
+			activity["endTime"] = Millis((DateTime)activity["endTime"]);
 			activities.Add(activity);
 		}
 	}
@@ -103,8 +113,6 @@ public class GameServer : StandInHttpServer
 	private Hashtable Activity(Hashtable activity, string uId)
 	{
 		Hashtable copy = new Hashtable(activity);
-		copy["startTime"] = Millis((DateTime)activity["startTime"]);
-		copy["endTime"] = Millis((DateTime)activity["endTime"]);
 		ArrayList awards = new ArrayList();
 		foreach (Hashtable award in (IEnumerable)activity["awards"])
 		{
