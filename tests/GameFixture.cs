@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -21,6 +22,8 @@ public class GameFixture : IDisposable
 	{
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "skate-tests-" + Guid.NewGuid().ToString("N")));
 		StandInServers.StartAll();
+		// Push windows come after a minute of wall-clock time; only the push test turns them on.
+		StandInServers.Game.GamePushData = new Hashtable();
 		Loading = Program.Boot();
 		EngineLoop.RunUntil(() =>
 		{
