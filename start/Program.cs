@@ -68,11 +68,11 @@ public static class Program
 		return view;
 	}
 
-	/// <summary>GameObject.Find, where a name may end in [i]: the i-th (from 0) of the same-named objects under its parent.</summary>
+	/// <summary>GameObject.Find, where a name may end in [i]: the i-th (from 0) of the same-named objects under its parent; a name * stands for any name.</summary>
 	static GameObject Find(string path)
 	{
 		string[] parts = path.Split('/');
-		int indexed = Array.FindIndex(parts, p => p.EndsWith("]"));
+		int indexed = Array.FindIndex(parts, p => p.EndsWith("]") || p == "*");
 		if (indexed < 1)
 			return GameObject.Find(path);
 		GameObject found = GameObject.Find(string.Join("/", parts, 0, indexed));
@@ -81,7 +81,7 @@ public static class Program
 			int open = parts[i].LastIndexOf('[');
 			string name = parts[i].EndsWith("]") && open > 0 ? parts[i].Substring(0, open) : parts[i];
 			int index = name == parts[i] ? 0 : int.Parse(parts[i].Substring(open + 1, parts[i].Length - open - 2));
-			Transform child = found.transform.Cast<Transform>().Where(t => t.name == name).ElementAtOrDefault(index);
+			Transform child = found.transform.Cast<Transform>().Where(t => name == "*" || t.name == name).ElementAtOrDefault(index);
 			found = child != null ? child.gameObject : null;
 		}
 		return found != null && found.activeInHierarchy ? found : null;
