@@ -22,7 +22,6 @@ public class FallingTests : GameTest
 	{
 		StartRunOnTheGround();
 		Profile.Currency.Diamonds = 0;
-		PushLevel("CloudBridge");
 		Assert.True(EngineLoop.RunUntil(() => Game.CurrentState == Game.State.FallingDown, 1500));
 		Assert.NotNull(Game.GameMenu.OverlayViews.ActiveView as ContinueView);
 		Assert.Equal(GameSession.GameDeathType.Falling, Game.Session.DeathType);
@@ -40,15 +39,14 @@ public class FallingTests : GameTest
 	public void WithTheCloudPowerupTheBridgeCarriesThePlayerOverTheGap()
 	{
 		StartRunOnTheGround();
-		PushLevel("CloudBridge");
 		CloudBridge bridge = null;
-		Assert.True(EngineLoop.RunUntil(() => (bridge = UnityEngine.Object.FindObjectsOfType<CloudBridge>().FirstOrDefault()) != null && Game.Player.transform.position.x > bridge.transform.position.x - 8f, 1500));
+		Func<bool> bridgeAhead = () => (bridge = UnityEngine.Object.FindObjectsOfType<CloudBridge>().FirstOrDefault(b => b.transform.position.x > Game.Player.transform.position.x)) != null;
+		Assert.True(SkateUntil(bridgeAhead, 1500));
 		Assert.False(bridge.pivot.activeSelf);
-		Game.UsePowerup("cloud", Game.Player);
-		EngineLoop.Run(2);
+		Assert.True(SkateUntil(() => Game.Player.GetActivePowerupFromType(PowerupType.Cloud) != null && bridgeAhead(), 1500));
 		Assert.True(bridge.pivot.activeSelf);
 		float end = bridge.transform.position.x + 12f;
-		Assert.True(EngineLoop.RunUntil(() => Game.Player.transform.position.x > end || Game.CurrentState != Game.State.Playing, 1500));
+		Assert.True(SkateUntil(() => Game.Player.transform.position.x > end || Game.CurrentState != Game.State.Playing, 1500));
 		Assert.Equal(Game.State.Playing, Game.CurrentState);
 		Assert.False(Game.Player.IsDead);
 		Assert.True(Game.Player.transform.position.y > -0.1f);

@@ -254,8 +254,22 @@ public abstract class GameTest
 		Assert.True(EngineLoop.RunUntil(() => !Game.InBoostSelectionMode, 100));
 	}
 
-	protected void PushLevel(string level)
+	/// <summary>Skates on as a player would until done: a jump where the ground ahead ends, a second one when falling over the hole.</summary>
+	protected bool SkateUntil(Func<bool> done, int frames)
 	{
-		Game.LevelSpawner.PushLevel(Resources.Load<Level>("Levels/" + level), 1);
+		float lastY = 0f;
+		return EngineLoop.RunUntil(() =>
+		{
+			Vector3 p = Game.Player.transform.position;
+			if (Game.Player.controller.isGrounded ? !Ground(p.x + 1f) : p.y < lastY && p.y < 0.5f && !Ground(p.x + 0.5f))
+				Input.PressKey(KeyCode.Space);
+			lastY = p.y;
+			return done();
+		}, frames);
+	}
+
+	static bool Ground(float x)
+	{
+		return Physics.Linecast(new Vector3(x, 0.1f, 0f), new Vector3(x, -0.5f, 0f));
 	}
 }

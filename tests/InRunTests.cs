@@ -62,8 +62,7 @@ public class InRunTests : GameTest
 		}
 		ToBoostSelection();
 		Go();
-		PushLevel("InRunPowerups");
-		Assert.True(EngineLoop.RunUntil(() => Has(PowerupType.Rocket), 1500));
+		Assert.True(SkateUntil(() => Has(PowerupType.Rocket), 1500));
 		Assert.True(Has(PowerupType.Score2x) && Has(PowerupType.Shield) && Has(PowerupType.Cloud));
 		EngineLoop.RunSeconds(1f);
 		Assert.True(Game.Player.IsFlying);
@@ -72,7 +71,8 @@ public class InRunTests : GameTest
 
 	float MagnetSeconds()
 	{
-		PushLevel("InRunMagnet");
+		ToBoostSelection();
+		Go();
 		Assert.True(EngineLoop.RunUntil(() => Has(PowerupType.Magnet), 1500));
 		float start = Time.time;
 		Assert.True(EngineLoop.RunUntil(() => !Has(PowerupType.Magnet), 1500));
@@ -83,8 +83,6 @@ public class InRunTests : GameTest
 	public void PowerupLengthFollowsItsUpgradeLevel()
 	{
 		SetPowerupLevel(PowerupType.Magnet, 1);
-		ToBoostSelection();
-		Go();
 		float levelOne = MagnetSeconds();
 		Profile.Powerups.UpgradePowerup(PowerupType.Magnet);
 		Profile.Powerups.UpgradePowerup(PowerupType.Magnet);
@@ -100,8 +98,7 @@ public class InRunTests : GameTest
 		ToBoostSelection();
 		Go();
 		GameSessionSuperSkate word = Game.Session.SuperSkate;
-		PushLevel("InRunLetters");
-		Assert.True(EngineLoop.RunUntil(() => word.LetterIndex == 2, 1500));
+		Assert.True(SkateUntil(() => word.LetterIndex == 2, 1500));
 		Assert.False(word.AllLettersCollected);
 		Assert.False(Game.Player.SuperSkateModeActive);
 		Assert.True(EngineLoop.RunUntil(() => Game.Player.SuperSkateModeActive, 1500));
@@ -162,9 +159,7 @@ public class InRunTests : GameTest
 			ToBoostSelection();
 		}
 		Go();
-		Assert.True(EngineLoop.RunUntil(() => tokens.ShouldTokenSpawn(Game.Session.SkateDistanceDisplayValue), 6000));
-		PushLevel("InRunLetters");
-		Assert.True(EngineLoop.RunUntil(() => tokens.TokenPickedUp != null, 1500));
+		Assert.True(SkateUntil(() => tokens.TokenPickedUp != null, 6000));
 		Assert.Equal(before + 1, tokens.GetTokenLevel("thunder_token"));
 		Assert.Null(tokens.TokenThisRun);
 	}

@@ -70,7 +70,6 @@ public class PetTests : GameTest
 		{
 			StartRunWithBoosts();
 			UnityEngine.Random.seed = 1;
-			PushLevel("InRunPets");
 			Assert.True(EngineLoop.RunUntil(() => Has(type), 1500));
 			Assert.True(Game.Player.transform.position.y < 0.5f);
 		});
@@ -83,7 +82,6 @@ public class PetTests : GameTest
 		{
 			Transform parrot = Profile.Pets.CurrentPet.transform;
 			StartRunWithBoosts();
-			PushLevel("InRunPets");
 			Assert.True(EngineLoop.RunUntil(() => parrot.position.y > 2.9f && parrot.position.x < Game.Player.transform.position.x - 1f, 1500));
 			Assert.True(Game.Player.transform.position.y < 0.5f);
 		});
@@ -97,7 +95,6 @@ public class PetTests : GameTest
 	void FallAndGetRescued<T>() where T : BoostBehaviour
 	{
 		Assert.NotNull(Game.Player.GetActiveBoost<T>());
-		PushLevel("InRunGap");
 		Assert.True(EngineLoop.RunUntil(() => Game.MovementMultiplier > 1.5f || Continue(), 1500));
 		Assert.False(Continue());
 		Assert.Equal(Game.State.Playing, Game.CurrentState);
@@ -114,7 +111,6 @@ public class PetTests : GameTest
 		{
 			StartRunWithBoosts();
 			FallAndGetRescued<Rebound>();
-			PushLevel("InRunGap");
 			Assert.True(EngineLoop.RunUntil(Continue, 1500));
 		});
 	}
@@ -137,8 +133,8 @@ public class PetTests : GameTest
 			StartRunWithBoosts();
 			CoinBall ball = Game.Player.GetActiveBoost<CoinBall>();
 			Assert.True(ball.rotationPivot.gameObject.activeSelf);
-			PushLevel("InRunCone");
 			Assert.True(EngineLoop.RunUntil(() => Game.LevelSpawner.GameElementSpawner.SpawnedElements.OfType<TrafficCone>().Any(c => !c.conePivot.gameObject.activeSelf), 1500));
+			Assert.False(Game.Player.IsStumbling);
 		});
 	}
 }

@@ -25,12 +25,10 @@ public class RunTests : GameTest
 		}, frames);
 	}
 
-	/// <summary>Runs the player into death as the game's hit does, and waits for the continue offer.</summary>
+	/// <summary>Skates on without a jump into the level's next hole, and waits for the continue offer.</summary>
 	ContinueView Die()
 	{
-		Assert.True(EngineLoop.RunUntil(() => !Game.Player.SuperSkateModeActive && !Game.Player.IsDead && Game.Player.controller.isGrounded, 1500));
-		Game.Player.Hit(GameSession.GameDeathType.Stumble);
-		Assert.True(EngineLoop.RunUntil(() => Overlay<ContinueView>() != null, 200));
+		Assert.True(EngineLoop.RunUntil(() => Overlay<ContinueView>() != null, 3000));
 		return Overlay<ContinueView>();
 	}
 
@@ -222,8 +220,7 @@ public class RunTests : GameTest
 	T PlayToGameOverAndWaitFor<T>(int scoreToBeat) where T : View
 	{
 		StartRun();
-		for (int i = 0; i < 120 && Game.Session.Score <= scoreToBeat; i++)
-			RunAndJump(1f);
+		Assert.True(SkateUntil(() => Game.Session.Score > scoreToBeat, 3600));
 		Profile.Currency.Diamonds = 0;
 		Die();
 		Assert.True(EngineLoop.RunUntil(() => Overlay<T>() != null, 1500));
