@@ -46,7 +46,7 @@ public class FallingTests : GameTest
 		Assert.True(SkateUntil(() => Game.Player.GetActivePowerupFromType(PowerupType.Cloud) != null && bridgeAhead(), 1500));
 		Assert.True(bridge.pivot.activeSelf);
 		float end = bridge.transform.position.x + 12f;
-		Assert.True(SkateUntil(() => Game.Player.transform.position.x > end || Game.CurrentState != Game.State.Playing, 1500));
+		Assert.True(EngineLoop.RunUntil(() => Game.Player.transform.position.x > end || Game.CurrentState != Game.State.Playing, 1500));
 		Assert.Equal(Game.State.Playing, Game.CurrentState);
 		Assert.False(Game.Player.IsDead);
 		Assert.True(Game.Player.transform.position.y > -0.1f);
