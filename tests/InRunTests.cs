@@ -95,8 +95,7 @@ public class InRunTests : GameTest
 	public void LettersCompletingTheWordStartSuperSkate()
 	{
 		Game.Director.SuperSkateDatabase.ShuffleWords(1);
-		ToBoostSelection();
-		Go();
+		StartRun();
 		GameSessionSuperSkate word = Game.Session.SuperSkate;
 		Assert.True(SkateUntil(() => word.LetterIndex == 2, 1500));
 		Assert.False(word.AllLettersCollected);
@@ -105,6 +104,8 @@ public class InRunTests : GameTest
 		Assert.True(word.AllLettersCollected);
 		Assert.IsType<SuperSkateView>(Game.GameMenu.OverlayViews.ActiveView);
 		Assert.True(EngineLoop.RunUntil(() => !Game.Player.SuperSkateModeActive, 900));
+		EngineLoop.RunSeconds(2f);
+		Assert.Equal(Game.State.Playing, Game.CurrentState);
 	}
 
 	[Fact]
@@ -151,14 +152,14 @@ public class InRunTests : GameTest
 	{
 		TokenManager tokens = Profile.Tokens;
 		DropThunderBoard();
+		Game.Director.SuperSkateDatabase.ShuffleWords(1);
 		int before = tokens.GetTokenLevel("thunder_token");
 		for (int seed = 1; tokens.TokenThisRun == null; seed++)
 		{
 			Assert.True(seed < 20);
 			UnityEngine.Random.seed = seed;
-			ToBoostSelection();
+			StartRun();
 		}
-		Go();
 		Assert.True(SkateUntil(() => tokens.TokenPickedUp != null, 6000));
 		Assert.Equal(before + 1, tokens.GetTokenLevel("thunder_token"));
 		Assert.Null(tokens.TokenThisRun);
