@@ -10,29 +10,23 @@ public class EnemyTests : GameTest
 	{
 	}
 
-	/// <summary>A run that meets the missile without jumping, with or without the shield powerup.</summary>
-	FlyingEnemy MeetMissile(bool shield)
+	GameElementTraits EnemyAhead()
 	{
-		StartRun();
-		PushLevel("InRunMissile");
-		FlyingEnemy missile = null;
-		Assert.True(EngineLoop.RunUntil(() => (missile = Game.LevelSpawner.GameElementSpawner.SpawnedElements.ToList().OfType<FlyingEnemy>().FirstOrDefault()) != null, 1500));
-		if (shield)
-			Game.UsePowerup("shield", Game.Player);
-		float x = missile.transform.position.x;
-		Assert.True(EngineLoop.RunUntil(() => Game.Player.IsDead || Game.Player.transform.position.x > x + 3f, 600));
-		return missile;
+		return Game.LevelSpawner.GameElementSpawner.SpawnedElements.ToList().FirstOrDefault(e => e is IEnemy && e.transform.position.x > Game.Player.transform.position.x);
 	}
 
 	[Fact]
-	public void AMissileHitsARunThatDoesNotJumpButNotThroughTheShield()
+	public void TheShieldSurvivesTheLevelsFirstEnemyAndTheNextOneHitsARunThatDoesNotJump()
 	{
-		MeetMissile(false);
-		Assert.Equal(GameSession.GameDeathType.Missile, Game.Session.DeathType);
-		Assert.True(EngineLoop.RunUntil(() => Game.GameMenu.OverlayViews.ActiveView is ContinueView, 300));
-		FlyingEnemy missile = MeetMissile(true);
+		StartRun();
+		Profile.purchaseRecords.addShopItem(ShopItemType.ShieldOnce, 1 - Profile.purchaseRecords.getShopItemCount(ShopItemType.ShieldOnce));
+		Assert.True(SkateUntil(() => EnemyAhead() is FlyingEnemy, 9000));
+		FlyingEnemy missile = (FlyingEnemy)EnemyAhead();
+		Tap(Game.GameMenu.GetView<InGameView>(), "useShieldButton");
+		Assert.True(EngineLoop.RunUntil(() => Game.Player.IsDead || !missile.pivot.gameObject.activeSelf, 900));
 		Assert.False(Game.Player.IsDead);
-		Assert.Equal(Game.State.Playing, Game.CurrentState);
-		Assert.False(missile.pivot.gameObject.activeSelf);
+		Assert.True(EngineLoop.RunUntil(() => Game.Player.IsDead, 3000));
+		Assert.Contains(Game.Session.DeathType, new[] { GameSession.GameDeathType.Spycam, GameSession.GameDeathType.Drone, GameSession.GameDeathType.Missile });
+		Assert.True(EngineLoop.RunUntil(() => Game.GameMenu.OverlayViews.ActiveView is ContinueView, 300));
 	}
 }

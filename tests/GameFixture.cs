@@ -257,14 +257,15 @@ public abstract class GameTest
 		Assert.True(EngineLoop.RunUntil(() => !Game.InBoostSelectionMode, 100));
 	}
 
-	/// <summary>Skates on as a player would until done: a jump where the ground ahead ends, a second one when falling over the hole.</summary>
+	/// <summary>Skates on as a player would until done: a jump where the ground ahead ends or an enemy is close ahead, a second one when falling over the hole or the enemy.</summary>
 	protected bool SkateUntil(Func<bool> done, int frames)
 	{
 		float lastY = 0f;
 		return EngineLoop.RunUntil(() =>
 		{
 			Vector3 p = Game.Player.transform.position;
-			if (Game.Player.controller.isGrounded ? !Ground(p.x + 1f) : p.y < lastY && p.y < 0.5f && !Ground(p.x + 0.5f))
+			bool enemy = Game.LevelSpawner.GameElementSpawner.SpawnedElements.ToList().Any(e => e is IEnemy && e.transform.position.x > p.x && e.transform.position.x < p.x + 1.4f);
+			if (Game.Player.controller.isGrounded ? !Ground(p.x + 1f) || enemy : p.y < lastY && (p.y < 0.5f && !Ground(p.x + 0.5f) || enemy))
 				Input.PressKey(KeyCode.Space);
 			lastY = p.y;
 			return done();
