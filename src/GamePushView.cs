@@ -875,6 +875,7 @@ public class GamePushView : View, IGameView
 				freeGoodsOfNums = 3;
 				freeGoodsTexture = "gui_modifier_icons_shield";
 				game.Director.UserSettings.freePushSetting.EncourageReward = true;
+				game.Director.UserSettings.purchaseRecords.addShopItem(ShopItemType.ShieldOnce, freeGoodsOfNums);
 			}
 			else if(eFreeGoodsType == ShopItemType.Headstart)
 			{

@@ -157,6 +157,12 @@ public class MoneyTests : GameTest
 			Assert.Equal(headstarts + 2, Profile.Boosts.GetAmountFromShopItem(ShopItemType.Headstart));
 			Assert.True(Profile.freePushSetting.FirstStartReward);
 
+			Profile.freePushSetting.EncourageReward = false;
+			int charges = Profile.purchaseRecords.getShopItemCount(ShopItemType.ShieldOnce);
+			AtMainMenu();
+			Tap(ShowTabAndWaitForPush("ActivityView"), "BuyButton", 30);
+			Assert.Equal(charges + 3, Profile.purchaseRecords.getShopItemCount(ShopItemType.ShieldOnce));
+
 			AtMainMenu();
 			push = ShowTabAndWaitForPush("AllShop");
 			Assert.Equal("特惠$1.99", push.finalPrice.text);
