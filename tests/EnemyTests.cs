@@ -10,18 +10,13 @@ public class EnemyTests : GameTest
 	{
 	}
 
-	GameElementTraits EnemyAhead()
-	{
-		return Game.LevelSpawner.GameElementSpawner.SpawnedElements.ToList().FirstOrDefault(e => e is IEnemy && e.transform.position.x > Game.Player.transform.position.x);
-	}
-
 	[Fact]
 	public void TheShieldSurvivesTheLevelsFirstEnemyAndTheNextOneHitsARunThatDoesNotJump()
 	{
 		StartRun();
 		Profile.purchaseRecords.addShopItem(ShopItemType.ShieldOnce, 1 - Profile.purchaseRecords.getShopItemCount(ShopItemType.ShieldOnce));
-		Assert.True(SkateUntil(() => EnemyAhead() is FlyingEnemy, 9000));
-		FlyingEnemy missile = (FlyingEnemy)EnemyAhead();
+		Assert.True(SkateUntil(() => EnemyAhead(float.MaxValue) is FlyingEnemy, 9000));
+		FlyingEnemy missile = (FlyingEnemy)EnemyAhead(float.MaxValue);
 		Tap(Game.GameMenu.GetView<InGameView>(), "useShieldButton");
 		Assert.True(EngineLoop.RunUntil(() => Game.Player.IsDead || !missile.pivot.gameObject.activeSelf, 900));
 		Assert.False(Game.Player.IsDead);

@@ -264,12 +264,19 @@ public abstract class GameTest
 		return EngineLoop.RunUntil(() =>
 		{
 			Vector3 p = Game.Player.transform.position;
-			bool enemy = Game.LevelSpawner.GameElementSpawner.SpawnedElements.ToList().Any(e => e is IEnemy && e.transform.position.x > p.x && e.transform.position.x < p.x + 1.4f);
+			bool enemy = EnemyAhead(1.4f) != null;
 			if (Game.Player.controller.isGrounded ? !Ground(p.x + 1f) || enemy : p.y < lastY && (p.y < 0.5f && !Ground(p.x + 0.5f) || enemy))
 				Input.PressKey(KeyCode.Space);
 			lastY = p.y;
 			return done();
 		}, frames);
+	}
+
+	/// <summary>The first spawned enemy in front of the player, no further ahead than within.</summary>
+	protected GameElementTraits EnemyAhead(float within)
+	{
+		float x = Game.Player.transform.position.x;
+		return Game.LevelSpawner.GameElementSpawner.SpawnedElements.ToList().FirstOrDefault(e => e is IEnemy && e.transform.position.x > x && e.transform.position.x < x + within);
 	}
 
 	static bool Ground(float x)
