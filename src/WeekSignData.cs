@@ -107,9 +107,9 @@ public class WeekSignData
         {
             dt = inTime;
         }
-        // Sunday gives DayOfWeek 0, so this lands on the next Monday. Every other day gives that
-        // week's Monday.
-        System.DateTime weekStartDate = dt.AddDays(1 - Convert.ToInt32(dt.DayOfWeek.ToString("d")));  //周起始时间
+        // The week starts on its Monday; Sunday (DayOfWeek 0) is the seventh day of the week that
+        // began six days earlier.
+        System.DateTime weekStartDate = dt.AddDays(-((Convert.ToInt32(dt.DayOfWeek.ToString("d")) + 6) % 7));  //周起始时间
 
         System.DateTime signDt = UnixTime.ConvertIntDateTime(lastSignTime);
 
@@ -214,7 +214,7 @@ public class WeekSignData
             // The week is computed from device time, not server time, so the stored day can differ
             // from the one shown.
             System.DateTime now = System.DateTime.Now;
-            DateTime weekStartDate = now.AddDays(1 - Convert.ToInt32(now.DayOfWeek.ToString("d")));  //周起始时间
+            DateTime weekStartDate = now.AddDays(-((Convert.ToInt32(now.DayOfWeek.ToString("d")) + 6) % 7));  //周起始时间
             System.DateTime signDt = weekStartDate.AddDays(dayIndex);
             // lastSignTime is the moment of signing, so a make-up sign also keeps this week from
             // being reset.

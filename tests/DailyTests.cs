@@ -138,17 +138,22 @@ public class DailyTests : GameTest
 	}
 
 	[Fact]
-	public void AWeekSignedInFullGivesItsBonusAndSavesIt()
+	public void AWeekSignedOnItsSundayGivesTheFullWeekBonusAndSavesIt()
 	{
 		WeekSignData week = Game.Director.UserSettings.signData;
 		GameServer.TimeOffset = TimeSpan.FromDays((7 - (int)DateTime.Now.DayOfWeek) % 7);
 		DateTime sunday = GameServer.Now;
 		DateTime epoch = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-		week.SignTimes = Enumerable.Range(1, 7).Select(i => (int)(sunday.AddDays(i) - epoch).TotalSeconds).ToList();
-		week.LastSignTime = (int)(sunday - epoch).TotalSeconds;
+		week.SignTimes = Enumerable.Range(1, 6).Select(i => (int)(sunday.AddDays(i - 7) - epoch).TotalSeconds).ToList();
+		week.LastSignTime = (int)(sunday.AddDays(-1) - epoch).TotalSeconds;
 		week.IsFullSignGet = false;
 		int today;
 		SignInView view = OpenSignIn(out today);
+		Assert.Equal(6, today);
+		Assert.All(view.signItem.Take(6), item => Assert.True(item.checkObj.activeSelf));
+		Assert.False(view.signItem[7].signBtn.activeSelf);
+		TapShown(view.signItem[6].signBtn, 2);
+		EngineLoop.Run(5);
 		int diamonds = Currency.Diamonds;
 		TapShown(view.signItem[7].signBtn, 2);
 		EngineLoop.Run(5);
