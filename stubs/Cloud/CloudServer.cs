@@ -1,7 +1,8 @@
-// Stand-in for the maker's cloud service: devices, users and friends, weekly tournaments and leagues, purchase, special event and ads reports.
+// Stand-in for the maker's cloud service: devices, users and friends, weekly tournaments and leagues, purchase, special event and ads reports, kept in the saved-data folder across restarts.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 public class CloudServer : StandInHttpServer
@@ -44,6 +45,74 @@ public class CloudServer : StandInHttpServer
 	private Dictionary<string, Score> leagueScores = new Dictionary<string, Score>();
 	private Dictionary<string, int> userLeagues = new Dictionary<string, int>();
 	private Dictionary<string, Hashtable> purchases = new Dictionary<string, Hashtable>();
+
+	private static string StateFile
+	{
+		get { return Path.Combine(UnityEngine.Application.persistentDataPath, "CloudServer.json"); }
+	}
+
+	public CloudServer()
+	{
+		Hashtable state = File.Exists(StateFile) ? MiniJSON.jsonDecode(File.ReadAllText(StateFile)) as Hashtable : null;
+		if (state == null)
+		{
+			return;
+		}
+		foreach (DictionaryEntry d in (Hashtable)state["devices"])
+		{
+			devices[(string)d.Key] = (Hashtable)d.Value;
+		}
+		foreach (Hashtable u in (ArrayList)state["users"])
+		{
+			users.Add(new User { Id = (string)u["_id"], FacebookId = (string)u["facebookId"], DisplayName = (string)u["displayName"], FriendFacebookIds = new HashSet<string>(((ArrayList)u["friends"]).Cast<string>()) });
+		}
+		LoadScores(tournamentScores, (Hashtable)state["tournamentScores"]);
+		LoadScores(leagueScores, (Hashtable)state["leagueScores"]);
+		foreach (DictionaryEntry l in (Hashtable)state["userLeagues"])
+		{
+			userLeagues[(string)l.Key] = Convert.ToInt32(l.Value);
+		}
+		foreach (DictionaryEntry p in (Hashtable)state["purchases"])
+		{
+			purchases[(string)p.Key] = (Hashtable)p.Value;
+		}
+	}
+
+	private static void LoadScores(Dictionary<string, Score> table, Hashtable saved)
+	{
+		foreach (DictionaryEntry s in saved)
+		{
+			ArrayList score = (ArrayList)s.Value;
+			table[(string)s.Key] = new Score { Value = Convert.ToInt32(score[0]), VideoId = Convert.ToInt32(score[1]) };
+		}
+	}
+
+	private static Hashtable SaveScores(Dictionary<string, Score> table)
+	{
+		Hashtable saved = new Hashtable();
+		foreach (KeyValuePair<string, Score> s in table)
+		{
+			saved[s.Key] = new ArrayList { s.Value.Value, s.Value.VideoId };
+		}
+		return saved;
+	}
+
+	private void Save()
+	{
+		ArrayList savedUsers = new ArrayList();
+		foreach (User u in users)
+		{
+			Hashtable user = u.ToTable();
+			user["friends"] = new ArrayList(u.FriendFacebookIds.ToList());
+			savedUsers.Add(user);
+		}
+		Hashtable state = new Hashtable
+		{
+			{ "devices", new Hashtable(devices) }, { "users", savedUsers }, { "tournamentScores", SaveScores(tournamentScores) },
+			{ "leagueScores", SaveScores(leagueScores) }, { "userLeagues", new Hashtable(userLeagues) }, { "purchases", new Hashtable(purchases) }
+		};
+		File.WriteAllText(StateFile, MiniJSON.jsonEncode(state));
+	}
 
 	public string AddUser(string facebookId, string displayName, params string[] friendFacebookIds)
 	{
@@ -104,6 +173,7 @@ public class CloudServer : StandInHttpServer
 			}
 		}
 		Hashtable data = Answer(path, body, deviceId, me);
+		Save();
 		if (data == null)
 		{
 			status = 404;
