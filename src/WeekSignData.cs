@@ -107,9 +107,7 @@ public class WeekSignData
         {
             dt = inTime;
         }
-        // The week starts on its Monday; Sunday (DayOfWeek 0) is the seventh day of the week that
-        // began six days earlier.
-        System.DateTime weekStartDate = dt.AddDays(-((Convert.ToInt32(dt.DayOfWeek.ToString("d")) + 6) % 7));  //周起始时间
+        System.DateTime weekStartDate = WeekStart(dt);  //周起始时间
 
         System.DateTime signDt = UnixTime.ConvertIntDateTime(lastSignTime);
 
@@ -202,6 +200,15 @@ public class WeekSignData
     }
 
     /// <summary>
+    /// The week starts on its Monday; Sunday (DayOfWeek 0) is the seventh day of the week that
+    /// began six days earlier.
+    /// </summary>
+    private static System.DateTime WeekStart(System.DateTime dt)
+    {
+        return dt.AddDays(-((Convert.ToInt32(dt.DayOfWeek.ToString("d")) + 6) % 7));
+    }
+
+    /// <summary>
     /// 签到奖励发放
     /// </summary>
     public void signIn(int dayIndex, Game game)
@@ -214,7 +221,7 @@ public class WeekSignData
             // The week is computed from device time, not server time, so the stored day can differ
             // from the one shown.
             System.DateTime now = System.DateTime.Now;
-            DateTime weekStartDate = now.AddDays(-((Convert.ToInt32(now.DayOfWeek.ToString("d")) + 6) % 7));  //周起始时间
+            DateTime weekStartDate = WeekStart(now);  //周起始时间
             System.DateTime signDt = weekStartDate.AddDays(dayIndex);
             // lastSignTime is the moment of signing, so a make-up sign also keeps this week from
             // being reset.
