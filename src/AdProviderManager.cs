@@ -19,8 +19,8 @@ public class AdProviderManager
 	public static string FREE_COINS_LOCATION = "coins";
 	public static string FREE_BOOST_LOCATION = "boost";
 	public static string FREE_CONTINUE_LOCATION = "continue";
-	public static string UFO_BOARD_LOCATION = "adc_ninja_board";
-	public static string NINJA_BOARD_LOCATION = "adc_ufo_board";
+	public static string UFO_BOARD_LOCATION = "adc_ufo_board";
+	public static string NINJA_BOARD_LOCATION = "adc_ninja_board";
 	public static string OLD_SCHOOL_BOARD_LOCATION = "adc_old_school_board";
 	public static string CLOUD_BUSTER_SCOOTER_LOCATION = "adc_cloud_buster_scooter";
 	public static string BEST_DISTANCE_LOCATION = "nx_best_distance";
