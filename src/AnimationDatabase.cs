@@ -114,10 +114,11 @@ public class AnimationDatabase : MonoBehaviour
 
 		if ( animationDic != null )
 		{
-			// Removes the names from the lookup but leaves the dictionary non-null, so a later
-			// Attach does not rebuild it and GetAnimation returns null for these names.
+			// Removes the names from the lookup and clears the dictionary, so a later
+			// Attach rebuilds it.
 			for ( int i = 0; i < animations.Count; ++i )
 				animationDic.Remove( animations[i].name );
+			animationDic = null;
 		}
 	}
 
