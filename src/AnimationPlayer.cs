@@ -395,7 +395,7 @@ public class AnimationPlayer : MonoBehaviour {
         return state.State.wrapMode == WrapMode.Loop ? blendTime : Mathf.Min( blendTime, state.Anim.clip.length );
     }
 
-    float timeScale;
+    float timeScale = 1f;
 
     /// <summary>
     /// Applies only to states that exist now. Time advance in UpdateAnimation uses the field
