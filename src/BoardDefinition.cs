@@ -102,7 +102,7 @@ public class BoardDefinition : EntityDefinition<BoardDefinition>, ITokenizable
 		{
 			// Falls back to the serialized original prices when no configured price exists for the
 			// name.
-			PriceDefinition price = ConfigurationManager.Config.BoardPrices.GetPrice(Name);
+			PriceDefinition price = (ConfigurationManager != null && ConfigurationManager.Config.BoardPrices != null) ? ConfigurationManager.Config.BoardPrices.GetPrice(Name) : null;
 			return price == null ? new PriceDefinition { NormalCoinPrice = originalCoinPrice, NormalBucksPrice = originalBucksPrice } : price;
 		}
 	}
