@@ -44,8 +44,13 @@ public class BuyBoardItem : MonoBehaviour
 			
 			if (!didAlreadyBuyBoard)
 			{
-				// May return null when no shop item matches, leaving uiItem without a shop item.
+				// May return null when no shop item matches; the item is then hidden.
 				ShopItem shopItem = FindShopItemWithPartialIAPIdentifier(partialIAPIdentifier);
+				if (shopItem == null)
+				{
+					notBought.SetActive(false);
+					return;
+				}
 				uiItem.Initialize (shopItem);
 				uiItem.button.receiver = gameObject;
 				uiItem.button.methodName = "Clicked";
