@@ -66,7 +66,6 @@ public class CharacterAnimationDatabase:MonoBehaviour {
     foreach (var entry in gameAnimationDatabase.animations) {
       Resources.UnloadAsset(entry.clip);
     }
-    gameAnimationDatabase.animations.Clear();
     gameAnimationDatabase = null;
   }
 
@@ -82,7 +81,6 @@ public class CharacterAnimationDatabase:MonoBehaviour {
       foreach (var entry in menuAnimationDatabase.animations) {
         Resources.UnloadAsset(entry.clip);
       }
-      menuAnimationDatabase.animations.Clear();
 
       menuAnimationDatabase = null;
     }
