@@ -105,7 +105,7 @@ public class CharacterDatabase : EntityDatabase<CharacterDefinition>
     public float GetPowerupValue(PowerupType powerup, Game game)
     {
         float basePowerupValue = GetPowerupValueInternal(powerup, game);
-        float andditionalAbilityValue = (configurationManager != null) ? configurationManager.Config.PowerupDurations.GetAdditionalPowerupValue(powerup) : 0.0f;
+        float andditionalAbilityValue = (configurationManager != null && configurationManager.Config.PowerupDurations != null) ? configurationManager.Config.PowerupDurations.GetAdditionalPowerupValue(powerup) : 0.0f;
 
 
         switch (powerup)
