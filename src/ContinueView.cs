@@ -129,14 +129,15 @@ public class ContinueView : View, IGameView
 				// run.
 				if (iExitCode >= 0)
 				{
-					break;
+					yield break;
 				}
-				// After the push view closes the loop goes on, with the countdown already at or
-				// below zero.
+				// After the push view closes the offer ends, since the handler has then already
+				// run.
 				while (iExitCode == -1)
 				{
 					yield return null;
 				}
+				yield break;
 			}
 			countDown -= Time.deltaTime;
 			timerLabel.text = Mathf.CeilToInt(countDown).ToString();
