@@ -259,11 +259,14 @@ public class DailyEventManager {
     }
 
     /// <summary>
-    /// Called with null when there are no events; Equals on a current event handles that, but
-    /// GetDayID below would throw.
+    /// Called with null when there are no events; the current event is then left as it is.
     /// </summary>
     void SwitchDailyEvent(DailyEventDefinition dailyEvent)
     {
+        if(dailyEvent == null)
+        {
+            return;
+        }
         // don't switch if they are the same def
         if(this.currentEvent != null && this.currentEvent.Equals(dailyEvent))
         {
@@ -334,6 +337,11 @@ public class DailyEventManager {
     /// </summary>
     void FindEndTime(DailyEventDefinition currentEvent)
     {
+        if(currentEvent == null)
+        {
+            hasEndTime = false;
+            return;
+        }
         int currentEventDayID = currentEvent.GetDayID();
 
         int shortest = int.MaxValue;
