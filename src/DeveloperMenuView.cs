@@ -59,9 +59,6 @@ public class DeveloperMenuView : View, IGameView
 
 	void OnGUI()
 	{
-		// Marks the view finished and ends the modal on every GUI pass.
-		finished = true;
-		EndModal(0);
 		
 		GUISkin oldSkin = GUI.skin;
 		GUI.skin = debugSkin;
