@@ -103,7 +103,7 @@ public class Dog : PetBehaviour
     }
 
     /// <summary>
-    /// Nearest Shield power-up at or beyond the given x that is not yet picked up; null if none.
+    /// Nearest Shield power-up beyond the given x that is not yet picked up; null if none.
     /// </summary>
     private PowerupItem GetPowerup(float xpositionLargerThanThis)
     {
@@ -122,7 +122,7 @@ public class Dog : PetBehaviour
                 continue;
             }
 
-            if(powerupItem.transform.position.x < xpositionLargerThanThis)
+            if(powerupItem.transform.position.x <= xpositionLargerThanThis)
             {
                 continue;
             }
