@@ -71,6 +71,7 @@ public abstract class EntityManager<D, T> where D : EntityDefinition<D>, new()
 	public void Clear()
 	{
 		entities.Clear ();
+		Current = null;
 	}
 	
 	public T Current 
