@@ -575,7 +575,7 @@ public static class FiberAnimations
 	{
 		yield return FiberHelper.Compound(
 			MoveTransform(camera.transform, p0, p1, movementCurve, duration),
-			RotateTransform(camera.transform, r0, r1, rotationCurve, duration),
+			RotateGlobalTransform(camera.transform, r0, r1, rotationCurve, duration),
 			FieldOfView(camera, f0, f1, duration, fieldOfViewCurve));
 	}
 	
