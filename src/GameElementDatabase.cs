@@ -64,8 +64,8 @@ public class GameElementDatabase : MonoBehaviour
     public bool UsingNightTexture()
     {
         bool usingNightTexture = false;
-        // Checks only the full-size night name, so the low-memory night atlas reports false.
-        if (AtlasMaterial.mainTexture != null && AtlasMaterial.mainTexture.name == GameElementAtlas.AtlasNameNight)
+        // Checks both the full-size and the low-memory night names.
+        if (AtlasMaterial.mainTexture != null && (AtlasMaterial.mainTexture.name == GameElementAtlas.AtlasNameNight || AtlasMaterial.mainTexture.name == GameElementAtlas.AtlasNameNight_lowmem))
         {
             usingNightTexture = true;
         }
