@@ -279,7 +279,7 @@ public class GamePlayerSkin : MonoBehaviour
 				switch (state.Anim.alignment)
 				{
 					case AnimationDatabase.Alignment.Bip:
-						offset = this.rootLocalPosition - currentRootPosition;
+						offset = this.focusPoint - currentRootPosition;
 						break;
 					case AnimationDatabase.Alignment.Board:
 						offset = this.focusPoint - currentBoardPosition;
