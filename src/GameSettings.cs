@@ -79,7 +79,10 @@ public class GameSettings : MonoBehaviour
 		if (GameSettings.gameSettings == null || ThemeManager.Instance.CurrentTheme != lastThemeSettingsRetrieved)
 		{
 			if (GameSettings.gameSettings != null)
-				Resources.UnloadAsset(GameSettings.gameSettings.gameObject);
+			{
+				GameSettings.gameSettings = null;
+				Resources.UnloadUnusedAssets();
+			}
 
 			// Expects a prefab at Settings/GameSettings_ followed by the theme name; if it is
 			// missing this throws.
