@@ -14,6 +14,7 @@ public class GameStatePlaying : GameState
 	PetBehaviour pet;
 	bool isRessurecting;
 	bool isRessurectingFromContinue;
+	bool isRessurectedByBoost;
 	Vector3 lastAlivePosition;
 	int continuePriceFactor;
 	bool uiWasPressed;
@@ -103,6 +104,7 @@ public class GameStatePlaying : GameState
 			game.GameMenu.MainViews.ShowView<InGameView>().Begin();
 		} else {
 			continuePriceFactor = 0;
+			isRessurectedByBoost = false;
 			// The start-environment camera blend is used only when no specific level is being
 			// played.
 			cameraOffsetToEnvCamera = Game.PlayThisLevel == null ? 1f : 0f;
@@ -399,6 +401,7 @@ public class GameStatePlaying : GameState
 			}
 		}
 		else {
+			isRessurectedByBoost = !isRessurectingFromContinue;
 			RessurectingAndSuperSkater();
 		}
 		// This is cleared only after the resurrection branch has read it, so the death checks that
@@ -720,7 +723,7 @@ public class GameStatePlaying : GameState
 		});
 		// Boosts are cleared only on a second death after a boost-driven resurrection, not after a
 		// paid or free continue.
-		if (isRessurecting && !isRessurectingFromContinue) {
+		if (isRessurectedByBoost) {
 			game.Player.ClearBoosts();
 		}
 		game.GameMenu.MainViews.ClearViews();
