@@ -60,9 +60,9 @@ public class GridScrollGroup : AbstractGroup
 				break;
 		}
 
-		// Rows are counted with integer division, so a partly filled last row can't be entered: 7
-		// cells in 3 columns give 2 rows.
-		if (i < 0 || i >= columnsCount || j < 0 || j >= (activeSelectables.Count / columnsCount))
+		// A target cell past the end of the list leaves the group; a partly filled last row can be
+		// entered where it has cells.
+		if (i < 0 || i >= columnsCount || j < 0 || j * columnsCount + i >= activeSelectables.Count)
 		{
 			IsInGroup = false;
 			Vector3 pos = CurrentCamera.WorldToScreenPoint(LastSelected.transform.position);
@@ -150,6 +150,8 @@ public class GridScrollGroup : AbstractGroup
 				return (int) (p1.x - p2.x);
 			});
 		}
+
+		if (LastSelected != null) buttonIndex = activeSelectables.IndexOf(LastSelected);
 	}
 
 	protected override void OnSelectedChanged(Transform previous, Transform current)
@@ -163,7 +165,7 @@ public class GridScrollGroup : AbstractGroup
 			float sourceHeight = scrollPanel.ScrollRoot.localPosition.y +
 			                     scrollPanel.size.y * 0.5f;
 
-			float destHeight = current.position.y - scrollPanel.transform.position.y -
+			float destHeight = scrollPanel.transform.InverseTransformPoint(current.position).y -
 			                   sourceHeight;
 
 
