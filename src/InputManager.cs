@@ -49,15 +49,15 @@ public class InputManager
 		}
 
 		// Mouse buttons reuse indices 0 and 1, so a touch with fingerId 0 or 1 held together with
-		// that button makes Add throw on the duplicate key.
+		// that button shares one entry, which takes the mouse position.
 		if (Input.GetMouseButton(0))
 		{
-			currentTouches.Add(0, new Touch(new Vector2(Input.mousePosition.x, Input.mousePosition.y), 0));
+			currentTouches[0] = new Touch(new Vector2(Input.mousePosition.x, Input.mousePosition.y), 0);
 		}
 
 		if (Input.GetMouseButton(1))
 		{
-			currentTouches.Add(1, new Touch(new Vector2(Input.mousePosition.x, Input.mousePosition.y), 1));
+			currentTouches[1] = new Touch(new Vector2(Input.mousePosition.x, Input.mousePosition.y), 1);
 		}
 
 		if (Down != null)
