@@ -95,6 +95,7 @@ class Instantiator2 : MonoBehaviour
 	protected void RebuildPrefabInstance(bool applyParameters)
 	{
 		DestroyPrefabInstance();
+		storedComponentProperties = null;
 		
 		// The serialized prefab wins; GetPrefab is consulted only when none is assigned.
 		GameObject usePrefab = (prefab != null) ? prefab : this.GetPrefab() ;
@@ -158,6 +159,7 @@ class Instantiator2 : MonoBehaviour
 		
 		foreach (Instantiator2 s in obj.GetComponentsInChildren<Instantiator2>())
 		{
+			if (s.GetInstance() == null) { continue; }
 			// A nested Instantiator2's properties also appear in the first loop, since the copy is
 			// its child in play mode.
 			foreach (ComponentPropertyInfo p in GetPublishedProperties(s.GetInstance()))
@@ -191,8 +193,8 @@ class Instantiator2 : MonoBehaviour
 	
 	public void ApplyParameters(bool readPropertyInfos)
 	{
-		// The property list is cached; pass true after the instance was rebuilt, or values go to
-		// the components of the old copy.
+		// The property list is cached and is read again after the instance was rebuilt, or when
+		// true is passed.
 		if (readPropertyInfos || storedComponentProperties == null) { storedComponentProperties = new List<ComponentPropertyInfo>(GetPublishedProperties(obj)); }
 		Hashtable table = MiniJSON.jsonDecode(jsonString) as Hashtable;
 		if (table == null) { return; }
