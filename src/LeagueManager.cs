@@ -318,8 +318,8 @@ public class LeagueManager
             }
 
             //only set as submitted if its the same score we originally submitted 
-            //while sending this request
-            if(score == localScore.Score)
+            //while sending this request, with the same video id
+            if(score == localScore.Score && videoId == localScore.VideoId)
             {
                 localScore.SubmittedToCloud = true;
                 PersistedLocalScore = localScore;
@@ -686,8 +686,8 @@ public class LeagueManager
     /// </summary>
     public void ClearLastLeague()
     {
-        lastLeague = new LeagueState();
-        PersistedLastLeague = null;
+        lastLeague = new LeagueState { PeriodId = lastLeague.PeriodId, LeagueId = lastLeague.LeagueId };
+        PersistedLastLeague = lastLeague;
     }
 
     void OnActiveLeagueChanged()
