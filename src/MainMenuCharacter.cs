@@ -114,6 +114,7 @@ public class MainMenuCharacter : MonoBehaviour
 				
 				if(lastParent == skinner.pivot)
 				{
+					isBuying = false;
 					logic.Start(IdleBehaviour(false));
 				}
 			}
@@ -156,6 +157,7 @@ public class MainMenuCharacter : MonoBehaviour
 	public IEnumerator Move(Vector3 source, Vector3 target, float duration, bool playShiftBoard, bool disableWhenFinished, bool rotate90Deg)
 	{
 		logic.Terminate();
+		isBuying = false;
 
 		gameObject.SetActive(true);
 
@@ -288,6 +290,7 @@ public class MainMenuCharacter : MonoBehaviour
 	public void StartIdleAnim ()
 	{
 		logic.Terminate();
+		isBuying = false;
 		
 		skinner.skin.animationPlayer.Play(idle, false, 0.2f);
 	}
@@ -295,6 +298,7 @@ public class MainMenuCharacter : MonoBehaviour
 	public void OutfitChanged ()
 	{
 		logic.Terminate();
+		isBuying = false;
 		// Skips the shift-board wait, since an outfit change plays none.
 		logic.Push(IdleBehaviour(true, false));
 	}
