@@ -132,8 +132,9 @@ public class MainMenuOutfits : MonoBehaviour
         {
             return;
         }
-        this.UpdateList(this.updateListInLateUpdate);
+        var pending = this.updateListInLateUpdate;
         this.updateListInLateUpdate = null;
+        this.UpdateList(pending);
     }
 
     public void UpdateUI(Character character, CharacterDefinition characterDefinition)
@@ -166,6 +167,9 @@ public class MainMenuOutfits : MonoBehaviour
     {
         this.outfitsList.Clear();
         this.outfitsList.AddRange(character.Outfits);
+        // Sorts by descending MinimumRank before the count is set, so every row is bound in the
+        // same order.
+        outfitsList.Sort((a, b) => b.MinimumRank.CompareTo(a.MinimumRank));
 
         if (this.scrollPanel.ScrollRoot != null)
         {
@@ -189,10 +193,6 @@ public class MainMenuOutfits : MonoBehaviour
             this.updateListInLateUpdate = character;
         }
 
-        // Sorts by descending MinimumRank after the count is set; rows already bound keep the
-        // order they were bound with.
-        outfitsList.Sort((a, b) => b.MinimumRank.CompareTo(a.MinimumRank));
-        
     }
 
     private void HandleBuyClicked(Character character, CharacterDefinition.Outfit outfit)
