@@ -286,7 +286,7 @@ public class MainMenuView : View, IGameView
 			// ad; at most one is shown per call.
 			if(!ShowAskForReview() && !ShowNagScreen() && !ShowStarterPack())
 			{
-				if(!gameMenu.Game.Director.AdProviderManager.ShowBestDistanceVideo())
+				if(gameMenu.Game.Director.AdProviderManager != null && !gameMenu.Game.Director.AdProviderManager.ShowBestDistanceVideo())
 				{
 					ShowPostLevelInterstitial();
 					didShowFullscreenAd = true;
