@@ -144,9 +144,9 @@ public class Mission
 	{
 		get
 		{
-			// Rounding the ratio gives only 0 or 1 (or more) for in-range progress, not a
-			// fraction.
-			return Mathf.Round((float) this.Progress / (float) this.Definition.Goal);
+			// The ratio of progress to goal, a fraction for in-range progress (1 or more when
+			// complete).
+			return (float) this.Progress / (float) this.Definition.Goal;
 		}
 	}
 }
