@@ -69,9 +69,11 @@ public class MissionManager
 			
 			while (this.ActiveMissions.Count < 3)
 			{
-				// CreateMission can return null; Remove(null) and Insert would then add a null
-				// entry and the loop would continue.
+				// CreateMission can return null when no normal mission is available; the loop
+				// then stops rather than adding a null entry.
 				Mission mission = this.CreateMission(false);	
+				if (mission == null)
+					break;
 				this.ActiveMissions.Remove(mission);
 				this.ActiveMissions.Insert(0,mission);
 			}
@@ -127,7 +129,8 @@ public class MissionManager
 	{
 		List<MissionDefinition> availabledMissions = new List<MissionDefinition>();
 		// The first empty pass clears completed missions of the requested kind and tries again;
-		// the second empty pass switches to normal missions.
+		// the second empty pass switches to normal missions, which get the same two passes before
+		// null is returned.
 		bool guard = false;
 		
 		while (true)
@@ -163,7 +166,11 @@ public class MissionManager
 			
 			if (guard)
 			{
+				if (!favoriteLevelUpMissions)
+					break;
 				favoriteLevelUpMissions = false;		
+				guard = false;
+				continue;
 			}
 			
 			guard = true;
