@@ -231,7 +231,7 @@ public class ModuleGameElementSpawner
 		{
 			if (this.lastSpawnedModule == null)
 			{
-				this.lastSpawnedModule = this.ModuleFeeder(this.spawnedElements.size);
+				this.lastSpawnedModule = this.ModuleFeeder(this.moduleCounter);
 				this.CalcModuleBoundingBoxes();
 			}
 			if (this.lastSpawnedModule == null)
