@@ -36,7 +36,10 @@ public class MorphAnimator : MonoBehaviour
 		{
 			SkinnedMeshRenderer skin = GetComponent<SkinnedMeshRenderer>();
 			if(skin != null)
-				mesh = skin.sharedMesh;
+			{
+				mesh = (Mesh)Instantiate(skin.sharedMesh);
+				skin.sharedMesh = mesh;
+			}
 			else
 			{
 				MeshFilter filter = GetComponent<MeshFilter>();
