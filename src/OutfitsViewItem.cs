@@ -90,6 +90,7 @@ public class OutfitsViewItem : MonoBehaviour
 		nameLabel.text = Language.Get(Outfit.Name);
 		if (isUnlocked)
 		{
+			textureQuad.color = new Color(1f, 1f, 1f, 1f);
 			selectedPivot.SetActive(Selected);
 		}
 		else
