@@ -52,8 +52,10 @@ public class ParticipationRewardMenu : MonoBehaviour
         this.claimingAllowed = claimingAllowed;
 
         // Skips the rebuild when runs are unchanged, but claimingAllowed is still stored.
-        if (currentRun == manager.Runs)
+        if (currentRun == manager.Runs) {
+            UpdateItems();
             return;
+        }
 
         currentRun = manager.Runs;
 
