@@ -110,8 +110,8 @@ public class PeekingEnemy : GameElementTraits, IEnemy
 
 		isUp = true;
 
-		// The curve is flat at zero, so the pivot stays at the start position for the 0.5 s.
-		yield return MovePivot(pivot, new Vector3(0f, 0f, 0f), new Vector3(0f, pivot.localScale.y, 0f), 0.5f, AnimationCurve.EaseInOut(0f, 0f, 0f, 0f));
+		// The curve eases from zero to one, so the pivot rises to its full height over the 0.5 s.
+		yield return MovePivot(pivot, new Vector3(0f, 0f, 0f), new Vector3(0f, pivot.localScale.y, 0f), 0.5f, AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
 
 		// Keeps the fiber alive so the OnExit handler does not run and lower the enemy.
 		while (true) 
