@@ -64,9 +64,9 @@ public class PowerupSettingsManager
 	
 	public void UpgradePowerup(PowerupType type) {
 		var key = powerupTypeToString[(int)type];
-		// Throws if the type was never read via GetPowerupLevel first, since the key may not exist
-		// yet.
-		powerupLevels[key] = powerupLevels[key] + 1;
+		// Reads through GetPowerupLevel, so a key that does not exist
+		// yet starts at 0.
+		powerupLevels[key] = GetPowerupLevel(type) + 1;
 		AddGuaranteedPickup(type);
 	}
 	
