@@ -97,7 +97,7 @@ public class Racoon : PetBehaviour
     }
 
     /// <summary>
-    /// Nearest uncollected ScoreDoubler at or beyond the given x; null if none.
+    /// Nearest uncollected ScoreDoubler beyond the given x; null if none.
     /// </summary>
     private PowerupItem GetPowerup(float xpositionLargerThanThis)
     {
@@ -116,7 +116,7 @@ public class Racoon : PetBehaviour
                 continue;
             }
 
-            if (powerupItem.transform.position.x < xpositionLargerThanThis)
+            if (powerupItem.transform.position.x <= xpositionLargerThanThis)
             {
                 continue;
             }
