@@ -159,7 +159,7 @@ class UnixTime
 			dtmE = dtmS;
 			dtmS = dtmTemp;
 		}
-		TimeSpan tms = dtmE - dtmS;
+		TimeSpan tms = dtmE.Date - dtmS.Date;
 		double totalMs = tms.TotalDays;
 		// Monday is treated as day 1 and Sunday as day 7; the two dates share a week if they are
 		// less than dtmE's weekday number of days apart.
