@@ -34,7 +34,7 @@ public class SuperSkateLetter : GameElementTraits
 		
 		isPickedup = false;
 		// Either a letter or a token is shown for the whole entry, never both.
-		isTokenActive = game.Director.UserSettings.Tokens.ShouldTokenSpawn(game.Session.SkateDistanceDisplayValue);
+		isTokenActive = game.Session != null && game.Director.UserSettings.Tokens.ShouldTokenSpawn(game.Session.SkateDistanceDisplayValue);
 		if (!isTokenActive)
 		{
 			pivot.gameObject.SetActive(true);
