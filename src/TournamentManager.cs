@@ -414,8 +414,8 @@ public class TournamentManager
     /// </summary>
     public void ClearLastTournament()
     {
-        lastTournament = new TournamentState();
-        PersistedLastTournament = null;
+        lastTournament = new TournamentState { TournamentId = lastTournament.TournamentId };
+        PersistedLastTournament = lastTournament;
     }
 
     private void OnActiveTournamentChanged()
