@@ -229,7 +229,10 @@ public class TrailEffect : MonoBehaviour
 	{
 		activatedCounter++;
 		if(activatedCounter > 0)
+		{
+			shouldTurnOff = false;
 			gameObject.SetActive(true);
+		}
 	}
 	
 	public void TurnOff()
@@ -239,7 +242,7 @@ public class TrailEffect : MonoBehaviour
     }
     /// <summary>
     /// Fades alpha in over 0.25 s, waits for shouldTurnOff, fades out over 0.5 s, then deactivates
-    /// the object.
+    /// the object unless it was turned on again meanwhile, in which case it starts over.
     /// </summary>
     IEnumerator Flow()
     {
@@ -248,7 +251,10 @@ public class TrailEffect : MonoBehaviour
             yield return null;
 		yield return  Animate(instanceMaterial, destColor, new Color(destColor.r,destColor.g,destColor.b,0), 0.5f,AnimationCurve.EaseInOut(0,0,1,1));
 		
-		gameObject.SetActive(false);
+		if(shouldTurnOff)
+			gameObject.SetActive(false);
+		else
+			yield return Flow();
     }
 		
 	IEnumerator Animate(Material material,Color s, Color d, float duration, AnimationCurve curve)
