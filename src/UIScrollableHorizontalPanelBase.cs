@@ -263,9 +263,9 @@ public class UIScrollableHorizontalPanelBase : UIContainer {
             CustomScrollLogic(ref cachedScrollOffset, dragging);
         }
 
-        // Offset and visibility are applied only while speed is nonzero. A press zeroes speed, so
-        // the edge pullback is not applied on that frame.
-        if (speed.sqrMagnitude > 0) {
+        // Offset and visibility are applied while speed is nonzero or the content is past an edge,
+        // so the edge pullback still runs after a press zeroes speed.
+        if (speed.sqrMagnitude > 0 || yPush.HasValue || xPush.HasValue) {
             actualScrollOffset = cachedScrollOffset;
             UpdateCellVisibility();
         
