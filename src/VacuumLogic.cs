@@ -119,6 +119,11 @@ public class VacuumLogic
                 vacuumedObject.interpolation = 1.0f;
             }
             
+            if (vacuumedObject.interpolation < 1.0f)
+            {
+                allPickedup = false;
+            }
+
             elem.transform.position = Vector3.Lerp(vacuumedObject.position, suckingPoint, vacuumedObject.interpolation);
         }
 
