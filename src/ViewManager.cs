@@ -244,6 +244,7 @@ public class ViewManager : MonoBehaviour
 	{
 		if(v != null)
 			v.SendMessage("ViewWillDisappear", SendMessageOptions.DontRequireReceiver);
+		RemoveFromOverlayStack(v);
 		DestroyView(v);
 	}
 	
