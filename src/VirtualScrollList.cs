@@ -71,7 +71,7 @@ public class VirtualScrollList {
 
 		// Centres the row of the given index in the panel; lists shorter than the panel are
 		// skipped above because they cannot scroll.
-		scrollPanel.SetScroll(new Vector2(0f, -(index*elementSize.y-scrollPanel.size.y) - scrollPanel.size.y*0.5f));
+		scrollPanel.SetScroll(new Vector2(0f, -((index/Columns)*elementSize.y-scrollPanel.size.y) - scrollPanel.size.y*0.5f));
 	}
 
     public void Clear() {
