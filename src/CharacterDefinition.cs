@@ -226,7 +226,7 @@ public class CharacterDefinition : EntityDefinition<CharacterDefinition>, IToken
     {
         get
         {
-            var normalPrice = ConfigurationManager.Config.CharacterPrices.GetPrice(Name);
+            var normalPrice = (ConfigurationManager != null && ConfigurationManager.Config.CharacterPrices != null) ? ConfigurationManager.Config.CharacterPrices.GetPrice(Name) : null;
             return (normalPrice != null) ? normalPrice : new PriceDefinition() { NormalCoinPrice = OriginalCoinPrice, NormalBucksPrice = OriginalBucksPrice };
         }
     }
