@@ -44,7 +44,8 @@ public class CloudTests : GameTest
 
 	private static void RunToEnd(IEnumerator routine)
 	{
-		Assert.True(EngineLoop.RunUntil(() => !routine.MoveNext(), 20000));
+		Fibers.Fiber fiber = new Fibers.Fiber(routine, Fibers.FiberBucket.Manual);
+		Assert.True(EngineLoop.RunUntil(() => !fiber.Step(), 20000));
 	}
 
 	private string Rival(string name)
@@ -105,6 +106,7 @@ public class CloudTests : GameTest
 
 		ReenterMainMenu(5);
 		Sync();
+		RunToEnd(Game.Director.TournamentManager.UpdateLastTournamentCr());
 		ActivityManager.OnResume();
 		EngineLoop.Run(60);
 		Assert.False(Game.GameMenu.OverlayViews.ActiveView is TournamentEndedView);
@@ -131,6 +133,7 @@ public class CloudTests : GameTest
 		int coins = Currency.Coins;
 		ClaimEndedPrize();
 		Assert.Equal(coins + 1000, Currency.Coins);
+		RunToEnd(Game.Director.LeagueManager.UpdateLastLeagueCr());
 		Assert.Empty(Game.Director.LeagueManager.LastLeague.Scores);
 	}
 
