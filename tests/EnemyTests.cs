@@ -24,4 +24,17 @@ public class EnemyTests : GameTest
 		Assert.Contains(Game.Session.DeathType, new[] { GameSession.GameDeathType.Spycam, GameSession.GameDeathType.Drone, GameSession.GameDeathType.Missile });
 		Assert.True(EngineLoop.RunUntil(() => Game.GameMenu.OverlayViews.ActiveView is ContinueView, 300));
 	}
+
+	[Fact]
+	public void ThePeekingEnemyRisesAsTheRiderComesNearAndHitsARunThatDoesNotJump()
+	{
+		StartRun();
+		Assert.True(SkateUntil(() => EnemyAhead(float.MaxValue) is PeekingEnemy, 20000));
+		PeekingEnemy peeking = (PeekingEnemy)EnemyAhead(float.MaxValue);
+		Assert.Equal(0f, peeking.pivot.localPosition.y);
+		Assert.True(EngineLoop.RunUntil(() => peeking.pivot.localPosition.y > 0f || Game.Player.IsDead, 3000));
+		Assert.False(Game.Player.IsDead);
+		Assert.True(EngineLoop.RunUntil(() => Game.Player.IsDead, 3000));
+		Assert.Equal(GameSession.GameDeathType.Drone, Game.Session.DeathType);
+	}
 }
