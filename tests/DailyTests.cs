@@ -165,6 +165,25 @@ public class DailyTests : GameTest
 	}
 
 	[Fact]
+	public void AWeekSignedUpToLateSundayStartsAfreshJustAfterMidnight()
+	{
+		WeekSignData week = Game.Director.UserSettings.signData;
+		DateTime monday = DateTime.Today.AddDays(7 - ((int)DateTime.Today.DayOfWeek + 6) % 7).AddMinutes(30);
+		GameServer.TimeOffset = monday - DateTime.Now;
+		DateTime epoch = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
+		week.SignTimes = Enumerable.Range(1, 7).Select(i => (int)(monday.AddDays(i - 8) - epoch).TotalSeconds).ToList();
+		week.LastSignTime = (int)(monday.AddHours(-1) - epoch).TotalSeconds;
+		week.IsFullSignGet = true;
+		int today;
+		SignInView view = OpenSignIn(out today);
+		Assert.Equal(0, today);
+		Assert.True(view.signItem[0].signBtn.activeSelf);
+		Assert.False(view.signItem[7].checkObj.activeSelf);
+		GameServer.TimeOffset = TimeSpan.Zero;
+		TapShown(view, "CloseButton");
+	}
+
+	[Fact]
 	public void DailyEventMissionsAreTrackedAndItsPrizeClaimedOnce()
 	{
 		DailyEventTab tab = ShowDailyEventTab();
