@@ -314,8 +314,7 @@ public class ActivityTab : MonoBehaviour
 	
 	private void TabButtonClicked(UIEvent e)
 	{
-		int j = (int)e.payload;
-		selectTab = j;
+		selectTab = (int)e.payload;
 		flushButton();
 		flushActivityTab();
 	}
@@ -469,7 +468,7 @@ public class ActivityTab : MonoBehaviour
 		
 		game.Director.gameActivityManager.receiveAward(activityInfos[activityId].aId,  awardId, (int status) => {
 			
-			if (status == -1) {
+			if (status == ActivityConstants.Status_Error) {
 				FiberCtrl.Pool.Run(statusError());
 			}
 			flushAwardButton();

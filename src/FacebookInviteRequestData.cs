@@ -6,11 +6,11 @@ public class FacebookInviteRequestData : FacebookRequestData
     public const string REQUEST_TYPE= "invite";
     
     
-    public FacebookInviteRequestData() : base("invite") {
+    public FacebookInviteRequestData() : base(REQUEST_TYPE) {
     }
 
     public FacebookInviteRequestData(string cloudId,string facebookId)
-        :base("invite",cloudId,facebookId) {
+        :base(REQUEST_TYPE,cloudId,facebookId) {
     }
 
 }

@@ -439,7 +439,7 @@ using(new BasicProfilerTimer(" Resources.UnloadUnusedAssets(), GC.Collect()")) {
 
 		Director.UserSettings.Currency.CoinsChanged += HandleCoinsChanged;
 		Director.UserSettings.Currency.DiamondChanged += HandleDiamondChanged;
-		Director.gameActivityManager.addProgress(3,1,true);
+		Director.gameActivityManager.addProgress(ActivityConstants.Login_Type,1,true);
 
 //Hide all game elements until module selector at the end of the intro
 		Shader.WarmupAllShaders ();

@@ -22,9 +22,9 @@ public class GameActivityManager  {
         {
             activityInfos = new BetterList<ActivityInfo>();
         }
-        WWWForm wWWForm = new WWWForm();
-        wWWForm.AddField("uId", SdkWorkManager.instance.getSdkUserName());
-        FiberCtrl.Pool.Run(TactileRequest.Run(SdkWorkManager.instance.getServerUrl() + "/getActivities.do", wWWForm, new Action<WWW>(loadConfig)), false);
+        WWWForm form = new WWWForm();
+        form.AddField("uId", SdkWorkManager.instance.getSdkUserName());
+        FiberCtrl.Pool.Run(TactileRequest.Run(SdkWorkManager.instance.getServerUrl() + "/getActivities.do", form, new Action<WWW>(loadConfig)), false);
     }
 
     public void loadActivity(Game game)
@@ -52,50 +52,50 @@ public class GameActivityManager  {
         if (request.error == null)
         {
             this.activityInfos = new BetterList<ActivityInfo>();
-            Hashtable hashtable = (Hashtable)MiniJSON.jsonDecode(request.text);
-            if (hashtable != null)
+            Hashtable response = (Hashtable)MiniJSON.jsonDecode(request.text);
+            if (response != null)
             {
-                string text = (string)hashtable["result"];
-                DateTime dateTime = UnixTime.UnixTimestampToDateTime((double)hashtable["time"]);
-                ArrayList arrayList = (ArrayList)MiniJSON.jsonDecode(text);
-                for (int i = 0; i < arrayList.Count; i++)
+                string resultJson = (string)response["result"];
+                DateTime serverTime = UnixTime.UnixTimestampToDateTime((double)response["time"]);
+                ArrayList activities = (ArrayList)MiniJSON.jsonDecode(resultJson);
+                for (int i = 0; i < activities.Count; i++)
                 {
                     ActivityInfo activityInfo = new ActivityInfo();
-                    Hashtable hashtable2 = (Hashtable)arrayList[i];
-                    activityInfo.name = (string)hashtable2["name"];
-                    activityInfo.content = (string)hashtable2["content"];
-                    activityInfo.startTime = UnixTime.UnixTimestampToDateTime((double)hashtable2["startTime"]);
-                    activityInfo.endTime = UnixTime.UnixTimestampToDateTime((double)hashtable2["endTime"]);
+                    Hashtable activityJson = (Hashtable)activities[i];
+                    activityInfo.name = (string)activityJson["name"];
+                    activityInfo.content = (string)activityJson["content"];
+                    activityInfo.startTime = UnixTime.UnixTimestampToDateTime((double)activityJson["startTime"]);
+                    activityInfo.endTime = UnixTime.UnixTimestampToDateTime((double)activityJson["endTime"]);
                     activityInfo.awards = new BetterList<ActivityAward>();
-                    activityInfo.settlementType = Convert.ToInt32(hashtable2["settlementType"]);
-                    activityInfo.endHour = Convert.ToInt32(hashtable2["endHour"]);
-                    activityInfo.startHour = Convert.ToInt32(hashtable2["startHour"]);
-                    activityInfo.type = Convert.ToInt32(hashtable2["type"]);
-                    activityInfo.aId = (string)hashtable2["activityId"];
-                    activityInfo.curProgress = this.getActivityProgress(SdkWorkManager.instance.getSdkUserName(), activityInfo.aId, activityInfo.settlementType, dateTime.DayOfYear);
-                    ArrayList arrayList2 = (ArrayList)hashtable2["awards"];
-                    for (int j = 0; j < arrayList2.Count; j++)
+                    activityInfo.settlementType = Convert.ToInt32(activityJson["settlementType"]);
+                    activityInfo.endHour = Convert.ToInt32(activityJson["endHour"]);
+                    activityInfo.startHour = Convert.ToInt32(activityJson["startHour"]);
+                    activityInfo.type = Convert.ToInt32(activityJson["type"]);
+                    activityInfo.aId = (string)activityJson["activityId"];
+                    activityInfo.curProgress = this.getActivityProgress(SdkWorkManager.instance.getSdkUserName(), activityInfo.aId, activityInfo.settlementType, serverTime.DayOfYear);
+                    ArrayList awardsJson = (ArrayList)activityJson["awards"];
+                    for (int j = 0; j < awardsJson.Count; j++)
                     {
-                        Hashtable hashtable3 = (Hashtable)arrayList2[j];
+                        Hashtable awardJson = (Hashtable)awardsJson[j];
                         ActivityAward activityAward = new ActivityAward();
-                        activityAward.awardId = (string)hashtable3["awardId"];
-                        activityAward.status = this.getActivityAwardStatus(SdkWorkManager.instance.getSdkUserName(), activityInfo.aId, activityAward.awardId, activityInfo.settlementType, dateTime.DayOfYear, Convert.ToInt32(hashtable3["status"]));
-                        activityAward.awardReceiveCondition = Convert.ToInt32(hashtable3["condition"]);
-                        activityAward.awardReceiveNumberLimit = Convert.ToInt32(hashtable3["number"]);
-                        activityAward.awardReceiveCurNumber = Convert.ToInt32(hashtable3["curNumber"]);
+                        activityAward.awardId = (string)awardJson["awardId"];
+                        activityAward.status = this.getActivityAwardStatus(SdkWorkManager.instance.getSdkUserName(), activityInfo.aId, activityAward.awardId, activityInfo.settlementType, serverTime.DayOfYear, Convert.ToInt32(awardJson["status"]));
+                        activityAward.awardReceiveCondition = Convert.ToInt32(awardJson["condition"]);
+                        activityAward.awardReceiveNumberLimit = Convert.ToInt32(awardJson["number"]);
+                        activityAward.awardReceiveCurNumber = Convert.ToInt32(awardJson["curNumber"]);
                         activityAward.activityAwardDetail = new BetterList<ActivityAwardDetail>();
-                        activityAward.desc = (string)hashtable3["desc"];
-                        activityAward.curReceiveRankIndex = this.getActivityAwardRankIndex(SdkWorkManager.instance.getSdkUserName(), activityInfo.aId, activityAward.awardId, activityInfo.settlementType, dateTime.DayOfYear);
-                        ArrayList arrayList3 = (ArrayList)hashtable3["awardDetails"];
-                        for (int k = 0; k < arrayList3.Count; k++)
+                        activityAward.desc = (string)awardJson["desc"];
+                        activityAward.curReceiveRankIndex = this.getActivityAwardRankIndex(SdkWorkManager.instance.getSdkUserName(), activityInfo.aId, activityAward.awardId, activityInfo.settlementType, serverTime.DayOfYear);
+                        ArrayList detailsJson = (ArrayList)awardJson["awardDetails"];
+                        for (int k = 0; k < detailsJson.Count; k++)
                         {
-                            Hashtable hashtable4 = (Hashtable)arrayList3[k];
-                            ActivityAwardDetail item = new ActivityAwardDetail
+                            Hashtable detailJson = (Hashtable)detailsJson[k];
+                            ActivityAwardDetail detail = new ActivityAwardDetail
                             {
-                                awardType = Convert.ToInt32(hashtable4["awardType"]),
-                                number = Convert.ToInt32(hashtable4["number"])
+                                awardType = Convert.ToInt32(detailJson["awardType"]),
+                                number = Convert.ToInt32(detailJson["number"])
                             };
-                            activityAward.activityAwardDetail.Add(item);
+                            activityAward.activityAwardDetail.Add(detail);
                         }
                         activityInfo.awards.Add(activityAward);
                     }
@@ -119,16 +119,16 @@ public class GameActivityManager  {
         }
         FiberCtrl.Pool.Run(TactileRequest.Run(SdkWorkManager.instance.getServerUrl() + "/getServerTime.do", delegate(WWW request)
         {
-            Hashtable hashtable = (Hashtable)MiniJSON.jsonDecode(request.text);
-            if (hashtable != null)
+            Hashtable response = (Hashtable)MiniJSON.jsonDecode(request.text);
+            if (response != null)
             {
-                DateTime dateTime = UnixTime.UnixTimestampToDateTime((double)hashtable["time"]);
+                DateTime serverTime = UnixTime.UnixTimestampToDateTime((double)response["time"]);
                 for (int j = 0; j < this.activityInfos.size; j++)
                 {
                     ActivityInfo activityInfo = this.activityInfos[j];
                     if (activityInfo.type == activityType)
                     {
-                        if (dateTime.Hour >= activityInfo.startHour  && dateTime.Hour <= activityInfo.endHour)
+                        if (serverTime.Hour >= activityInfo.startHour  && serverTime.Hour <= activityInfo.endHour)
                         {
                             if (isProgressReplace)
                             {
@@ -141,17 +141,17 @@ public class GameActivityManager  {
                             {
                                 activityInfo.curProgress += progress;
                             }
-                            saveActivityProgress(SdkWorkManager.instance.getSdkUserName(), activityInfo.aId, activityInfo.settlementType, dateTime.DayOfYear, activityInfo.curProgress);
+                            saveActivityProgress(SdkWorkManager.instance.getSdkUserName(), activityInfo.aId, activityInfo.settlementType, serverTime.DayOfYear, activityInfo.curProgress);
                             for (int k = 0; k < activityInfo.awards.size; k++)
                             {
                                 ActivityAward activityAward = activityInfo.awards[k];
-                                if (activityAward.status == 2 && activityInfo.curProgress >= activityAward.awardReceiveCondition )
+                                if (activityAward.status == ActivityConstants.UnFinish_Activity && activityInfo.curProgress >= activityAward.awardReceiveCondition )
                                 {
-                                    activityAward.status = 3;
-                                    saveActivityAwardStatus(SdkWorkManager.instance.getSdkUserName(), activityInfo.aId, activityAward.awardId, activityInfo.settlementType, dateTime.DayOfYear, activityAward.status);
+                                    activityAward.status = ActivityConstants.Finish_Activity;
+                                    saveActivityAwardStatus(SdkWorkManager.instance.getSdkUserName(), activityInfo.aId, activityAward.awardId, activityInfo.settlementType, serverTime.DayOfYear, activityAward.status);
                                     //如果该奖项可领取
                                     activityAward.curReceiveRankIndex = activityAward.awardReceiveCurNumber + 1;
-                                    saveActivityAwardRankIndex(SdkWorkManager.instance.getSdkUserName(), activityInfo.aId, activityAward.awardId, activityInfo.settlementType, dateTime.DayOfYear, activityAward.curReceiveRankIndex);
+                                    saveActivityAwardRankIndex(SdkWorkManager.instance.getSdkUserName(), activityInfo.aId, activityAward.awardId, activityInfo.settlementType, serverTime.DayOfYear, activityAward.curReceiveRankIndex);
                                 }
                             }
                         }
@@ -167,7 +167,7 @@ public class GameActivityManager  {
     }
 
     private void saveActivityAwardRankIndex(string uid,string aid,string awardId ,int  settlementType ,int day ,int index) {
-        if (settlementType == 2) {
+        if (settlementType == ActivityConstants.Activity_SettlementType_EndTime) {
             day = -1;
         }
         TactilePlayerPrefs.SetInt(date_version+"-rank_index-" + uid + "-" + aid + "-" + awardId + "-" + day,index);
@@ -176,7 +176,7 @@ public class GameActivityManager  {
 
     private int getActivityAwardRankIndex(string uid, string aid, string awardId, int settlementType, int day)
     {
-        if (settlementType == 2)
+        if (settlementType == ActivityConstants.Activity_SettlementType_EndTime)
         {
             day = -1;
         }
@@ -185,7 +185,7 @@ public class GameActivityManager  {
 
     private void saveActivityProgress(string uid, string aid,int settlementType,int day,int progress)
     {
-        if (settlementType == 2)
+        if (settlementType == ActivityConstants.Activity_SettlementType_EndTime)
         {
             day = -1;
         }
@@ -195,7 +195,7 @@ public class GameActivityManager  {
 
     private int getActivityProgress(string uid,string aid,int settlementType,int day) 
     {
-        if (settlementType == 2)
+        if (settlementType == ActivityConstants.Activity_SettlementType_EndTime)
         {
             day = -1;
         }
@@ -204,7 +204,7 @@ public class GameActivityManager  {
 
     private void saveActivityAwardStatus(string uid, string aId, string awardId, int settlementType, int day, int status) 
     {
-        if (settlementType == 2)
+        if (settlementType == ActivityConstants.Activity_SettlementType_EndTime)
         {
             day = -1;
         }
@@ -214,16 +214,16 @@ public class GameActivityManager  {
 
     private int getActivityAwardStatus(string uid, string aId, string awardId, int settlementType, int day)
     {
-        if (settlementType == 2)
+        if (settlementType == ActivityConstants.Activity_SettlementType_EndTime)
         {
             day = -1;
         }
-        return TactilePlayerPrefs.GetInt(date_version+"-awardStatus-" + uid + "-" + aId + "-" + awardId + "-" + day, 2);
+        return TactilePlayerPrefs.GetInt(date_version+"-awardStatus-" + uid + "-" + aId + "-" + awardId + "-" + day, ActivityConstants.UnFinish_Activity);
     }
 
     private int getActivityAwardStatus(string uid, string aId, string awardId, int settlementType, int day, int status) 
     {
-        if (settlementType == 2)
+        if (settlementType == ActivityConstants.Activity_SettlementType_EndTime)
         {
             day = -1;
         }
@@ -251,7 +251,7 @@ public class GameActivityManager  {
                     }
                 }
             }
-            if (!(activityInfo == null || activityAward == null || activityAward.status != 3))
+            if (!(activityInfo == null || activityAward == null || activityAward.status != ActivityConstants.Finish_Activity))
             {
                 if (activityAward.awardReceiveCurNumber!=-1 &&activityAward.awardReceiveCurNumber >= activityAward.awardReceiveNumberLimit)
                 {
@@ -259,10 +259,10 @@ public class GameActivityManager  {
                     {
                         if (request.error != null)
                         {
-                            callback.Invoke(-1);
+                            callback.Invoke(ActivityConstants.Status_Error);
                             return;
                         }
-                        if (activityAward.status == 3)
+                        if (activityAward.status == ActivityConstants.Finish_Activity)
                         {
                             receiveAwardCallback(aId, activityAward, activityInfo.settlementType, request.text, callback);
                         }
@@ -270,18 +270,18 @@ public class GameActivityManager  {
                 }
                 else
                 {
-                    WWWForm wWWForm = new WWWForm();
-                    wWWForm.AddField("aId", aId);
-                    wWWForm.AddField("awardId", awardId);
-                    wWWForm.AddField("uId", SdkWorkManager.instance.getSdkUserName());
-                    FiberCtrl.Pool.Run(TactileRequest.Run(SdkWorkManager.instance.getServerUrl() + "/receiveAward.do", wWWForm, delegate(WWW request)
+                    WWWForm form = new WWWForm();
+                    form.AddField("aId", aId);
+                    form.AddField("awardId", awardId);
+                    form.AddField("uId", SdkWorkManager.instance.getSdkUserName());
+                    FiberCtrl.Pool.Run(TactileRequest.Run(SdkWorkManager.instance.getServerUrl() + "/receiveAward.do", form, delegate(WWW request)
                     {
                         if (request.error != null)
                         {
-                            callback.Invoke(-1);
+                            callback.Invoke(ActivityConstants.Status_Error);
                             return;
                         }
-                        if (activityAward.status == 3)
+                        if (activityAward.status == ActivityConstants.Finish_Activity)
                         {
                             this.receiveAwardCallback(aId, activityAward, activityInfo.settlementType, request.text, callback);
                         }
@@ -296,21 +296,21 @@ public class GameActivityManager  {
 
     private void receiveAwardCallback(string aId, ActivityAward activityAward, int settlement, string result, Action<int> callback)
     {
-        Hashtable hashtable = (Hashtable)MiniJSON.jsonDecode(result);
-        int code = Convert.ToInt32(hashtable["status"]);
-        DateTime dateTime = UnixTime.UnixTimestampToDateTime((double)hashtable["time"]);
+        Hashtable response = (Hashtable)MiniJSON.jsonDecode(result);
+        int code = Convert.ToInt32(response["status"]);
+        DateTime serverTime = UnixTime.UnixTimestampToDateTime((double)response["time"]);
         activityAward.awardReceiveCurNumber++;
-        activityAward.status = 4;
-        saveActivityAwardStatus(SdkWorkManager.instance.getSdkUserName(), aId, activityAward.awardId , settlement ,dateTime.DayOfYear , activityAward.status  );
+        activityAward.status = ActivityConstants.Has_Receive_Award;
+        saveActivityAwardStatus(SdkWorkManager.instance.getSdkUserName(), aId, activityAward.awardId , settlement ,serverTime.DayOfYear , activityAward.status  );
         for (int i = 0; i < activityAward.activityAwardDetail.size; i++)
         {
             ActivityAwardDetail activityAwardDetail = activityAward.activityAwardDetail[i];
-            if (activityAwardDetail.awardType == 4)
+            if (activityAwardDetail.awardType == ActivityConstants.Award_Type_Gold)
             {
                 this.game.Director.UserSettings.Currency.Coins += activityAwardDetail.number;
                 this.game.Director.UserSettings.Save();
             }
-            if (activityAwardDetail.awardType == 5)
+            if (activityAwardDetail.awardType == ActivityConstants.Award_Type_Key)
             {
                 this.game.Director.UserSettings.Currency.Diamonds += activityAwardDetail.number;
                 this.game.Director.UserSettings.Save();

@@ -218,7 +218,7 @@ public class GameOverView : View, IGameView
 		
 		if (currencyBar.GetInstanceAs<CurrencyBar>() != null)
 		{
-			((CurrencyBar)currencyBar.GetInstanceAs<CurrencyBar>()).ForceUpdate();
+			currencyBar.GetInstanceAs<CurrencyBar>().ForceUpdate();
 		}
 
         // 加载Score board展示UI
@@ -298,7 +298,7 @@ public class GameOverView : View, IGameView
 
         if (game.Director.UserSettings.vip.EnableVip)
 		{
-			vipBarLabel.text = "+" + (0.3f * 100f).ToString() + "% " + Language.Get("GAME_OVER_VIEW_VIP_DESCR");
+			vipBarLabel.text = "+" + (VipManager.addScore * 100f).ToString() + "% " + Language.Get("GAME_OVER_VIEW_VIP_DESCR");
 
             game.Director.Sounds.bonusScoreAppear.Play();
             duration = 0.5f;
@@ -325,8 +325,8 @@ public class GameOverView : View, IGameView
 		if (game.Director.UserSettings.vip.EnableVip)
 		{
 			// VIP adds 30% of the base values, not of the rank-boosted score.
-			vipAddScore = baseScore * 0.3f;
-			vipAddCoins = Mathf.CeilToInt(baseCoins * 0.3f);
+			vipAddScore = baseScore * VipManager.addScore;
+			vipAddCoins = Mathf.CeilToInt(baseCoins * VipManager.addScore);
 		}
 
 		Transform targetPivot;

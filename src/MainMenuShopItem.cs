@@ -164,7 +164,7 @@ public class MainMenuShopItem : MonoBehaviour
             subTitle.text = shopItem.Subtitle;
 
             slotBar.gameObject.SetActive (level > 0);
-            slotBar2.gameObject.SetActive (level >= 6);
+            slotBar2.gameObject.SetActive (level >= PowerupSettingsManager.POWERUP_LEVEL_PER_GATE);
 
             bool isLocked = false;
 
@@ -173,13 +173,13 @@ public class MainMenuShopItem : MonoBehaviour
                 //进度条的长度是 6个一组
                 slotBar.SlotCount = 6;
                 isLocked = game.Director.UserSettings.Powerups.IsPowerupUpgradeLockedByGate(shopItem.PowerupType);
-                if(level < 6) {
-                    slotBar.Progress = level - powerupGate*6;
+                if(level < PowerupSettingsManager.POWERUP_LEVEL_PER_GATE) {
+                    slotBar.Progress = level - powerupGate*PowerupSettingsManager.POWERUP_LEVEL_PER_GATE;
                 }
                 else {
                     slotBar.Progress = 6;
                     slotBar2.SlotCount = 6;
-                    slotBar2.Progress = isLocked ? 0 : level - powerupGate*6;
+                    slotBar2.Progress = isLocked ? 0 : level - powerupGate*PowerupSettingsManager.POWERUP_LEVEL_PER_GATE;
                 }
                 
                 if(isLocked) {

@@ -83,7 +83,7 @@ public class MainMenuView : View, IGameView
 		
 		rightMenu.InitializePages(game);
 		
-		tabs.SelectedTab = 0;
+		tabs.SelectedTab = TOURNAMENT_TAB;
 		
         // Hidden flags are set before InitializePages so the pages are built with the right
         // visibility.

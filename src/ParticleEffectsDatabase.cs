@@ -82,7 +82,7 @@ public class ParticleEffectsDatabase : MonoBehaviour
 	/// <summary>
 	/// Every definition spawns from this one shared pool.
 	/// </summary>
-	private static string CacheID = "PrefabCache";
+	private static string CacheID = PrefabCache.CacheID;
 
 	/// <summary>
 	/// The pool must already be registered under CacheID; prefabCache is never read.

@@ -104,7 +104,7 @@ public class PowerLevelUpView : View, IGameView
 		if(currentPoints <= 6){
 			// Shown at the previous level first, then raised to the current level after the shake
 			// so the new slot animates, e.g. level 4 at gate 0 goes from 3 to 4.
-			slotBar.Progress = previousPoints - (gateNo * 6);
+			slotBar.Progress = previousPoints - (gateNo * PowerupSettingsManager.POWERUP_LEVEL_PER_GATE);
 			slotBar2.Progress = 0;
 	
 			slotBar.SlotBehaviour = delegate(SlotProgressBarSlot slot, bool active, int index) {
@@ -122,12 +122,12 @@ public class PowerLevelUpView : View, IGameView
 	
 			yield return Shake(slotBar.transform, 0, 0.05f, 0.5f);
 	
-			slotBar.Progress = currentPoints - (gateNo * 6);
+			slotBar.Progress = currentPoints - (gateNo * PowerupSettingsManager.POWERUP_LEVEL_PER_GATE);
 		}
 		else
 		{
 			slotBar.Progress = 6;
-			slotBar2.Progress = previousPoints - (gateNo * 6);
+			slotBar2.Progress = previousPoints - (gateNo * PowerupSettingsManager.POWERUP_LEVEL_PER_GATE);
 			
 			slotBar2.SlotBehaviour = delegate(SlotProgressBarSlot slot, bool active, int index) {
 				if (index == slotBar2.Progress - 1)
@@ -143,7 +143,7 @@ public class PowerLevelUpView : View, IGameView
 			
 			yield return Shake(slotBar2.transform, 0, 0.05f, 0.5f);
 			
-			slotBar2.Progress = currentPoints - (gateNo * 6);
+			slotBar2.Progress = currentPoints - (gateNo * PowerupSettingsManager.POWERUP_LEVEL_PER_GATE);
 		}
 		
 		yield return FiberHelper.Wait(0.3f);
