@@ -70,7 +70,6 @@ public class BoostManager : EntityManager<BoostDefinition, Boost>
         if (boosts.Count == 0)
             return null;
 
-        Boost selectedBoost = boosts[UnityEngine.Random.Range(0, boosts.Count)];
-        return selectedBoost;
+        return boosts[UnityEngine.Random.Range(0, boosts.Count)];
     }
 }

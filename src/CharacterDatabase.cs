@@ -63,22 +63,19 @@ public class CharacterDatabase : EntityDatabase<CharacterDefinition>
     {
         var skinModel = Resources.Load<GameObject>(SystemInfoHelper.IsLowPerformanceDevice() ? "NoMorph/" + character.SkinName + "NoMorph" : character.SkinName);
 
-        GameObject newSkin = (GameObject)GameObject.Instantiate((UnityEngine.Object)skinModel);
+        GameObject newSkin = (GameObject)GameObject.Instantiate(skinModel);
         skinModel = null;
         newSkin.SetActive(false);
         newSkin.transform.parent = null;
         newSkin.transform.localPosition = Vector3.zero;
         newSkin.transform.localRotation = Quaternion.identity;
         newSkin.transform.localScale = Vector3.one;
-        var returnValue = newSkin.GetComponent<GamePlayerSkin>();
-
-        return returnValue;
+        return newSkin.GetComponent<GamePlayerSkin>();
     }
 
     public GameObject LoadOutfitSkin(CharacterDefinition character)
     {
-        var outfit = Resources.Load<GameObject>("OutfitSkins/" + character.SkinName + "Outfit");
-        return outfit;
+        return Resources.Load<GameObject>("OutfitSkins/" + character.SkinName + "Outfit");
     }
 
     /* as we're doing a system to show all characters regardless of ownership with having 1 default outfit

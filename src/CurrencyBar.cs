@@ -152,8 +152,6 @@ public class CurrencyBar : MonoBehaviour {
 
     void HandleCurrencyCoinsChanged(CurrencyManager obj, int lCoins, int newCoins)
     {
-        int pCoins = lCoins;
-        
         // Compares against the value passed as old, not the new argument; an event where the
         // balance is unchanged does nothing.
         if(obj.Coins == lCoins) {
@@ -169,7 +167,7 @@ public class CurrencyBar : MonoBehaviour {
         }else{
             // Starting the fiber again replaces the running animation; its OnExit first writes
             // that animation's final value.
-            this.coinFiber.Start(AnimateLabel(coinsLabel, sbCache, pCoins, obj.Coins, 0.5f));
+            this.coinFiber.Start(AnimateLabel(coinsLabel, sbCache, lCoins, obj.Coins, 0.5f));
         }
 
         game.Director.GameEventManager.FireEvent (GameEventType.CoinsOwned, obj.Coins);
@@ -177,7 +175,6 @@ public class CurrencyBar : MonoBehaviour {
     
     void HandleCurrencyDiamondChanged(CurrencyManager obj, int lDiamonds, int newDiamonds)
     {
-        int pBucks = lDiamonds;
         if(obj.Diamonds == lDiamonds) {
             return;
         }
@@ -186,7 +183,7 @@ public class CurrencyBar : MonoBehaviour {
         if (!animateCurrency) {
             diamondsLabel.text = Language.FormatNumber(obj.Diamonds);
         }else{
-            this.bucksFiber.Start(AnimateLabel(diamondsLabel, sbCache, pBucks, obj.Diamonds, 0.5f));
+            this.bucksFiber.Start(AnimateLabel(diamondsLabel, sbCache, lDiamonds, obj.Diamonds, 0.5f));
         }
         
         game.Director.GameEventManager.FireEvent (GameEventType.BucksOwned, obj.Diamonds);

@@ -327,7 +327,7 @@ public class DebugView : MonoBehaviour
     /// </summary>
     void ShowMonobehaviours()
     {
-        allBehaviours = (MonoBehaviour[])FindObjectsOfType<MonoBehaviour>();
+        allBehaviours = FindObjectsOfType<MonoBehaviour>();
 
         StringBuilder sb = new StringBuilder();
 

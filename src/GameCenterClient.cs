@@ -100,8 +100,7 @@ public class GameCenterClient
 	{
 		get
 		{
-			string id = string.Empty;
-			return id;
+			return string.Empty;
 		}
 	}
 	

@@ -48,7 +48,7 @@ public class GameElementDatabase : MonoBehaviour
         if (database == null)
         {
             // Loaded from Resources on first use; a missing prefab throws here.
-            GameObject obj = Resources.Load("" + gameElementDatabaseName, typeof(GameObject)) as GameObject;
+            GameObject obj = Resources.Load(gameElementDatabaseName, typeof(GameObject)) as GameObject;
             database = obj.GetComponent<GameElementDatabase>();
         }
         return database;

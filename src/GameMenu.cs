@@ -241,8 +241,7 @@ public class GameMenu : MonoBehaviour
 
 	public Vector3 ConvertWorldPositionToHudCameraViewPort(Vector3 worldPosition)
 	{
-		Vector3 rc = game.gameCamera.camera.WorldToViewportPoint(worldPosition);
-		return rc;
+		return game.gameCamera.camera.WorldToViewportPoint(worldPosition);
 	}
 
 	/// <summary>

@@ -745,8 +745,7 @@ public class LeagueManager
             if(str.Length > 0)
             {
                 // Must use the same format as the setter or parsing throws.
-                DateTime value = DateTime.ParseExact(str, "yyyy-MM-dd HH:mm:ss", null);
-                return value;
+                return DateTime.ParseExact(str, "yyyy-MM-dd HH:mm:ss", null);
             }
             return DateTime.MinValue;
         }

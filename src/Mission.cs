@@ -119,10 +119,7 @@ public class Mission
 		{
 			// Goal 31 means all five low bits are set, i.e. every powerup has been picked up.
 			Definition.Goal = 31;
-			int res = Progress;
-			res = res | amount;
-			
-			Progress = res;
+			Progress |= amount;
 		}
 		else if (Definition.Objective == GameEventType.DieAt)
 		{

@@ -29,7 +29,7 @@ public class PetManager : EntityManager<PetDefinition, Pet>
         if(Current != null)
         {
 
-            GameObject newSkin = (GameObject)GameObject.Instantiate((Object)Current.Definition.Prefab);
+            GameObject newSkin = (GameObject)GameObject.Instantiate(Current.Definition.Prefab);
             newSkin.transform.parent = null;
             newSkin.transform.localPosition = Vector3.zero;
             newSkin.transform.localRotation = Quaternion.identity;

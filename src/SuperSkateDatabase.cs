@@ -15,7 +15,7 @@ public class SuperSkateDatabase
     public SuperSkateDatabase()
     {
         
-        List<List<string>> easy = new List<List<string>>()
+        Words = new List<List<string>>()
         {
             new List<string>
             {
@@ -70,7 +70,6 @@ public class SuperSkateDatabase
                 "HIGH"
             }
         };
-        Words = easy;
     }
     /// <summary>
     /// The same seed gives the same order while the list contents match.

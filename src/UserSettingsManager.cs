@@ -63,7 +63,7 @@ public class UserSettingsManager
             if (testSavedSettingsString != null && testSavedSettingsString.Length > 0)
             {
                 succes = true;
-                var deserializedSavedSettings = ((string)testSavedSettingsString).hashtableFromJson();
+                var deserializedSavedSettings = testSavedSettingsString.hashtableFromJson();
                 toReturn = JsonSerializer.HashtableToObject<UserSettingsManager>(deserializedSavedSettings);
             }
         }

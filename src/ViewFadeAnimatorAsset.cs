@@ -96,8 +96,7 @@ public class ViewFadeAnimatorAsset : ScriptableObject
 			IEnumerator returnAnim;
 			if(Delay > 0)
 			{
-				IEnumerator delay = FiberHelper.Combine(FiberHelper.Wait(Delay),anim);
-				returnAnim = delay;
+				returnAnim = FiberHelper.Combine(FiberHelper.Wait(Delay),anim);
 			}
 			else
 			{
