@@ -68,9 +68,9 @@ public abstract class AbstractGroup : MonoBehaviour
 		get
 		{
 			Vector3 center = Vector3.zero;
-			foreach (Transform ibg in activeSelectables)
+			foreach (Transform selectable in activeSelectables)
 			{
-				center += ibg.position;
+				center += selectable.position;
 			}
 			center /= activeSelectables.Count;
 			return center;
@@ -194,15 +194,15 @@ public abstract class AbstractGroup : MonoBehaviour
 		Transform closestButton = null;
 		float closestDistance = float.MaxValue;
 		// Find closest button
-		foreach (Transform ibg in activeSelectables)
+		foreach (Transform selectable in activeSelectables)
 		{
-			Vector3 screenPosition = CurrentCamera.WorldToScreenPoint(ibg.position);
+			Vector3 screenPosition = CurrentCamera.WorldToScreenPoint(selectable.position);
 			Vector2 iconPosition = new Vector2(screenPosition.x, screenPosition.y);
 			float iconDistance = (entryPoint - iconPosition).sqrMagnitude;
 			
 			if (iconDistance < closestDistance)
 			{
-				closestButton = ibg;
+				closestButton = selectable;
 				closestDistance = iconDistance;
 			}
 		}

@@ -162,8 +162,7 @@ public class AnimationPlayer : MonoBehaviour {
     }
 
     public AnimationDatabase.AnimationEntry GetAnimation(string animName) {
-        var anim = database.GetAnimation(animName);
-        return anim;
+        return database.GetAnimation(animName);
     }
 
     private List<AnimationDatabase.AnimationEntry> activeAnimations = new List<AnimationDatabase.AnimationEntry>();
@@ -341,13 +340,13 @@ public class AnimationPlayer : MonoBehaviour {
         float startTime = ( anim.morphStartFrame / MorphFPS );
         float endTime = ( anim.morphEndFrame / MorphFPS );
 
-        float duration = startTime + time;
+        float morphTime = startTime + time;
 
         float t;
         if ( !wrap ) {
-            t = Mathf.Clamp( duration, startTime, endTime );
+            t = Mathf.Clamp( morphTime, startTime, endTime );
         } else {
-            t = Wrap( duration, startTime, endTime );
+            t = Wrap( morphTime, startTime, endTime );
         }
 
         ModifyMorphAnimator( anim.morphFile, morphAnimator, t, weight );
@@ -479,7 +478,7 @@ public class AnimationPlayer : MonoBehaviour {
                     if ( state.Loop ) {
                         state.Time %= state.Length;
                     } else {
-                        state.Time = (float)state.Length;
+                        state.Time = state.Length;
                     }
                 }
             }

@@ -243,8 +243,8 @@ public class BackgroundEffectsSpawner : MonoBehaviour
             pool = new List<BackgroundEffect>();
             for (int i = 0; i < poolSize; i++)
             {
-                GameObject a = (GameObject)GameObject.Instantiate(prefab);
-                Destroy(a.GetComponent<BackgroundEffect>());
+                GameObject instance = (GameObject)GameObject.Instantiate(prefab);
+                Destroy(instance.GetComponent<BackgroundEffect>());
             }
         }
 
@@ -257,8 +257,8 @@ public class BackgroundEffectsSpawner : MonoBehaviour
             BackgroundEffect effect;
             if (pool.Count == 0)
             {
-                GameObject a = (GameObject) GameObject.Instantiate(prefab);
-                effect = a.GetComponent<BackgroundEffect>();
+                GameObject instance = (GameObject) GameObject.Instantiate(prefab);
+                effect = instance.GetComponent<BackgroundEffect>();
             }
             else
             {

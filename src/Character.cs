@@ -219,10 +219,10 @@ public class Character : Entity<Character, CharacterDefinition>
     {
         CharacterDefinition.Outfit bestOutfit = null;
         int bestValue = int.MaxValue;
-        int medalsPoints = GetRank(rankDatabase).rank;
+        int currentRank = GetRank(rankDatabase).rank;
         for (int i = 0; i < Definition.Outfits.Count; i++)
         {
-            int diff = Definition.Outfits[i].MinimumRank - medalsPoints;
+            int diff = Definition.Outfits[i].MinimumRank - currentRank;
             if (diff <= 0)
                 continue;
 
@@ -244,10 +244,10 @@ public class Character : Entity<Character, CharacterDefinition>
     {
         CharacterDefinition.Outfit bestOutfit = null;
         int bestValue = int.MinValue;
-        int medalsPoints = GetRank(rankDatabase).rank;
+        int currentRank = GetRank(rankDatabase).rank;
         for (int i = 0; i < Definition.Outfits.Count; i++)
         {
-            int diff = Definition.Outfits[i].MinimumRank - medalsPoints;
+            int diff = Definition.Outfits[i].MinimumRank - currentRank;
             if (diff > 0)
                 continue;
 

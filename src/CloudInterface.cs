@@ -47,8 +47,8 @@ public class CloudInterface : SynetroCloudInterface {
             get {
                 List<CloudScore> scores = new List<CloudScore>();
                 ArrayList list = (ArrayList)data["scores"];
-                foreach (Hashtable friendData in list) {
-                    scores.Add(JsonSerializer.HashtableToObject<CloudScore>(friendData));
+                foreach (Hashtable scoreData in list) {
+                    scores.Add(JsonSerializer.HashtableToObject<CloudScore>(scoreData));
                 }
                 return scores;
             }
@@ -86,8 +86,8 @@ public class CloudInterface : SynetroCloudInterface {
             get {
                 List<CloudScore> scores = new List<CloudScore>();
                 ArrayList list = (ArrayList)data["scores"];
-                foreach (Hashtable friendData in list) {
-                    scores.Add(JsonSerializer.HashtableToObject<CloudScore>(friendData));
+                foreach (Hashtable scoreData in list) {
+                    scores.Add(JsonSerializer.HashtableToObject<CloudScore>(scoreData));
                 }
                 return scores;
             }
@@ -95,12 +95,12 @@ public class CloudInterface : SynetroCloudInterface {
 
         public List<SynetroCloudUser> Users {
             get {
-                List<SynetroCloudUser> friends = new List<SynetroCloudUser>();
+                List<SynetroCloudUser> users = new List<SynetroCloudUser>();
                 ArrayList list = (ArrayList)data["users"];
                 foreach (Hashtable friendData in list) {
-                    friends.Add(JsonSerializer.HashtableToObject<SynetroCloudUser>(friendData));
+                    users.Add(JsonSerializer.HashtableToObject<SynetroCloudUser>(friendData));
                 }
-                return friends;
+                return users;
             }
         }
         

@@ -32,14 +32,14 @@ public class FlyLogic
 		this.gamePlayer = gamePlayer;
 	}
 
-	public void Begin(Vector3 target, float duration, bool spawnExaustParticles = true, bool startCameraShake = true)
+	public void Begin(Vector3 startPosition, float duration, bool spawnExaustParticles = true, bool startCameraShake = true)
 	{
 		game.Player.ResetStumble();
 		
 		targetProgress = 0.0f;			
 		// Begin's first argument is used as the start point of the lerp, and FlyTowards' argument
 		// as the end point.
-		sourcePosition = target;		
+		sourcePosition = startPosition;		
 			        
 		game.ControlsEnabled = false;
 		gamePlayer.StandingStillDisabled = true;

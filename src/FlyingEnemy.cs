@@ -16,7 +16,7 @@ public class FlyingEnemy : GameElementTraits, IEnemy
     /// warning shows.
     /// </summary>
     private const float distanceOutOfView = 10f;
-    private const float distanceOutOfView75 = 7.5f;
+    private const float warningDistance = 7.5f;
 
     // visuals
     public Transform pivot;
@@ -193,7 +193,7 @@ public class FlyingEnemy : GameElementTraits, IEnemy
             Vector3 toPlayer = game.Player._transform.position - _transform.position;
 
             // -- Show warning if we're close and we haven't played it yet
-            if (warningShown == false && Mathf.Abs(toPlayer.x) < distanceOutOfView75)
+            if (warningShown == false && Mathf.Abs(toPlayer.x) < warningDistance)
             {
                 warningShown = true;
                 game.EmitWarning(_transform.position);

@@ -483,16 +483,16 @@ public class GameDirector : MonoBehaviour
             switch (skySoundStatus)
             {
                 case 2:
-                    UserSettingsManager userSettings2 = Game.Director.UserSettings;
-                    userSettings2.Settings.SoundsEnabled = false;
-                    userSettings2.Settings.MusicEnabled = false;
-                    userSettings2.Save();
+                    UserSettingsManager mutedSettings = Game.Director.UserSettings;
+                    mutedSettings.Settings.SoundsEnabled = false;
+                    mutedSettings.Settings.MusicEnabled = false;
+                    mutedSettings.Save();
                     break;
                 case 1:
-                    UserSettingsManager userSettings3 = Game.Director.UserSettings;
-                    userSettings3.Settings.SoundsEnabled = true;
-                    userSettings3.Settings.MusicEnabled = true;
-                    userSettings3.Save();
+                    UserSettingsManager unmutedSettings = Game.Director.UserSettings;
+                    unmutedSettings.Settings.SoundsEnabled = true;
+                    unmutedSettings.Settings.MusicEnabled = true;
+                    unmutedSettings.Save();
                     break;
             }
         } 
@@ -565,18 +565,18 @@ public class GameDirector : MonoBehaviour
 		// 06:00 leaves 14 hours, giving reminders at 08:00 and 19:00.
 		if(this.tournamentManager.ActiveTournament.UtcEndTime - DateTime.UtcNow > TimeSpan.FromHours(12))
 		{
-			DateTime elevenHoursFromNow = this.tournamentManager.ActiveTournament.UtcEndTime - TimeSpan.FromHours(12);
+			DateTime twelveHoursBeforeEnd = this.tournamentManager.ActiveTournament.UtcEndTime - TimeSpan.FromHours(12);
 			LocalNotificationManager.Schedule("tournamentEndsIn12Hours", new LocalNotificationManager.Notification() {
-				WhenEpochSeconds = elevenHoursFromNow.ToUtcEpoch(),
+				WhenEpochSeconds = twelveHoursBeforeEnd.ToUtcEpoch(),
 				AlertBody = Language.Get("TOURNAMENT_ENDS_12"),
 				AlertAction = Language.Get("PLAY_NOW"),
 				BadgeCount = 1
 			});
 
 
-			DateTime fiveMinutesFromNow = this.tournamentManager.ActiveTournament.UtcEndTime - TimeSpan.FromHours(1);
+			DateTime oneHourBeforeEnd = this.tournamentManager.ActiveTournament.UtcEndTime - TimeSpan.FromHours(1);
 			LocalNotificationManager.Schedule("tournamentEndsIn1Hour", new LocalNotificationManager.Notification() {
-				WhenEpochSeconds = fiveMinutesFromNow.ToUtcEpoch(),
+				WhenEpochSeconds = oneHourBeforeEnd.ToUtcEpoch(),
 				AlertBody = Language.Get("TOURNAMENT_ENDS_1"),
 				AlertAction = Language.Get("PLAY_NOW"),
 				BadgeCount = 1
@@ -590,18 +590,18 @@ public class GameDirector : MonoBehaviour
 		// nothing is scheduled.
 		if(this.leagueManager.ActiveLeague.UtcEndTime - DateTime.UtcNow > TimeSpan.FromHours(12))
 		{
-			DateTime elevenHoursFromNow = this.leagueManager.ActiveLeague.UtcEndTime - TimeSpan.FromHours(12);
+			DateTime twelveHoursBeforeEnd = this.leagueManager.ActiveLeague.UtcEndTime - TimeSpan.FromHours(12);
 			LocalNotificationManager.Schedule("leagueEndsIn12Hours", new LocalNotificationManager.Notification() {
-				WhenEpochSeconds = elevenHoursFromNow.ToUtcEpoch(),
+				WhenEpochSeconds = twelveHoursBeforeEnd.ToUtcEpoch(),
 				AlertBody = Language.Get("LEAGUE_ENDS_12"),
 				AlertAction = Language.Get("PLAY_NOW"),
 				BadgeCount = 1
 			});
 
 
-			DateTime fiveMinutesFromNow = this.leagueManager.ActiveLeague.UtcEndTime - TimeSpan.FromHours(1);
+			DateTime oneHourBeforeEnd = this.leagueManager.ActiveLeague.UtcEndTime - TimeSpan.FromHours(1);
 			LocalNotificationManager.Schedule("leagueEndsIn1Hour", new LocalNotificationManager.Notification() {
-				WhenEpochSeconds = fiveMinutesFromNow.ToUtcEpoch(),
+				WhenEpochSeconds = oneHourBeforeEnd.ToUtcEpoch(),
 				AlertBody = Language.Get("LEAGUE_ENDS_1"),
 				AlertAction = Language.Get("PLAY_NOW"),
 				BadgeCount = 1

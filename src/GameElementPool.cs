@@ -60,16 +60,16 @@ public class GameElementPool
     GameElementTraits Create(bool disable)
     {
         GameElementTraits trait = null;
-        GameObject t = (GameObject)(GameObject.Instantiate(elementPrefab));
-        trait = t.GetComponent<GameElementTraits>();
+        GameObject instance = (GameObject)(GameObject.Instantiate(elementPrefab));
+        trait = instance.GetComponent<GameElementTraits>();
         if (disable)
         {
-            t.SetActive(false);
+            instance.SetActive(false);
         }
 
         // Calls Awake on the NGUI widgets now, including inactive ones, so they are ready before
         // the object is first shown.
-        UIWidget[] widgets = t.GetComponentsInChildren<UIWidget>(true);
+        UIWidget[] widgets = instance.GetComponentsInChildren<UIWidget>(true);
         for (int i = 0; i < widgets.Length; i++)
         {
             widgets[i].Awake();

@@ -538,14 +538,14 @@ public class GamePlayerAnimator : MonoBehaviour
 		// A hit-point change that leaves the player alive is a revive; the reset is deferred to
 		// the end of UpdateAnimation because it would otherwise terminate this fiber while it is
 		// running.
-		Action<GamePlayer> obj = (player) => {
+		Action<GamePlayer> reviveHandler = (player) => {
 			// except it is the final death
 			if (!player.IsDead) PostponeReset();
 		};
-		player.HitPointsChanged += obj;
+		player.HitPointsChanged += reviveHandler;
 		
 		yield return new Fiber.OnExit(() => {
-			player.HitPointsChanged -= obj;
+			player.HitPointsChanged -= reviveHandler;
 		});
 		
 		while (true) yield return null;

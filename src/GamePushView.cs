@@ -116,12 +116,12 @@ public class GamePushView : View, IGameView
 		characterSkin.transform.localPosition = Vector3.zero;
 		characterSkin.transform.localRotation = Quaternion.identity;
 		
-		AnimationAligner state = characterSkin.GetComponent<AnimationAligner>();
-		AnimationPlayer animation = characterSkin.GetComponent<AnimationPlayer>();
+		AnimationAligner aligner = characterSkin.GetComponent<AnimationAligner>();
+		AnimationPlayer animationPlayer = characterSkin.GetComponent<AnimationPlayer>();
 		
-		animation.InitializeFromAlreadyLoadedDatabase(state.gamePivot.parent.animation);
-		animation.Play(animation.GetAnimation("LevelUpIdle"), false);
-		animation.TimeScale = 1f;
+		animationPlayer.InitializeFromAlreadyLoadedDatabase(aligner.gamePivot.parent.animation);
+		animationPlayer.Play(animationPlayer.GetAnimation("LevelUpIdle"), false);
+		animationPlayer.TimeScale = 1f;
 		
 		NGUITools.SetLayer (characterSkin, gameObject.layer);
 		
@@ -435,8 +435,8 @@ public class GamePushView : View, IGameView
 			// so 14.2 shows as 15%.
 			float modifierValue = game.Director.UserSettings.Boards.GetModifierValueOfType(game, board_def);		
 			float extraOfThisBoardType = game.Director.boardDatabase.GetModifierTotalOfType(game, board_def, (int)BoardDatabase.BoardModifierType.Score);
-			Board eb = game.Director.UserSettings.Boards.GetEntityFromDefinition(board_def);
-			if(eb == null)
+			Board ownedBoard = game.Director.UserSettings.Boards.GetEntityFromDefinition(board_def);
+			if(ownedBoard == null)
 				modifierValue += board_def.GetModifierValue(game, 0);
 
 			string addition = string.Format("{0}%", Mathf.CeilToInt(modifierValue)) + Language.Get(board_def.boardType.ModifierType.ToString().ToUpper()).ToUpper();
@@ -827,12 +827,12 @@ public class GamePushView : View, IGameView
 						// Reward amounts are parsed from ActivityTab.laText in the order coins,
 						// headstart, shield, final blast. int.Parse throws on a non-numeric entry,
 						// which stops all later grants.
-						int l1_coins = int.Parse(ActivityTab.laText[0]);
+						int vipCoins = int.Parse(ActivityTab.laText[0]);
 						int hs_num = int.Parse(ActivityTab.laText[1]);
 						int shield_num = int.Parse(ActivityTab.laText[2]);
 						int fb_num = int.Parse(ActivityTab.laText[3]);
 
-						game.Director.UserSettings.Currency.Coins += l1_coins;
+						game.Director.UserSettings.Currency.Coins += vipCoins;
 						game.Director.UserSettings.vip.LastGetVipGiftTime = TactilePlayerPrefs.GetString("current_activity_time", string.Empty);
 						game.Director.UserSettings.Boosts.AddAmountFromShopItemType(ShopItemType.Headstart, hs_num);
 						game.Director.UserSettings.Boosts.AddAmountFromShopItemType(ShopItemType.FinalBlast, fb_num);
@@ -901,8 +901,7 @@ public class GamePushView : View, IGameView
 			InAppProductTactileInfo iapInfo = game.Director.ConfigurationManager.Config.FindInAppProductInfoFromPartialId(boardDef.PartialIAPIdentifier);
 			if(iapInfo != null)
 			{
-				InAppProduct boardinApp = new InAppProduct(iapInfo);
-				return boardinApp;
+				return new InAppProduct(iapInfo);
 			}
 		}
 

@@ -163,12 +163,12 @@ public class GameSession
 			// Streak points are ceil(count/5.2) times the streak multiplier. For a count of 12
 			// with a multiplier of 2, that is ceil(2.31)=3, times 2, giving 6. The ScoreMultiplier
 			// is applied inside GiveScore and in the event value.
-			int num = Mathf.CeilToInt((float)count / 5.2f) * this.StreakScoreMultiplier;
-			this.GiveStreakScore(num);
-			this.GiveScore(num);
+			int streakPoints = Mathf.CeilToInt(count / 5.2f) * this.StreakScoreMultiplier;
+			this.GiveStreakScore(streakPoints);
+			this.GiveScore(streakPoints);
 			if (this.StreakCompleted != null)
 			{
-				this.StreakCompleted(this, num * this.ScoreMultiplier, false);
+				this.StreakCompleted(this, streakPoints * this.ScoreMultiplier, false);
 			}
 		}
 		else
@@ -200,14 +200,14 @@ public class GameSession
 		if (this.grindBonusTimer >= settings.GrindBonusTimeWindow)
 		{
 			this.GrindBonusActive = false;
-			int num = Mathf.CeilToInt(this.CurrentGrindBonus);
-			this.GiveGrindScore(num);
-			this.GiveScore(num);
+			int grindPoints = Mathf.CeilToInt(this.CurrentGrindBonus);
+			this.GiveGrindScore(grindPoints);
+			this.GiveScore(grindPoints);
 			this.CurrentGrindBonus = 0f;
 			this.grindBonusDuration = 0f;
 			if (this.GrindBonusCompleted != null)
 			{
-				this.GrindBonusCompleted(this, num);
+				this.GrindBonusCompleted(this, grindPoints);
 			}
 		}
 		else
@@ -221,17 +221,17 @@ public class GameSession
 
 	public void GiveScore(int score)
 	{
-		this.Score += (float)(score * this.ScoreMultiplier);
+		this.Score += score * this.ScoreMultiplier;
 	}
 
 	public void GiveStreakScore(int streakScore)
 	{
-		this.StreakScore += (float)(streakScore * this.ScoreMultiplier);
+		this.StreakScore += streakScore * this.ScoreMultiplier;
 	}
 
 	public void GiveGrindScore(int grindScore)
 	{
-		this.GrindScore += (float)(grindScore * this.ScoreMultiplier);
+		this.GrindScore += grindScore * this.ScoreMultiplier;
 	}
 
 	/// <summary>
@@ -240,8 +240,8 @@ public class GameSession
 	/// </summary>
 	public void ApplyRank(int rank)
 	{
-		this.Score *= 1f + (float)rank * 0.01f;
-		this.Score = (float)Mathf.CeilToInt(this.Score);
+		this.Score *= 1f + rank * 0.01f;
+		this.Score = Mathf.CeilToInt(this.Score);
 	}
 
 	public int ScoreDisplayValue

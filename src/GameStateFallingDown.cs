@@ -111,7 +111,7 @@ public class GameStateFallingDown : GameState
         game.Player.transform.position = beginPosition;
         game.Player.animator.StartFallingDown();
 
-        Vector3 startPosition = beginPosition;
+        Vector3 fallPosition = beginPosition;
         float lowTimeScale = 0.1f;
         float highTimeScale = 1;
 
@@ -133,14 +133,14 @@ public class GameStateFallingDown : GameState
             // Both velocity and position are scaled by the time scale, so the drop slows as a
             // whole. At scale 0.1 and 60 fps, velocity grows by only about 0.0083 per frame.
             velocity += gravity * Time.deltaTime * timeScale;
-            startPosition += velocity * Time.deltaTime * timeScale;
+            fallPosition += velocity * Time.deltaTime * timeScale;
 
             // Stops before the position is applied, so the player never appears below the ground.
-            if (startPosition.y < environment.GroundPosition.position.y)
+            if (fallPosition.y < environment.GroundPosition.position.y)
                 break;
 
-            game.Player.transform.position = startPosition;
-            environment.FollowCamera.transform.position = startPosition + cameraOffset;
+            game.Player.transform.position = fallPosition;
+            environment.FollowCamera.transform.position = fallPosition + cameraOffset;
 
             yield return null;
 
@@ -155,9 +155,9 @@ public class GameStateFallingDown : GameState
         environment.landingParticleSystem.Play();
 
         // The last step can overshoot the ground, so the landing height is snapped to it.
-        startPosition.y = environment.GroundPosition.position.y;
+        fallPosition.y = environment.GroundPosition.position.y;
 
-        game.Player.transform.position = startPosition;
+        game.Player.transform.position = fallPosition;
 
         // Lets the end-game sequence go on once the player has landed, before the stop animation
         // finishes.

@@ -291,10 +291,10 @@ public class GameStateMainMenu : GameState
                 
                 var mainMenu = game.GameMenu.GetView<MainMenuView>();
                 
-                bool result = mainMenu.TryShowAnyPopups(isFirstTime);
+                bool popupShown = mainMenu.TryShowAnyPopups(isFirstTime);
 
                 //if another popup will show, delay main menu calling.
-                if(!result || isFirstTime)
+                if(!popupShown || isFirstTime)
                 {
                     game.GameMenu.MainViews.ShowView<MainMenuView>().Show(isFirstTime);
                 }

@@ -79,8 +79,8 @@ public class GameStatePlaying : GameState
 		// This is the gap between the camera's distance and the skate distance. Camera distance
 		// keeps advancing at the nominal speed whenever the player is not standing still. Once the
 		// player falls more than 3 behind, they count as dead, except during super skate.
-		float timeWillSkate = (session.CameraDistance - session.SkateDistance);
-		return timeWillSkate > 3;
+		float lagBehindCamera = (session.CameraDistance - session.SkateDistance);
+		return lagBehindCamera > 3;
 	}
 
 	bool HasPlayerFallen
@@ -314,9 +314,9 @@ public class GameStatePlaying : GameState
 		// whole-meter difference.
 		int previousSkateDistance = game.Session.SkateDistanceDisplayValue;
 		game.Session.UpdateSkateDistance(game.Player.Velocity.x);
-		int tegDistance = game.Session.SkateDistanceDisplayValue;
-		if (tegDistance != previousSkateDistance) {
-			int skateDifference = tegDistance - previousSkateDistance;
+		int currentSkateDistance = game.Session.SkateDistanceDisplayValue;
+		if (currentSkateDistance != previousSkateDistance) {
+			int skateDifference = currentSkateDistance - previousSkateDistance;
 			game.Director.GameEventManager.FireEvent(GameEventType.MeterSkated, skateDifference);
 			for (int i = 0; i < game.Player.ActivePowerups.Count; i++) {
 				game.Player.ActivePowerups[i].SkateDistanceChanged(skateDifference);
@@ -330,7 +330,7 @@ public class GameStatePlaying : GameState
 				game.Director.GameEventManager.FireEvent(GameEventType.GrindMeters, skateDifference);
 			}
 			if (game.Session.CoinStreaksMissed == 0) {
-				game.Director.GameEventManager.FireEvent(GameEventType.CollectEveryCoinForDistance, tegDistance, true);
+				game.Director.GameEventManager.FireEvent(GameEventType.CollectEveryCoinForDistance, currentSkateDistance, true);
 			}
 			
 		}
@@ -502,7 +502,7 @@ public class GameStatePlaying : GameState
 
 	IEnumerator SuperSkateMode(bool isRessurecting = false)
 	{
-		game.Director.gameActivityManager.addProgress(8, 1, false);
+		game.Director.gameActivityManager.addProgress(ActivityConstants.Super_Skater_Type, 1, false);
 		game.LoadGameElementAtlasAccordingToTime();
 		game.LevelSpawner.ModuleGameElementSpawner.MinMaxAdjust = new Vector2(0f, 10f);
 		game.MusicPlayer.PlayMusic(game.Music.SuperSkate);
@@ -825,8 +825,8 @@ public class GameStatePlaying : GameState
 		UpdatePlayer();
 		float timer = 3f;
 		flyLogic.Begin(game.Player.transform.position, timer, true, true);
-		BombLogic bombLogic2 = new BombLogic(game);
-		bombLogic2.BombEnemies(game.Player.transform.position, 9f);
+		BombLogic launchBombLogic = new BombLogic(game);
+		launchBombLogic.BombEnemies(game.Player.transform.position, 9f);
 		while (true) {
 			UpdatePlayer();
 			UpdateCamera(true);
@@ -936,8 +936,8 @@ public class GameStatePlaying : GameState
 		ShieldBoost shield = game.Player.GetActiveBoost<ShieldBoost>();
 		if (shield == null) {
 			if (game.IsSpecialAbilityActive(SpecialAbility.RegenerateShield)) {
-				BoostDefinition definitionFromShopItemType = game.Director.boostDatabase.GetDefinitionFromShopItemType(ShopItemType.Shield);
-				GameObject go = (GameObject)GameObject.Instantiate(definitionFromShopItemType.Prefab);
+				BoostDefinition shieldDefinition = game.Director.boostDatabase.GetDefinitionFromShopItemType(ShopItemType.Shield);
+				GameObject go = (GameObject)GameObject.Instantiate(shieldDefinition.Prefab);
 				shield = go.GetComponent<ShieldBoost>();
 				game.Player.ActivateBoost(game, shield);
 				shield.Deactivate();

@@ -27,9 +27,9 @@ public class GlowEffect : MonoBehaviour {
 	
 	private void CreateQuad()
 	{
-		GameObject obj = new GameObject();
-		obj.name = "GlowQuad";
-		quadTransform = obj.transform;
+		GameObject quadObject = new GameObject();
+		quadObject.name = "GlowQuad";
+		quadTransform = quadObject.transform;
 
 		quadTransform.parent = transform;
 		// Places the quad one unit ahead of the camera. The glow camera's near plane of 1.02 sits
@@ -38,8 +38,8 @@ public class GlowEffect : MonoBehaviour {
 		quadTransform.localRotation = Quaternion.identity;
 		quadTransform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
 
-		MeshRenderer renderer = obj.AddComponent<MeshRenderer>();
-		MeshFilter filter = obj.AddComponent<MeshFilter>();
+		MeshRenderer renderer = quadObject.AddComponent<MeshRenderer>();
+		MeshFilter filter = quadObject.AddComponent<MeshFilter>();
 
 		Vector3[] vertices = new Vector3[4];
 		vertices[0] = new Vector3(-1,-1,0);
@@ -53,28 +53,28 @@ public class GlowEffect : MonoBehaviour {
 		uv[2] = new Vector2(1, 1);
 		uv[3] = new Vector2(1, 0);
 
-		int[] temp = new int[] {0, 1, 2, 0, 2, 3 };
+		int[] triangles = new int[] {0, 1, 2, 0, 2, 3 };
 
 		Mesh mesh = new Mesh();
 		mesh.vertices = vertices;
 		mesh.uv = uv;
-		mesh.triangles = temp;
+		mesh.triangles = triangles;
 
 		filter.mesh = mesh;
 
 		renderer.material = glowMaterial;
-		glowQuad = obj;
+		glowQuad = quadObject;
 	}
 		
 	private void CreateGlowCamera()
 	{
 		cam = camera;
 
-		GameObject tmpCamera = new GameObject("GlowCamera");
-		tmpCamera.transform.parent = transform;
-		tmpCamera.transform.localPosition = Vector3.zero;
-		tmpCamera.transform.localRotation = Quaternion.identity;
-		glowCamera = tmpCamera.AddComponent<Camera>() as Camera;
+		GameObject glowCameraObject = new GameObject("GlowCamera");
+		glowCameraObject.transform.parent = transform;
+		glowCameraObject.transform.localPosition = Vector3.zero;
+		glowCameraObject.transform.localRotation = Quaternion.identity;
+		glowCamera = glowCameraObject.AddComponent<Camera>();
 		glowCamera.clearFlags = CameraClearFlags.Color;
 		glowCamera.backgroundColor = Color.black;
 		// Still null on the first instance, because the texture is created below; it is assigned

@@ -172,9 +172,9 @@ public class GooglePlayClient
 	/// </summary>
 	private GooglePlayLocalScore GetUnsubmittedScore()
 	{
-		foreach(KeyValuePair<string,List<GooglePlayLocalScore>> scoresByPlatform in this.localScores)
+		foreach(KeyValuePair<string,List<GooglePlayLocalScore>> scoresByLeaderboard in this.localScores)
 		{
-			foreach (GooglePlayLocalScore score in scoresByPlatform.Value)
+			foreach (GooglePlayLocalScore score in scoresByLeaderboard.Value)
 			{
 				if(!score.submitted)
 				{
@@ -276,8 +276,8 @@ public class GooglePlayClient
 			
 			if(persistedLocalScores.Length > 0)
 			{
-				Hashtable scoresByPlatform = MiniJsonExtensions.hashtableFromJson(persistedLocalScores);
-				foreach(DictionaryEntry entry in scoresByPlatform)
+				Hashtable scoresByLeaderboard = MiniJsonExtensions.hashtableFromJson(persistedLocalScores);
+				foreach(DictionaryEntry entry in scoresByLeaderboard)
 				{
 					scores.Add((string)entry.Key, JsonSerializer.ArrayListToGenericList<GooglePlayLocalScore>((ArrayList)entry.Value));
 				}
@@ -291,12 +291,12 @@ public class GooglePlayClient
 			// empty map.
 			if(value != null)
 			{
-				Hashtable scoresByPlatform = new Hashtable();
+				Hashtable scoresByLeaderboard = new Hashtable();
 				foreach(KeyValuePair<string,List<GooglePlayLocalScore>> entry in value)
 				{
-					scoresByPlatform.Add(entry.Key, JsonSerializer.GenericListToArrayList(entry.Value));
+					scoresByLeaderboard.Add(entry.Key, JsonSerializer.GenericListToArrayList(entry.Value));
 				}
-				TactilePlayerPrefs.SetSecuredString(PREFS_LOCAL_SCORES, MiniJsonExtensions.toJson(scoresByPlatform));
+				TactilePlayerPrefs.SetSecuredString(PREFS_LOCAL_SCORES, MiniJsonExtensions.toJson(scoresByLeaderboard));
 			}
 			else
 			{

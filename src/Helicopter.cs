@@ -205,30 +205,30 @@ public class Helicopter : MonoBehaviour
 		// The sine term bobs the helicopter 0.25 up and down, about 2.5 radians per second.
 		transform.position = worldPosition + new Vector3(0, Mathf.Sin(Time.time*2.5f)*0.25f, zOffset);
 		
-		Vector3 position2;
-		Vector3 position1;
+		Vector3 lookTarget;
+		Vector3 lightTarget;
 		
 		if(game.Player.IsDead)
 		{
-			position2 = game.Player.transform.TransformPoint(new Vector3(0.3f, 0.7f, 0.0f));
-			position1 = game.Player.transform.position;
+			lookTarget = game.Player.transform.TransformPoint(new Vector3(0.3f, 0.7f, 0.0f));
+			lightTarget = game.Player.transform.position;
 		}
 		else
 		{
-			position2 = game.gameCamera.transform.TransformPoint(new Vector3(0.0f, 1.0f, 0.0f));
-			position1 = game.gameCamera.transform.position;
+			lookTarget = game.gameCamera.transform.TransformPoint(new Vector3(0.0f, 1.0f, 0.0f));
+			lightTarget = game.gameCamera.transform.position;
 			// The light aims lightxOffset units behind the player along x: 3 when idle, 0 when
 			// fully in.
-			position1.x = game.Player.transform.position.x - lightxOffset;
+			lightTarget.x = game.Player.transform.position.x - lightxOffset;
 		}
 		 
 		// Frame-scaled slerp: at 60 fps it closes about 8% of the angle each frame, so turns stay
 		// smooth.
-		transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(position2 - transform.position), 5.0f * Time.deltaTime);
+		transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(lookTarget - transform.position), 5.0f * Time.deltaTime);
 		
-		Vector3 LightLocalLightingPoint = position1 - lightPivot.transform.position;
+		Vector3 lightDirection = lightTarget - lightPivot.transform.position;
 
-		projectorPivot.rotation = Quaternion.Slerp(projectorPivot.rotation, Quaternion.LookRotation(LightLocalLightingPoint) * fromLightToProjector, 2.0f * Time.deltaTime);
+		projectorPivot.rotation = Quaternion.Slerp(projectorPivot.rotation, Quaternion.LookRotation(lightDirection) * fromLightToProjector, 2.0f * Time.deltaTime);
 
 		// The rope has no points until Initialize, so its ends are set only after that.
 		if(rope.IsInitialized)

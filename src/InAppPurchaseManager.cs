@@ -460,18 +460,18 @@ public class InAppPurchaseManager
 	
 	private InAppProduct GetInAppProductForNeededAmount(string type, int neededAmount)
 	{
-		InAppProduct biggestProduct = GetBiggestProduct(type); // Returned if none is large enough
+		InAppProduct chosenProduct = GetBiggestProduct(type); // Returned if none is large enough
 		
 		foreach (InAppProduct product in inAppProducts)
 		{
 			if (product.Type == type && product.Amount >= neededAmount)
 			{
-				if (biggestProduct == null || product.Amount < biggestProduct.Amount)
-					biggestProduct = product;
+				if (chosenProduct == null || product.Amount < chosenProduct.Amount)
+					chosenProduct = product;
 			}
 		}
 		
-		return biggestProduct;
+		return chosenProduct;
 	}
 	
 	private static List<TransactionData> PersistedTransactionDataToVerify

@@ -41,7 +41,7 @@ public class InGameView : View, IGameView
 	private GameMenu gameMenu;
 	private Fiber scoreFiber;
 	private Module lastModule;
-	private int _tempShieldCount;
+	private int lastShieldCount;
 	private StringBuilder sbCache = new StringBuilder(64, 64);
 
 	public void showUseShieldButton()
@@ -74,10 +74,10 @@ public class InGameView : View, IGameView
 		// The shield count is polled every frame because purchases and use both change it. The
 		// label is rewritten only when the count differs, so no string is allocated on most
 		// frames.
-		int tempShieldCount = game.Director.UserSettings.purchaseRecords.getShopItemCount(ShopItemType.ShieldOnce);
-		if(_tempShieldCount != tempShieldCount){
-			shieldCount.text = "x"+tempShieldCount.ToString();
-			_tempShieldCount = tempShieldCount;
+		int currentShieldCount = game.Director.UserSettings.purchaseRecords.getShopItemCount(ShopItemType.ShieldOnce);
+		if(lastShieldCount != currentShieldCount){
+			shieldCount.text = "x"+currentShieldCount.ToString();
+			lastShieldCount = currentShieldCount;
 		}
 
 		// The score fiber is manual, so it only advances here. Without this call the score label
@@ -532,7 +532,7 @@ public class InGameViewWarningSign : MonoBehaviour
 		RemoveOverlapping(this);
 	}
 
-	IEnumerator Animate(Vector3 viewportPosition, GameMenu gameMenu)
+	IEnumerator Animate(Vector3 worldPosition, GameMenu gameMenu)
 	{
 		yield return pivot.ScaleTransform(Vector3.zero, Vector3.one, FadeInCurve, 0.3f);
 		yield return new Fiber.Wait(0.6f);
@@ -555,8 +555,7 @@ public class InGameViewWarningSign : MonoBehaviour
 		Vector3 viewPortPosition = gameMenu.Game.gameCamera.camera.WorldToViewportPoint(target);
 		viewPortPosition.x = 1;
 		
-		Vector3 worldPosition2 = gameMenu.Game.gameCamera.camera.ViewportToWorldPoint(viewPortPosition);
-		transform.position = worldPosition2;
+		transform.position = gameMenu.Game.gameCamera.camera.ViewportToWorldPoint(viewPortPosition);
 	
 	}
 	

@@ -218,22 +218,22 @@ public static class League
 		// Expected shape is leagues split by ';', rewards split by ',', and each reward written as
 		// "type-amount". For example "5-10,4-3000" sets leagues[j][1]="10" with a bucks icon and
 		// leagues[j][2]="3000" with a coins icon.
-		string op = (string)result["awards"];
-        if (!string.IsNullOrEmpty(op))
+		string awardsText = (string)result["awards"];
+        if (!string.IsNullOrEmpty(awardsText))
         {
-            string[] op1 = op.Split(';');
-            for (int j = 0; j < op1.Length; j++)
+            string[] leagueAwards = awardsText.Split(';');
+            for (int j = 0; j < leagueAwards.Length; j++)
             {
-                string[] op2 = op1[j].Split(',');
-                for (int l = 0; l < op2.Length; l++)
+                string[] rewards = leagueAwards[j].Split(',');
+                for (int l = 0; l < rewards.Length; l++)
                 {
-                    string[] op4 = op2[l].Split('-');
+                    string[] typeAndAmount = rewards[l].Split('-');
                     // Malformed pairs are skipped, so their slot keeps its earlier amount and
                     // icon.
-                    if (op4.Length == 2)
+                    if (typeAndAmount.Length == 2)
                     {
-                        leagues[j][l + 1] = op4[1];
-                        switch (op4[0])
+                        leagues[j][l + 1] = typeAndAmount[1];
+                        switch (typeAndAmount[0])
                         {
                             // Only types "4" (coins) and "5" (bucks) change the icon; other types
                             // update the amount but keep the previous icon.
@@ -261,54 +261,54 @@ public static class League
         }
 
         // Comma-separated score thresholds, one per league; "0" is shown as having no requirement.
-        string op5 = (string)result["steps"];
+        string stepsText = (string)result["steps"];
 
-        if (!string.IsNullOrEmpty(op5))
+        if (!string.IsNullOrEmpty(stepsText))
         {
-            string[] op6 = op5.Split(',');
-            int op7 = 0;
-            foreach (string op8 in op6)
+            string[] thresholds = stepsText.Split(',');
+            int leagueIndex = 0;
+            foreach (string threshold in thresholds)
             {
-                string tempP;
-                if (op8 == "0")
+                string requirementText;
+                if (threshold == "0")
                 {
-                    tempP = "无分数要求";
+                    requirementText = "无分数要求";
                 }
                 else
                 {
 
-                    tempP = string.Format("参赛需{0}分", op8);
+                    requirementText = string.Format("参赛需{0}分", threshold);
                 }
-                leagues[op7][0] = tempP;
-                op7++;
+                leagues[leagueIndex][0] = requirementText;
+                leagueIndex++;
                 // The cutoff allows a fifth threshold, which would index past the four league
                 // rows.
-                if (op7 > 4)
+                if (leagueIndex > 4)
                 {
                     break;
                 }
             }
         }
 
-        string op9 = (string)result["leagueTime"];
-        if (string.IsNullOrEmpty(op9) == false)
+        string leagueTimeText = (string)result["leagueTime"];
+        if (string.IsNullOrEmpty(leagueTimeText) == false)
         {
             // Expects "start-end", for example "9:00-22:00", which sets the two times and the
             // display string; any other shape keeps the defaults.
-            string[] op10 = op9.Split('-');
-            if (op10.Length == 2)
+            string[] timeParts = leagueTimeText.Split('-');
+            if (timeParts.Length == 2)
             {
-                startTime = op10[0];
-                endTime = op10[1];
-                leagueTime = string.Format("每日{0}开启--{1}结算", op10[0], op10[1]);
+                startTime = timeParts[0];
+                endTime = timeParts[1];
+                leagueTime = string.Format("每日{0}开启--{1}结算", timeParts[0], timeParts[1]);
             }
         }
 
 
-        string op11 = (string)result["isLeagueOpen"];
+        string isLeagueOpenText = (string)result["isLeagueOpen"];
         // The league is marked open only when leagueTime is present and isLeagueOpen is the string
         // "true", not a JSON boolean.
-        if(string.IsNullOrEmpty(op9) == false && op11 == "true")
+        if(string.IsNullOrEmpty(leagueTimeText) == false && isLeagueOpenText == "true")
         {
             isLeagueOpen = true;
         }

@@ -133,8 +133,8 @@ public class LevelUpDescripView : View, IGameView
 		Character character = gameMenu.Game.Director.UserSettings.Characters.Current;
 		var result = character.GetRank(gameMenu.Game.Director.rankDatabase);
 
-		GameStateMainMenu gameGameMenu = gameMenu.Game.GetGameState<GameStateMainMenu>(Game.State.MainMenu);
-		CharacterDefinition characterDefinition = gameGameMenu.SelectedCharacter;
+		GameStateMainMenu mainMenuState = gameMenu.Game.GetGameState<GameStateMainMenu>(Game.State.MainMenu);
+		CharacterDefinition characterDefinition = mainMenuState.SelectedCharacter;
 		string Ability = Language.Get(characterDefinition.Ability.ToString().ToUpper()).ToUpper();
 		// The rank is zero-based; the displayed level is one-based.
 		int curLevel = result.rank + 1;

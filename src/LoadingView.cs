@@ -67,18 +67,18 @@ public class LoadingView : View
         }
 		
 		// Random.Range with ints excludes the maximum, so this picks TIP_1 to TIP_3.
-		int magicNum = Random.Range(1,4);
-		tipPreBuck.text = Language.Get("TIP_"+magicNum);
+		int tipNumber = Random.Range(1,4);
+		tipPreBuck.text = Language.Get("TIP_"+tipNumber);
 		
 		
 		Vector2 size = tipPreBuck.font.CalculatePrintedSize(tipPreBuck.text, tipPreBuck.supportEncoding);
 		size.x *= tipPreBuck.transform.lossyScale.x;
 		
-		Vector2 screenSize = NGUIMath.CalculateAbsoluteWidgetBounds(tipFrame.transform).extents*2;
+		Vector2 frameSize = NGUIMath.CalculateAbsoluteWidgetBounds(tipFrame.transform).extents*2;
 		
 		
 		// The frame is stretched to 1.5 times the printed text width.
-		float adjScale = (tipFrame.transform.localScale.x*(size.x*1.5f) / screenSize.x);
+		float adjScale = (tipFrame.transform.localScale.x*(size.x*1.5f) / frameSize.x);
 		tipFrame.transform.localScale = new Vector3(adjScale,
 		                                            tipFrame.transform.localScale.y,
 		                                            tipFrame.transform.localScale.z);

@@ -94,13 +94,13 @@ public class MainMenuBoardsScrollList : MonoBehaviour {
 		// One item per database entry in database order; display order comes later from
 		// RefreshBoards.
 		for (int i = 0; i < database.entities.Count; i++) {
-			GameObject crt = (GameObject)GameObject.Instantiate (itemPrefab);
-			MainMenuBoardsScrollItem item = crt.GetComponent<MainMenuBoardsScrollItem> ();
+			GameObject itemObject = (GameObject)GameObject.Instantiate (itemPrefab);
+			MainMenuBoardsScrollItem item = itemObject.GetComponent<MainMenuBoardsScrollItem> ();
 			if (item.saleSticker != null) {
 				item.saleSticker.ApplyParametersAsDefault = false;
 			}
-			crt.SetActive (true);
-			crt.transform.parent = transform;
+			itemObject.SetActive (true);
+			itemObject.transform.parent = transform;
 			item.Initialize (gameMenu.Game.Director.UserSettings.Boards, database.entities [i], boardShader, gameMenu.Game.Director.ConfigurationManager);
 			availableBoards.Add (item);
 		}
@@ -143,26 +143,26 @@ public class MainMenuBoardsScrollList : MonoBehaviour {
 			return;
 		if (items.Count == 0)
 			return;
-		Vector3 zero = scrollPanel.ScrollRoot.transform.InverseTransformPoint (scrollPanel.transform.TransformPoint (Vector3.zero));
-		float val = zero.y - scrollPanel.size.y * 0.5f;
+		Vector3 panelOriginInScrollRoot = scrollPanel.ScrollRoot.transform.InverseTransformPoint (scrollPanel.transform.TransformPoint (Vector3.zero));
+		float scrollPosition = panelOriginInScrollRoot.y - scrollPanel.size.y * 0.5f;
 		// Nearest item to the current scroll position; clamped below because overscroll can go
 		// past either end.
-		int selectedIndex = Mathf.RoundToInt (val / ItemHeight);
+		int selectedIndex = Mathf.RoundToInt (scrollPosition / ItemHeight);
 		float distToCenter = -rotationCenter.localPosition.x;
 		for (int i = 0; i < items.Count; i++) {
 			// Each item is 15 degrees apart on the arc; e.g. the item two slots away from the
 			// centre gets 30, and beyond ±45 it is hidden.
-			float inverseFrequency = (val / ItemHeight) * 15.0f - (i) * 15.0f;
+			float angleFromCenter = (scrollPosition / ItemHeight) * 15.0f - (i) * 15.0f;
 
-			items [i].transform.localScale = Vector3.Lerp (Vector3.one * 0.85f, Vector3.one * 1.4f, ScaleCurve.Evaluate (inverseFrequency));
-			bool visible = inverseFrequency < 45 && inverseFrequency > -45;
+			items [i].transform.localScale = Vector3.Lerp (Vector3.one * 0.85f, Vector3.one * 1.4f, ScaleCurve.Evaluate (angleFromCenter));
+			bool visible = angleFromCenter < 45 && angleFromCenter > -45;
 			items [i].gameObject.SetActive (visible);
 			if (visible) {
-				float alpha = AlphaCurve.Evaluate (inverseFrequency);
+				float alpha = AlphaCurve.Evaluate (angleFromCenter);
 				items [i].Alpha = alpha;
 			}
-			float angle = -90 + inverseFrequency;
-			float angleCenterToItemInRad = -Mathf.PI / 180f * angle;
+			float angle = -90 + angleFromCenter;
+			float angleCenterToItemInRad = -Mathf.Deg2Rad * angle;
 			items [i].transform.localPosition = rotationCenter.transform.localPosition + new Vector3 (Mathf.Sin (angleCenterToItemInRad) * distToCenter, Mathf.Cos (angleCenterToItemInRad) * distToCenter, 0);
 			// Item tilt follows half its arc angle, so the centred item (angle -90) sits at 0
 			// degrees.

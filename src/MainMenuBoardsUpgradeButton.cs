@@ -59,15 +59,15 @@ public class MainMenuBoardsUpgradeButton : MonoBehaviour {
 
 	public void UpdateBoard(Board board, BoardDefinition boardDefinition) {
 		// board is null when the player does not own it yet; in that case the buy path is shown.
-		bool isUnlocked = board == null;
-		UpgradePivot.SetActive (!isUnlocked);
-		GreyedOutButton.SetActive (isUnlocked);
-		maxedOutPivot.SetActive (!isUnlocked);
+		bool isLocked = board == null;
+		UpgradePivot.SetActive (!isLocked);
+		GreyedOutButton.SetActive (isLocked);
+		maxedOutPivot.SetActive (!isLocked);
 		tokenPivot.SetActive (false);
 		limitFlag.SetActive (false);
 
 		bonusToGetPivot.transform.localPosition = whatYouGetPos1.localPosition;
-		if (isUnlocked) {
+		if (isLocked) {
 			bonusToGetPivot.SetActive (true);
 			bonusToGetLabel.text = string.Format ("+{0}%", Language.FormatNumber((int)boardDefinition.startingValue));
 			loginButton.SetActive (false);

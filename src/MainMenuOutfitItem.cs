@@ -221,11 +221,11 @@ public class MainMenuOutfitItem : MonoBehaviour
 		
 		this.rankPivot.SetActive(false);
 
-        bool outfitIsEquipped = character == null ? false : outfit.CanBeEquipped(character, this.game.Director.rankDatabase);
+        bool canBeEquipped = character == null ? false : outfit.CanBeEquipped(character, this.game.Director.rankDatabase);
 
 		// Rank 0 outfits never show a buy button; the price branches below may also hide it.
-		this.buyButton.SetActive(!outfitIsEquipped && outfit.MinimumRank > 0);
-        if (!outfitIsEquipped)
+		this.buyButton.SetActive(!canBeEquipped && outfit.MinimumRank > 0);
+        if (!canBeEquipped)
         {
             equipButton.SetActive(false);
 

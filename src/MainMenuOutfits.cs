@@ -60,8 +60,8 @@ public class MainMenuOutfits : MonoBehaviour
         if (index >= this.outfitsList.Count)
             return;
 
-        var o = this.outfitsList[index];
-        if (o == null)
+        var outfit = this.outfitsList[index];
+        if (outfit == null)
             return;
 
         // Re-enables colliders on reused rows, including inactive children, so pooled rows always
@@ -87,8 +87,8 @@ public class MainMenuOutfits : MonoBehaviour
         newItem.UpdateUI(this.game,
             this.currentCharacter,
             this.currentCharacterDefinition,
-            o,
-            ((o.ID == this.nextOutfitID)),
+            outfit,
+            ((outfit.ID == this.nextOutfitID)),
             ((index & 1) != 0)
             );
     }
@@ -151,11 +151,11 @@ public class MainMenuOutfits : MonoBehaviour
         this.currentCharacter = character;
         this.currentCharacterDefinition = characterDefinition;
 
-        var c = (character == null)
+        var nextOutfit = (character == null)
             ? null
             : character.GetNextOutfit(game.Director.rankDatabase);
 
-        this.nextOutfitID = (c == null) ? null : c.ID;
+        this.nextOutfitID = (nextOutfit == null) ? null : nextOutfit.ID;
         
         this.UpdateList(this.currentCharacterDefinition);
     }

@@ -21,7 +21,7 @@ public class MainMenuPetsUpgradeButton : MonoBehaviour
         petManager = gameMenu.Game.Director.UserSettings.Pets;
     }
     
-    public void UpdatePet(Pet pet, PetDefinition boardDefinition)
+    public void UpdatePet(Pet pet, PetDefinition petDefinition)
     {
         // An owned pet offers select unless it is already current, then deselect; a null pet shows
         // the buy price of the definition.
@@ -38,7 +38,7 @@ public class MainMenuPetsUpgradeButton : MonoBehaviour
             DeselectPivot.SetActive(false);
             BuyPivot.SetActive(pet == null);
             
-            buyPriceLabel.text = boardDefinition.CoinPrice.ToString();
+            buyPriceLabel.text = petDefinition.CoinPrice.ToString();
         }
     }
 	

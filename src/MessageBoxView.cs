@@ -35,11 +35,11 @@ public class MessageBoxView : View, IGameView
             button1TextLabel.text = button1Text;
         }
 
-        Vector3 transform = button0.transform.localPosition;
+        Vector3 position = button0.transform.localPosition;
         // With a second button, button0 mirrors it horizontally, e.g. button1 at x=120 puts
         // button0 at x=-120; a single button is centered at 0.
-        transform.x = string.IsNullOrEmpty(button1Text) ? 0 : -button1.transform.localPosition.x;
-        button0.transform.localPosition = transform;
+        position.x = string.IsNullOrEmpty(button1Text) ? 0 : -button1.transform.localPosition.x;
+        button0.transform.localPosition = position;
 
         // Reset so a reused dialog waits for a new click.
         exit = -1;

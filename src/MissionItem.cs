@@ -320,10 +320,10 @@ public class MissionItem : MonoBehaviour
         {
             Board board;
             BoardDefinition nextBoardDef;
-            int nextBoardIndex;
+            int upgradePrice;
             // TryFindNextBuyableBoard returning false means the current board can still be
             // upgraded; true means a new board must be bought.
-            if (!game.Director.UserSettings.Boards.TryFindNextBuyableBoard(game.Director.UserSettings.Boards.Current, game.Director.boardDatabase, out board, out nextBoardIndex, out nextBoardDef))
+            if (!game.Director.UserSettings.Boards.TryFindNextBuyableBoard(game.Director.UserSettings.Boards.Current, game.Director.boardDatabase, out board, out upgradePrice, out nextBoardDef))
             {
                 game.Director.boardDatabase.UpgradeBoard(game, board, (succed) => { isLevelingUp = false; if (succed) { this.UpdateUI(currentMission, ""); } });
             }
@@ -408,14 +408,14 @@ public class MissionItem : MonoBehaviour
 		
 		Board board ;
         BoardDefinition nextBoardDef;
-        int nextBoardIndex;
+        int upgradePrice;
         // Same branch meaning as in LevelUpClicked: false shows the upgrade price, true shows the
         // buy price.
-        if (!game.Director.UserSettings.Boards.TryFindNextBuyableBoard(game.Director.UserSettings.Boards.Current, game.Director.boardDatabase, out board, out nextBoardIndex, out nextBoardDef))
+        if (!game.Director.UserSettings.Boards.TryFindNextBuyableBoard(game.Director.UserSettings.Boards.Current, game.Director.boardDatabase, out board, out upgradePrice, out nextBoardDef))
         {
 			descr = descr.Replace("{name}", board.Definition.Name);
 			
-            levelUpPriceLabel.text = nextBoardIndex.ToString();
+            levelUpPriceLabel.text = upgradePrice.ToString();
             description.text = descr;
 	        if(!mission.IsComplete)
 	        {

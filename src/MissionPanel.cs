@@ -482,7 +482,7 @@ public class MissionPanel : MonoBehaviour
 		item.Type 		= ShopItemType.LabelSplitter;
 
         int realCoinPriceBase = 0;
-        int realBucksPriceBad = 0;
+        int realBucksPriceBase = 0;
 
         CharacterRankGatePrice gatePice = FindUnlockGatePrice(game.Director.UserSettings.Characters.Current);
 
@@ -490,19 +490,19 @@ public class MissionPanel : MonoBehaviour
         if (gatePice != null)
         {
             realCoinPriceBase = gatePice.CoinPrice;
-            realBucksPriceBad = gatePice.BucksPrice;
+            realBucksPriceBase = gatePice.BucksPrice;
         }
         else
         {
             // Used when no gate price matches: 100000 coins, and bucks from the config or 5
             // without one.
             realCoinPriceBase = 100000;
-            realBucksPriceBad = game.Director.ConfigurationManager.Config != null ? game.Director.ConfigurationManager.Config.CharacterRankDefaultBucksPrice : 5;
+            realBucksPriceBase = game.Director.ConfigurationManager.Config != null ? game.Director.ConfigurationManager.Config.CharacterRankDefaultBucksPrice : 5;
         }
 
         if (setBoth)
         {
-            item.DiamondPrice = realBucksPriceBad;
+            item.DiamondPrice = realBucksPriceBase;
             item.CoinPrice = realCoinPriceBase;
         }
         else
@@ -510,7 +510,7 @@ public class MissionPanel : MonoBehaviour
             if (isCoinPrice)
                 item.CoinPrice = realCoinPriceBase;
             else
-                item.DiamondPrice = realBucksPriceBad;
+                item.DiamondPrice = realBucksPriceBase;
         }
 
 		return item;

@@ -63,12 +63,12 @@ public class ModuleDatabase : ScriptableObject
 		{
 			// Maps a pool index to the number of extra floats stored for each element of that
 			// pool.
-			int pool = reader.ReadByte();
+			int poolIndex = reader.ReadByte();
 			
 			DataArrayElements arrayElements = new DataArrayElements();
 			arrayElements.floats = reader.ReadByte();
 			
-			dataSizes.Add(pool, arrayElements);
+			dataSizes.Add(poolIndex, arrayElements);
 		}
 		
 		Mesh[] meshes;
@@ -106,8 +106,8 @@ public class ModuleDatabase : ScriptableObject
 					module.staticMeshes = new Mesh[meshCount];
 					for (int m=0;m<meshCount;m++)
 					{
-						int mesh = reader.ReadByte();
-						module.staticMeshes[m] = meshes[mesh];
+						int meshIndex = reader.ReadByte();
+						module.staticMeshes[m] = meshes[meshIndex];
 						
 					}
 				}

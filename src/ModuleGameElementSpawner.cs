@@ -190,13 +190,13 @@ public class ModuleGameElementSpawner
 		this.cameraPosition = camera.transform.position;
 		this.minMax.x = this.cameraPosition.x + this.minX + this.MinMaxAdjust.x;
 		this.minMax.y = this.cameraPosition.x + this.maxX + this.MinMaxAdjust.y;
-		// 0.0174532924 converts degrees to radians. The right frustum edge is direction
+		// Mathf.Deg2Rad converts degrees to radians. The right frustum edge is direction
 		// (tan(fov/2)*aspect, 0, 1) rotated by the camera, and its perpendicular (-z, x) is used
 		// in the XZ plane to test which side of that edge a point lies on.
-		float d = Mathf.Tan(game.gameCamera.camera.fieldOfView * 0.5f * 0.0174532924f);
-		Vector3 vector = game.gameCamera.camera.transform.rotation * new Vector3(d * game.gameCamera.Aspect, 0f, 1f);
-		this.rightFrustrumEdge2DPerp.x = -vector.z;
-		this.rightFrustrumEdge2DPerp.y = vector.x;
+		float halfFovTangent = Mathf.Tan(game.gameCamera.camera.fieldOfView * 0.5f * Mathf.Deg2Rad);
+		Vector3 rightEdgeDirection = game.gameCamera.camera.transform.rotation * new Vector3(halfFovTangent * game.gameCamera.Aspect, 0f, 1f);
+		this.rightFrustrumEdge2DPerp.x = -rightEdgeDirection.z;
+		this.rightFrustrumEdge2DPerp.y = rightEdgeDirection.x;
 		// Spawning runs before removal, so a module placed this frame can lose elements that are
 		// already out of range within the same Update.
 		this.SpawnModules(camera);
@@ -304,19 +304,19 @@ public class ModuleGameElementSpawner
 				}
 			}
 			this.spawnedModules.Add(moduleList);
-			Vector3 vector = this.lastSpawnedModule.endAnchor - this.lastSpawnedModule.startAnchor;
-			vector.z = 0f;
-			this.spawnedPosition += vector;
+			Vector3 moduleOffset = this.lastSpawnedModule.endAnchor - this.lastSpawnedModule.startAnchor;
+			moduleOffset.z = 0f;
+			this.spawnedPosition += moduleOffset;
 			this.lastSpawnedModule = null;
 		}
 		// A module list is released only when all of its deferred elements have spawned. k-- keeps
 		// the index right after RemoveAt.
 		for (int k = 0; k < this.spawnedModules.size; k++)
 		{
-			ModuleGameElementSpawner.ModuleList moduleList2 = this.spawnedModules[k];
-			if (this.UpdateModuleList(moduleList2))
+			ModuleGameElementSpawner.ModuleList spawnedModuleList = this.spawnedModules[k];
+			if (this.UpdateModuleList(spawnedModuleList))
 			{
-				this.ReleaseModuleList(moduleList2);
+				this.ReleaseModuleList(spawnedModuleList);
 				this.spawnedModules.RemoveAt(k--);
 			}
 		}
@@ -335,21 +335,21 @@ public class ModuleGameElementSpawner
 			this.center = serializedGameElement.center;
 			this.size = serializedGameElement.size;
 			this.position.x = this.center.x + list.position.x - this.size.x * 0.5f;
-			bool flag = serializedGameElement.pool.Trait.ShouldSpawn(ref this.minMax, this.position.x);
-			if (!flag)
+			bool shouldSpawn = serializedGameElement.pool.Trait.ShouldSpawn(ref this.minMax, this.position.x);
+			if (!shouldSpawn)
 			{
 				break;
 			}
-			float num = this.position.x + this.size.x;
+			float positionMax = this.position.x + this.size.x;
 			this.position.z = this.center.z + list.position.z + this.size.z * 0.5f;
 			this.camToElementCorner2D.x = this.position.x - this.cameraPosition.x;
 			this.camToElementCorner2D.y = this.position.z - this.cameraPosition.z;
 			// The element spawns only when its right/front corner lies on the positive side of the
 			// right frustum edge.
-			bool flag2 = this.rightFrustrumEdge2DPerp.x * this.camToElementCorner2D.x + this.rightFrustrumEdge2DPerp.y * this.camToElementCorner2D.y > 0f;
-			if (flag2)
+			bool isRightOfFrustumEdge = this.rightFrustrumEdge2DPerp.x * this.camToElementCorner2D.x + this.rightFrustrumEdge2DPerp.y * this.camToElementCorner2D.y > 0f;
+			if (isRightOfFrustumEdge)
 			{
-				this.AddElement(serializedGameElement, ref num, ref list.position, list.moduleIndex);
+				this.AddElement(serializedGameElement, ref positionMax, ref list.position, list.moduleIndex);
 				list.elements.RemoveAt(i--);
 			}
 		}
@@ -388,13 +388,13 @@ public class ModuleGameElementSpawner
 
 	private void RemoveElements(Camera camera)
 	{
-		bool flag = false;
+		bool anyRemoved = false;
 		for (int i = 0; i < this.spawnedElements.size; i++)
 		{
 			GameElementTraits gameElementTraits = this.spawnedElements[i];
-			float num = gameElementTraits._transform.position.x + gameElementTraits.offsetToBoundsCenter;
+			float positionMax = gameElementTraits._transform.position.x + gameElementTraits.offsetToBoundsCenter;
 			// gameElementTraits is not null-checked before it is dereferenced on the line above.
-			if ((gameElementTraits != null && gameElementTraits.WantsToBeDespawned) || gameElementTraits.ShouldDespawn(ref this.minMax, num))
+			if ((gameElementTraits != null && gameElementTraits.WantsToBeDespawned) || gameElementTraits.ShouldDespawn(ref this.minMax, positionMax))
 			{
 				// This is a swap-remove: the last element fills slot i and i-- rechecks that slot,
 				// so the list order is not kept.
@@ -403,12 +403,12 @@ public class ModuleGameElementSpawner
 				i--;
 				gameElementTraits.GameExited(this.game);
 				this.gameElements.DespawnElement(gameElementTraits);
-				flag = true;
+				anyRemoved = true;
 			}
 		}
 		// bottom is recomputed only when something was removed, since removals are the only way
 		// the minimum can rise.
-		if (flag)
+		if (anyRemoved)
 		{
 			this.CalculateBottom();
 		}

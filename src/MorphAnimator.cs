@@ -62,8 +62,8 @@ public class MorphAnimator : MonoBehaviour
 		// that a target moves but that is not listed keeps adding offsets frame after frame.
 		for(int i = 0; i < database.sourceMapping.Length; i++)
 		{
-			int @in  = database.sourceMapping[i];
-			vertices[@in] = database.sourceVertices[@in];
+			int vertexIndex  = database.sourceMapping[i];
+			vertices[vertexIndex] = database.sourceVertices[vertexIndex];
 		}
 		
 		// Update vertices
@@ -80,15 +80,15 @@ public class MorphAnimator : MonoBehaviour
 			for(int i = 0; i < target.vertices.Length; i++)
 			{
 				Vector3 delta = target.vertices[i];
-				int @in  = target.mapping[i];
+				int vertexIndex  = target.mapping[i];
 				
-				vector = vertices[@in];
+				vector = vertices[vertexIndex];
 				
 				vector.x += delta.x * channel;
 				vector.y += delta.y * channel;
 				vector.z += delta.z * channel;
 				
-				vertices[@in] = vector;
+				vertices[vertexIndex] = vector;
 			}
 		}
 		

@@ -15,9 +15,9 @@ public class OtherBuy : MonoBehaviour
 
     public UIScrollableHorizontalPanelBase scrollPanel;
 
-    public void Initialize(Game g)
+    public void Initialize(Game game)
     {
-        this.game = g;
+        this.game = game;
     }
 
     void TabShown()

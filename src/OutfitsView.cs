@@ -127,17 +127,16 @@ public class OutfitsView : View, IGameView
 		{
 			return;
 		}
-		Vector2 vector = itemsArea.size * 0.5f;
-		Vector3 vector2 = itemsArea.transform.localPosition;
-		int num = 5;
-		int num2 = Mathf.CeilToInt((float)items.Count / num);
-		Vector2 vector3 = new Vector2(itemsArea.size.x / num, itemsArea.size.y / num2);
+		Vector2 halfSize = itemsArea.size * 0.5f;
+		int columns = 5;
+		int rows = Mathf.CeilToInt((float)items.Count / columns);
+		Vector2 cellSize = new Vector2(itemsArea.size.x / columns, itemsArea.size.y / rows);
 		for (int i = 0; i < items.Count; i++)
 		{
-			int num3 = i % num;
-			// i / num is already integer division, so the floor changes nothing.
-			int num4 = Mathf.FloorToInt(i / num);
-			Vector3 localPosition = new Vector3((float)num3 * vector3.x - vector.x + items[i].container.size.x * 0.5f, itemsArea.size.y - (float)num4 * vector3.y - vector.y - items[i].container.size.y * 0.5f, 0f);
+			int column = i % columns;
+			// i / columns is already integer division, so the floor changes nothing.
+			int row = Mathf.FloorToInt(i / columns);
+			Vector3 localPosition = new Vector3(column * cellSize.x - halfSize.x + items[i].container.size.x * 0.5f, itemsArea.size.y - row * cellSize.y - halfSize.y - items[i].container.size.y * 0.5f, 0f);
 			items[i].transform.localPosition = localPosition;
 		}
 	}
@@ -145,33 +144,33 @@ public class OutfitsView : View, IGameView
 	/// <summary>
 	/// Splits a rect into about a square grid; a short last row is stretched across the full width.
 	/// For 7: 3 columns, 2 full rows, then 1 rect 3 rows down of full width. numWindows must be
-	/// positive, since 0 makes num zero and divides by it.
+	/// positive, since 0 makes columns zero and divides by it.
 	/// </summary>
 	public static List<Rect> ArrangeRects(Rect original, int numWindows)
 	{
-		int num = (int)Mathf.Ceil(Mathf.Sqrt((float)numWindows));
-		int num2 = numWindows / num;
-		int num3 = numWindows % num;
-		float width = original.width / (float)num;
-		float height = original.height / (float)((num3 == 0) ? num2 : (num2 + 1));
-		List<Rect> list = new List<Rect>();
+		int columns = (int)Mathf.Ceil(Mathf.Sqrt(numWindows));
+		int fullRows = numWindows / columns;
+		int leftover = numWindows % columns;
+		float width = original.width / columns;
+		float height = original.height / ((leftover == 0) ? fullRows : (fullRows + 1));
+		List<Rect> rects = new List<Rect>();
 		int i;
-		for (i = 0; i < num2; i++)
+		for (i = 0; i < fullRows; i++)
 		{
-			for (int j = 0; j < num; j++)
+			for (int j = 0; j < columns; j++)
 			{
-				list.Add(new Rect(original.x + (float)j * width, original.y + (float)i * height, width, height));
+				rects.Add(new Rect(original.x + j * width, original.y + i * height, width, height));
 			}
 		}
-		if (num3 > 0)
+		if (leftover > 0)
 		{
-			float width2 = original.width / (float)num3;
-			for (int k = 0; k < num3; k++)
+			float lastRowWidth = original.width / leftover;
+			for (int k = 0; k < leftover; k++)
 			{
-				list.Add(new Rect(original.x + (float)k * width2, original.y + (float)i * height, width2, height));
+				rects.Add(new Rect(original.x + k * lastRowWidth, original.y + i * height, lastRowWidth, height));
 			}
 		}
-		return list;
+		return rects;
 	}
 
 	public delegate void SelectionHandler(OutfitsViewItem selectedItem);

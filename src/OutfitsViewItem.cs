@@ -97,12 +97,12 @@ public class OutfitsViewItem : MonoBehaviour
 		{
 			textureQuad.color = new Color(1f, 1f, 1f, 0.4f);
 			// A positive minimum rank shows the rank requirement instead of a price.
-			bool flag = Outfit.MinimumRank <= 0;
-			costPivot.SetActive(flag);
-			rankPivot.SetActive(!flag);
+			bool showsPrice = Outfit.MinimumRank <= 0;
+			costPivot.SetActive(showsPrice);
+			rankPivot.SetActive(!showsPrice);
 			// Coin price wins over bucks, and bucks over IAP; with none set, every price pivot
 			// keeps its old state.
-			if (flag)
+			if (showsPrice)
 			{
 				if (Outfit.Price.CoinPrice > 0)
 				{

@@ -13,10 +13,10 @@ public class RankBar : MonoBehaviour
     public void UpdateBar(Game game)
     {
         titleLabel.text = game.Director.UserSettings.Characters.Current.Definition.NameCN.ToUpper();
-        RankDatabase.Result GetRank = game.Director.UserSettings.Characters.Current.GetRank(game.Director.rankDatabase);
+        RankDatabase.Result rankResult = game.Director.UserSettings.Characters.Current.GetRank(game.Director.rankDatabase);
         // The rank argument is passed but not shown; only nextRank and the medal counts reach the
         // widgets.
-        UpdateLevel(GetRank.rank, GetRank.nextRank, GetRank.medalsInRank, GetRank.medalsAcross);
+        UpdateLevel(rankResult.rank, rankResult.nextRank, rankResult.medalsInRank, rankResult.medalsAcross);
     }
 
     void UpdateLevel(int rank, int nextRank, int medalsCount, int medalProgress)

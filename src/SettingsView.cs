@@ -47,8 +47,8 @@ public class SettingsView : View, IGameView
 
         // Without a registered device, notifications show as on, and toggling only affects local
         // notifications.
-        bool enabled = game.Director.CloudClient.HasValidDevice ? game.Director.CloudClient.CachedDevice.PushEnabled: true;
-        notifications.Initialize(enabled, (e) =>
+        bool pushEnabled = game.Director.CloudClient.HasValidDevice ? game.Director.CloudClient.CachedDevice.PushEnabled: true;
+        notifications.Initialize(pushEnabled, (e) =>
         {
             if (game.Director.CloudClient.HasValidDevice)
             {

@@ -457,8 +457,8 @@ public class ShopItem
                 game.Director.GameEventManager.FireEvent(GameEventType.LikeOnFacebook);
                 break;
             case ShopItemType.TwitterFollow:
-                Configuration config1 = game.Director.ConfigurationManager.Config;
-                GameDirector.OpenURL(config1.TwitterFollowNormalUrl, config1.TwitterFollowAppUrl);
+                Configuration twitterConfig = game.Director.ConfigurationManager.Config;
+                GameDirector.OpenURL(twitterConfig.TwitterFollowNormalUrl, twitterConfig.TwitterFollowAppUrl);
                 game.Director.UserSettings.Currency.Coins += CoinPrice;
                 game.Director.UserSettings.FollowedOnTwitter = true;
                 game.Director.UserSettings.Save();
@@ -571,9 +571,9 @@ public class ShopItem
             break;
         case ShopItemType.LimitSkateboard:
             {
-                Board define = game.Director.UserSettings.Boards.Create(game.Director.boardDatabase.Get("11"));
+                Board board = game.Director.UserSettings.Boards.Create(game.Director.boardDatabase.Get("11"));
                 game.SaveUserSettings();
-                FiberCtrl.Pool.Run(AdProviderKiip.ShowBoardBoughtView(game, define), false);
+                FiberCtrl.Pool.Run(AdProviderKiip.ShowBoardBoughtView(game, board), false);
             }
             break;
         case ShopItemType.ShieldOnce:
@@ -586,16 +586,16 @@ public class ShopItem
                                                           "gui_modifier_icons_shield");
             break;
         case ShopItemType.TheDeer:
-            CharacterDefinition cdefinition = game.Director.characterDatabase.GetDefinitionFromName("rocky");
-            Character ch2 = game.Director.UserSettings.Characters.Create(cdefinition);
+            CharacterDefinition deerDefinition = game.Director.characterDatabase.GetDefinitionFromName("rocky");
+            Character deer = game.Director.UserSettings.Characters.Create(deerDefinition);
             game.SaveUserSettings();
 
-            GameStateMainMenu stateMainMenu2 = game.GetGameState<GameStateMainMenu>(Game.State.MainMenu);
+            GameStateMainMenu deerMenuState = game.GetGameState<GameStateMainMenu>(Game.State.MainMenu);
 
             // The new character becomes current only when it is the one selected in the main menu.
-            if (stateMainMenu2.SelectedCharacter.Name.ToLower() == "rocky")
+            if (deerMenuState.SelectedCharacter.Name.ToLower() == "rocky")
             {
-                game.Director.UserSettings.Characters.Current = ch2;
+                game.Director.UserSettings.Characters.Current = deer;
             }
 
             MainMenuView mainMenuView = game.GameMenu.GetView<MainMenuView>();
@@ -604,7 +604,7 @@ public class ShopItem
                 mainMenuView.charactersTab.updateCurrentSelectCharInfo();
             }
 
-            FiberCtrl.Pool.Run(AdProviderKiip.ShowCharacterBoughtView(game, ch2), false);
+            FiberCtrl.Pool.Run(AdProviderKiip.ShowCharacterBoughtView(game, deer), false);
 
             break;
         }

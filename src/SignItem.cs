@@ -21,22 +21,22 @@ public class SignItem : MonoBehaviour {
     public void initItem(GameMenu gameMenu)
     {
         this._gameMenu = gameMenu;
-        SignData define = WeekSignData.signAwards[dayIndex];
-        if (define.itemType != ShopItemType.BuyCoins && define.itemType != ShopItemType.BuyDiamonds)
+        SignData award = WeekSignData.signAwards[dayIndex];
+        if (award.itemType != ShopItemType.BuyCoins && award.itemType != ShopItemType.BuyDiamonds)
         {
-            ShopItem shopItem = gameMenu.Game.Director.ConfigurationManager.Config.FindShopItem(define.itemType);
+            ShopItem shopItem = gameMenu.Game.Director.ConfigurationManager.Config.FindShopItem(award.itemType);
 		    icon.spriteName = shopItem.Icon;
         }
-        else if (define.itemType == ShopItemType.BuyCoins)
+        else if (award.itemType == ShopItemType.BuyCoins)
         {
 			icon.spriteName="gui_currency_coins_3";
         }
-        else if (define.itemType == ShopItemType.BuyDiamonds)
+        else if (award.itemType == ShopItemType.BuyDiamonds)
         {
             icon.spriteName = "gui_icon_bucks_shop";
         }
 
-        label.text = define.itemNum.ToString();
+        label.text = award.itemNum.ToString();
         signBtn.GetComponent<UIButtonSimple>().payload = dayIndex;
         reSignBtn.GetComponent<UIButtonSimple>().payload = dayIndex;
         signBtn.SetActive(false);
@@ -160,7 +160,7 @@ class UnixTime
 			dtmS = dtmTemp;
 		}
 		TimeSpan tms = dtmE.Date - dtmS.Date;
-		double totalMs = tms.TotalDays;
+		double totalDays = tms.TotalDays;
 		// Monday is treated as day 1 and Sunday as day 7; the two dates share a week if they are
 		// less than dtmE's weekday number of days apart.
 		int dayOfWeek = Convert.ToInt32(dtmE.DayOfWeek);
@@ -168,7 +168,7 @@ class UnixTime
 		{
 			dayOfWeek = 7;
 		}
-		if (totalMs >= 7 || totalMs >= dayOfWeek)
+		if (totalDays >= 7 || totalDays >= dayOfWeek)
 		{
 			return false;
 		}

@@ -143,19 +143,19 @@ public class SlotProgressBar : MonoBehaviour
 
         for (int i = 0; i < slots.Count; ++i)
         {
-            SlotProgressBarSlot slotProgressBar = slots[i];
-            if (slotProgressBar == null) continue;
+            SlotProgressBarSlot slot = slots[i];
+            if (slot == null) continue;
 
             // Slot i is lit when Progress exceeds it, so Progress 2 lights slots 0 and 1; zero or
             // below lights none.
             bool isOn = Progress > i;
 
-            slotProgressBar.On.SetActive(isOn);
-            slotProgressBar.Off.SetActive(!isOn);
+            slot.On.SetActive(isOn);
+            slot.Off.SetActive(!isOn);
 
             if (SlotBehaviour != null)
             {
-                SlotBehaviour(slotProgressBar, isOn, i);
+                SlotBehaviour(slot, isOn, i);
             }
         }
     }

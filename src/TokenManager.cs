@@ -315,8 +315,8 @@ public class TokenManager
         for (int i = 0; i < entityManager.Database.entities.Count; i++)
         {
             var entry = entityManager.Database.entities[i];
-            var entry2 = entityManager.GetEntityFromDefinition(entry);
-            if (entry2 != null)
+            var ownedEntity = entityManager.GetEntityFromDefinition(entry);
+            if (ownedEntity != null)
                 continue;
 
             var iTokenizable = (entry as ITokenizable);
@@ -351,13 +351,13 @@ public class TokenManager
 			{
 				continue;
 			}
-			float chanceToSpawnTokenNextRun = tokenEntry.GetChanceOfTokenInGearbox(GetTokenLevel(tokenEntry.ID));
+			float chanceInGearbox = tokenEntry.GetChanceOfTokenInGearbox(GetTokenLevel(tokenEntry.ID));
 			if (IsTokenGuaranteed(tokenEntry))
-				chanceToSpawnTokenNextRun = 1;
+				chanceInGearbox = 1;
 			
-			if (chanceToSpawnTokenNextRun <= 0)
+			if (chanceInGearbox <= 0)
 				continue;
-			if (UnityEngine.Random.value <= chanceToSpawnTokenNextRun)
+			if (UnityEngine.Random.value <= chanceInGearbox)
 			{
 				spawned.Add(tokenEntry);
 			}
@@ -401,8 +401,8 @@ public class TokenManager
 		for (int i = 0; i < entityManager.Database.entities.Count; i++)
 		{
 			var entry = entityManager.Database.entities[i];
-			var entry2 = entityManager.GetEntityFromDefinition(entry);
-			if (entry2 == null)
+			var ownedEntity = entityManager.GetEntityFromDefinition(entry);
+			if (ownedEntity == null)
 				continue;
 			
 			var iTokenizable = (entry as ITokenizable);

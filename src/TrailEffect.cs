@@ -171,40 +171,40 @@ public class TrailEffect : MonoBehaviour
 		for( int i = 0; i < pointCount; i++ )
 		{
 			Vector3 pos = points[i].Position;
-			Vector3 perp;
+			Vector3 direction;
 			// End points use the one neighbour they have; inner points use the central difference
 			// for a smoother direction.
 			if( i == 0 )
 			{
 				Vector3 next = points[i+1].Position;
-				perp.x = next.x - pos.x;
-				perp.y = next.y - pos.y;
-				perp.z = next.z - pos.z;
+				direction.x = next.x - pos.x;
+				direction.y = next.y - pos.y;
+				direction.z = next.z - pos.z;
 			}
 			else if( i == pointCount - 1 )
 			{
 				Vector3 prev = points[i-1].Position;
-				perp.x = pos.x - prev.x;
-				perp.y = pos.y - prev.y;
-				perp.z = pos.z - prev.z;
+				direction.x = pos.x - prev.x;
+				direction.y = pos.y - prev.y;
+				direction.z = pos.z - prev.z;
 			}
 			else
 			{
 				Vector3 next = points[i+1].Position;
 				Vector3 prev = points[i-1].Position;
-				perp.x = next.x - prev.x;
-				perp.y = next.y - prev.y;
-				perp.z = next.z - prev.z;
+				direction.x = next.x - prev.x;
+				direction.y = next.y - prev.y;
+				direction.z = next.z - prev.z;
 			}
 			
 			{
 				// The mesh is drawn under this transform, so world positions are brought into
 				// local space.
 				pos = transform.InverseTransformPoint(pos);
-				perp.Normalize();
+				direction.Normalize();
 				// Crossing the chain direction with +z gives the sideways offset in the XY plane
 				// for the strip's width.
-				Vector3 cross = Vector3.Cross(perp,new Vector3(0,0,1));
+				Vector3 cross = Vector3.Cross(direction,new Vector3(0,0,1));
 				vertices[index+0].x = pos.x + cross.x*thickness;
 				vertices[index+0].y = pos.y + cross.y*thickness;
 				vertices[index+0].z = pos.z + cross.z*thickness;

@@ -56,9 +56,9 @@ public class UIPagedPanel : UIContainer {
     }
     Vector2 ScreenToContainerDelta(Vector2 screenDelta) {
         var cam = Director.ViewManager.TopCamera;
-        var x = cam.ScreenToWorldPoint(Vector2.zero);
-        var y = cam.ScreenToWorldPoint(screenDelta);
-        return y - x;
+        var worldOrigin = cam.ScreenToWorldPoint(Vector2.zero);
+        var worldPoint = cam.ScreenToWorldPoint(screenDelta);
+        return worldPoint - worldOrigin;
     }
 
     public int Page
@@ -137,7 +137,7 @@ public class UIPagedPanel : UIContainer {
     }
 
     float Snap(float x) {
-        var width = (float)pageWidth;
+        var width = pageWidth;
         var t = Mathf.RoundToInt(x / width);
         t = Mathf.Clamp(t, numPages, 0);
         return width * t;

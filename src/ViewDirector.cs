@@ -10,7 +10,7 @@ public class ViewDirector : MonoBehaviour {
 
     public GameMenu gameMenu;
 
-    static int LAYER_INDEX = 20;
+    static int nextLayerIndex = 20;
 
     GameObject cameraObject;
     Camera camera;
@@ -51,7 +51,7 @@ public class ViewDirector : MonoBehaviour {
     public void Initialize (bool interactWithGUIClipping) {
         container = GetComponent<UIContainer>();
         // Setup the camera
-        cameraObject = new GameObject("Camera " + LAYER_INDEX);
+        cameraObject = new GameObject("Camera " + nextLayerIndex);
         cameraObject.transform.parent = transform;
         camera = cameraObject.AddComponent<Camera>();
         camera.orthographic = true;
@@ -61,11 +61,11 @@ public class ViewDirector : MonoBehaviour {
         // A depth-only clear lets this camera draw over the menu beneath it.
         camera.clearFlags = CameraClearFlags.Depth;
         camera.orthographicSize = 1f;
-        LayerIndex = LAYER_INDEX;
-        LAYER_INDEX++;
+        LayerIndex = nextLayerIndex;
+        nextLayerIndex++;
         // Layers start at 20 and rise by one per instance, with depth one above the layer, so
         // later directors draw on top. The first gets layer 20 and depth 21.
-        camera.depth = LAYER_INDEX;
+        camera.depth = nextLayerIndex;
         camera.cullingMask = 1 << LayerIndex;
 
  

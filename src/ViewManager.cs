@@ -372,7 +372,7 @@ public class ViewManager : MonoBehaviour
 		
 		// Entries are spaced 10 units apart on x so views at different depths never overlap in
 		// world space.
-		Vector3 pos = Vector3.right * ((float)layerNumber - 1.0f) * 10.0f;
+		Vector3 pos = Vector3.right * (layerNumber - 1.0f) * 10.0f;
 		entry.rootObject.transform.localPosition = pos;
 		
 		UIContainer container = entry.rootObject.AddComponent<UIContainer>();
@@ -798,9 +798,9 @@ public class ViewManager : MonoBehaviour
 	{
 		// Only the part after the last '/' is matched, case-insensitively, against the registered
 		// prefabs; returns null when none match.
-		int findfirst = name.LastIndexOf('/');
-		if(findfirst != -1)
-			name = name.Substring(findfirst + 1);
+		int lastSlash = name.LastIndexOf('/');
+		if(lastSlash != -1)
+			name = name.Substring(lastSlash + 1);
 
 		foreach(var v in views)
 		{
