@@ -112,14 +112,8 @@ public class AnimationDatabase : MonoBehaviour
 			animation.RemoveClip( e.name );
 		}
 
-		if ( animationDic != null )
-		{
-			// Removes the names from the lookup and clears the dictionary, so a later
-			// Attach rebuilds it.
-			for ( int i = 0; i < animations.Count; ++i )
-				animationDic.Remove( animations[i].name );
-			animationDic = null;
-		}
+		// Drops the lookup, so a later Attach rebuilds it.
+		animationDic = null;
 	}
 
 	public AnimationEntry GetAnimation( string name )
