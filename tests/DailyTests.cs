@@ -81,6 +81,12 @@ public class DailyTests : GameTest
 		return Menu.tabs.tabs[6].tab.GetComponent<Instantiator2>().GetInstanceAs<DailyEventTab>();
 	}
 
+	/// <summary>A local time as the sign-in data stores it: whole seconds since the epoch in local time.</summary>
+	private static int SignTime(DateTime time)
+	{
+		return (int)(time - TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1))).TotalSeconds;
+	}
+
 	private SignInView OpenSignIn(out int today)
 	{
 		DailyEventTab tab = ShowDailyEventTab();
@@ -143,9 +149,8 @@ public class DailyTests : GameTest
 		WeekSignData week = Game.Director.UserSettings.signData;
 		GameServer.TimeOffset = TimeSpan.FromDays((7 - (int)DateTime.Now.DayOfWeek) % 7);
 		DateTime sunday = GameServer.Now;
-		DateTime epoch = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-		week.SignTimes = Enumerable.Range(1, 6).Select(i => (int)(sunday.AddDays(i - 7) - epoch).TotalSeconds).ToList();
-		week.LastSignTime = (int)(sunday.AddDays(-1) - epoch).TotalSeconds;
+		week.SignTimes = Enumerable.Range(1, 6).Select(i => SignTime(sunday.AddDays(i - 7))).ToList();
+		week.LastSignTime = SignTime(sunday.AddDays(-1));
 		week.IsFullSignGet = false;
 		int today;
 		SignInView view = OpenSignIn(out today);
@@ -170,9 +175,8 @@ public class DailyTests : GameTest
 		WeekSignData week = Game.Director.UserSettings.signData;
 		DateTime monday = DateTime.Today.AddDays(7 - ((int)DateTime.Today.DayOfWeek + 6) % 7).AddMinutes(30);
 		GameServer.TimeOffset = monday - DateTime.Now;
-		DateTime epoch = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-		week.SignTimes = Enumerable.Range(1, 7).Select(i => (int)(monday.AddDays(i - 8) - epoch).TotalSeconds).ToList();
-		week.LastSignTime = (int)(monday.AddHours(-1) - epoch).TotalSeconds;
+		week.SignTimes = Enumerable.Range(1, 7).Select(i => SignTime(monday.AddDays(i - 8))).ToList();
+		week.LastSignTime = SignTime(monday.AddHours(-1));
 		week.IsFullSignGet = true;
 		int today;
 		SignInView view = OpenSignIn(out today);
