@@ -298,6 +298,15 @@ public class GameActivityManager  {
     {
         Hashtable response = (Hashtable)MiniJSON.jsonDecode(result);
         int code = Convert.ToInt32(response["status"]);
+        // Only the receive-award answer carries a status; the server-time answer used past the limit has none.
+        if (response.ContainsKey("status") && code != ActivityConstants.Status_Successful)
+        {
+            if (callback != null)
+            {
+                callback.Invoke(code);
+            }
+            return;
+        }
         DateTime serverTime = UnixTime.UnixTimestampToDateTime((double)response["time"]);
         activityAward.awardReceiveCurNumber++;
         activityAward.status = ActivityConstants.Has_Receive_Award;

@@ -242,7 +242,8 @@ public class DailyTests : GameTest
 		ArrayList details = new ArrayList { Table("awardType", 4, "number", 300), Table("awardType", 5, "number", 2), Table("awardType", 1, "number", 7) };
 		StandInServers.Game.AddActivity(Table("activityId", id, "name", id, "content", "Score 1000", "startTime", DateTime.Now.AddDays(-1), "endTime", DateTime.Now.AddDays(1),
 			"settlementType", 1, "startHour", 0, "endHour", 23, "type", GameActivity.ScoreStack,
-			"awards", new ArrayList { Table("awardId", "a1", "condition", 1000, "number", 100, "desc", "1000", "awardDetails", details) }));
+			"awards", new ArrayList { Table("awardId", "a1", "condition", 1000, "number", 100, "desc", "1000", "awardDetails", details),
+				Table("awardId", "a2", "condition", 1000, "number", 1, "desc", "first", "awardDetails", details) }));
 		GameActivityManager activities = Game.Director.gameActivityManager;
 		Tap("MainMenuView(Clone)/Tabs/ActivityViewTabButton");
 		Tap("MainMenuView(Clone)/Tabs/DailyEventTabButton");
@@ -269,6 +270,13 @@ public class DailyTests : GameTest
 		StandInServers.Game.Unavailable = false;
 		Assert.Equal(coins, Currency.Coins);
 		Assert.Equal(3, award.status);
+
+		// Another player takes the only "first" award after the list was fetched: the server refuses this one.
+		Assert.True(new WWW(StandInServers.Game.Url + "/receiveAward.do?aId=" + id + "&awardId=a2&uId=rival").isDone);
+		TapShown(view.tab.transform.Find("ActivityAwardItem_" + index + "_1").GetComponent<ActivityAwardItem>().awardButton, 2);
+		EngineLoop.Run(30);
+		Assert.Equal(coins, Currency.Coins);
+		Assert.Equal(3, activities.activityInfos[index].awards[1].status);
 
 		TapShown(button, 2);
 		EngineLoop.RunUntil(() => award.status == 4, 600);
