@@ -169,7 +169,11 @@ public class ViewManager : MonoBehaviour
 		tex.SetPixel(0, 0, Color.white);
 		tex.Apply();
 
-		overlayBackground = (new GameObject("OverlayBackground", typeof(BoxCollider))).transform;
+		overlayBackground = GameObject.CreatePrimitive(PrimitiveType.Quad).transform;
+		overlayBackground.name = "OverlayBackground";
+		overlayBackground.renderer.material = new Material(Shader.Find("Transparent/Diffuse"));
+		overlayBackground.renderer.material.mainTexture = tex;
+		overlayBackground.renderer.material.color = new Color(0, 0, 0, overlayBackgroundAlpha);
 		overlayBackground.parent = transform;
 		overlayBackground.localPosition = Vector3.zero;
 		

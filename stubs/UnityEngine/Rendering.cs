@@ -89,6 +89,11 @@ namespace UnityEngine
 
 	public class Shader : Object
 	{
+		public static Shader Find(string name)
+		{
+			return new Shader { name = name };
+		}
+
 		public static void WarmupAllShaders()
 		{
 		}
