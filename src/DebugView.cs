@@ -138,8 +138,7 @@ public class DebugView : MonoBehaviour
 
         if (showStats)
         {
-            // Pressing this disables every behaviour that declares an update method, this one
-            // included, because DebugView declares Update.
+            // Pressing this logs every behaviour that declares an update method.
             if (GUILayout.Button("Mono"))
                 ShowMonobehaviours();
         }
@@ -371,10 +370,7 @@ public class DebugView : MonoBehaviour
 
             if (hasMethod)
             {
-                // Reporting a behaviour also disables it. A behaviour with several of these
-                // methods is logged under each one.
-                allBehaviours[i].enabled = false;
-
+                // A behaviour with several of these methods is logged under each one.
                 sb.Append(allBehaviours[i].ToString());
                 sb.Append("\n");
             }
