@@ -389,20 +389,20 @@ public class TournamentManager
     }
 
     /// <summary>
-    /// Because the list is sorted in descending order, this returns the first score above the given
-    /// one going down from the top, which is the highest such score, excluding the player's own
-    /// entry.
+    /// Because the list is sorted in descending order, the last score above the given one is the
+    /// lowest such score, the next one to beat, excluding the player's own entry.
     /// </summary>
     public CloudScore GetFirstFriendScoreBetterThan(int score)
     {
+        CloudScore nextBetter = null;
         foreach (var s in activeTournament.Scores)
         {
             if (s.Score > score && !IsOwnScore(s))
             {
-                return s;
+                nextBetter = s;
             }
         }
-        return null;
+        return nextBetter;
     }
 
     public TournamentState ActiveTournament { get { return activeTournament; } }
